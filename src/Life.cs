@@ -1,0 +1,32 @@
+using UnityEngine;
+
+/// <summary>
+/// One life icon; it swaps between the active and empty sprite names.
+/// </summary>
+public class Life : MonoBehaviour {
+
+	private UISprite activeSprite;
+
+	public string emptySpriteName;
+	public string activeSpriteName;
+
+
+	private bool isAlive = false;
+	void Start () {
+		isAlive = true;
+		activeSprite = GetComponent<UISprite>();
+	}
+
+	public void setAlive(bool alive) {
+		isAlive = alive;
+		if (alive) {
+			activeSprite.spriteName = activeSpriteName;
+		} else {
+			activeSprite.spriteName = emptySpriteName;
+		}
+	}
+
+	public bool getIsAlive() {
+		return isAlive;
+	}
+}

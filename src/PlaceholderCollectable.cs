@@ -1,0 +1,11 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty marker component with no behaviour of its own.
+/// </summary>
+public class PlaceholderCollectable : MonoBehaviour {
+}
+
+[System.Serializable]
+public class PlaceholderCollectableEnum {
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Adds nothing to CollectableBehaviour.
+/// </summary>
+public class SilverKeyBehaviour : CollectableBehaviour {
+
+}

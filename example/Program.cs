@@ -1,0 +1,96 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+
+namespace Example
+{
+	/// <summary>
+	/// Plays the game from typed commands (standard input, or a file named as the first argument). The device and
+	/// server folders come from GAME_DEVICE_DIR and GAME_SERVER_DIR.
+	/// </summary>
+	public static class Program
+	{
+		public static int Main(string[] args)
+		{
+			if (int.TryParse(Environment.GetEnvironmentVariable("GAME_SEED"), out int seed)) UnityEngine.Random.InitState(seed);
+			Scenes.RegisterAll();
+			EngineHost.sceneLoaded = name => Console.WriteLine("-- scene: " + name);
+			EngineHost.onStop = why => Console.WriteLine("-- stopped: " + why);
+			EngineHost.Start(0);
+			EngineHost.Frames(5);
+			var input = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
+			string line;
+			while (EngineHost.stopped == null && (line = input.ReadLine()) != null)
+			{
+				line = line.Trim();
+				if (line.Length == 0 || line.StartsWith("#")) continue;
+				if (line == "quit") break;
+				Console.WriteLine("> " + line);
+				try { Commands.Run(line); }
+				catch (Exception e) { Console.WriteLine("! " + e.Message); }
+			}
+			return 0;
+		}
+	}
+
+	/// <summary>The commands a player types.</summary>
+	public static class Commands
+	{
+		public const string Help = "frames N | wait SECONDS | click NAME | tap X Y | hold X Y SECONDS | drag X Y DX DY | pinch MAGNITUDE | key NAME | type TEXT | screen | quit";
+
+		static float F(string s) => float.Parse(s, CultureInfo.InvariantCulture);
+
+		public static void Run(string line)
+		{
+			var p = line.Split(' ', 2);
+			string arg = p.Length > 1 ? p[1] : "";
+			var a = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+			switch (p[0])
+			{
+				case "frames": EngineHost.Frames(int.Parse(arg)); break;
+				case "wait": EngineHost.Seconds(F(arg)); break;
+				case "click":
+					var button = EngineHost.SceneObjects.Where(g => g.name == arg && g.activeInHierarchy).Select(g => g.GetComponent<UIButton>()).FirstOrDefault(b => b != null);
+					if (button == null) { Console.WriteLine("! no button " + arg + " on screen"); break; }
+					if (!button.HostClick()) Console.WriteLine("! " + arg + " is not enabled");
+					EngineHost.Step();
+					break;
+				case "tap":
+					var pos = new Vector2(F(a[0]), F(a[1]));
+					Gesture.HostTouchDown(pos); EngineHost.Step(); Gesture.HostTouchUp(pos); EngineHost.Step();
+					break;
+				case "hold":
+					var hp = new Vector2(F(a[0]), F(a[1]));
+					Gesture.HostTouchDown(hp);
+					for (float t = 0; t < F(a[2]); t += EngineHost.frameTime) { Gesture.HostTouch(hp); Gesture.HostCharging(new ChargedInfo { pos = hp, percent = Mathf.Clamp01(t / F(a[2])) }); EngineHost.Step(); }
+					Gesture.HostTouchUp(hp); Gesture.HostChargeEnd(new ChargedInfo { pos = hp, percent = 1f }); EngineHost.Step();
+					break;
+				case "drag":
+					Gesture.HostDragging(new DragInfo(new Vector2(F(a[0]), F(a[1])), new Vector2(F(a[2]), F(a[3])))); EngineHost.Step();
+					break;
+				case "pinch": Gesture.HostPinch(new PinchInfo(F(arg), new Vector2(UnityEngine.Screen.width / 2f, UnityEngine.Screen.height / 2f))); EngineHost.Step(); break;
+				case "key": Input.HostPress((KeyCode)Enum.Parse(typeof(KeyCode), arg, true)); EngineHost.Step(); break;
+				case "type": if (!UIInput.HostType(arg)) Console.WriteLine("! no input field is active"); EngineHost.Step(); break;
+				case "screen": Console.Write(Screen()); break;
+				default: Console.WriteLine("! commands: " + Help); break;
+			}
+		}
+
+		/// <summary>What a player sees: the active labels' text and the enabled buttons, by object name.</summary>
+		public static string Screen()
+		{
+			var sb = new System.Text.StringBuilder();
+			sb.AppendLine("== " + Application.loadedLevelName);
+			foreach (var go in EngineHost.SceneObjects.Where(g => g.activeInHierarchy).ToList())
+			{
+				var label = go.GetComponent<UILabel>();
+				if (label != null && label.enabled && label.text.Length > 0) sb.AppendLine("  " + go.name + ": " + label.text);
+				var button = go.GetComponent<UIButton>();
+				if (button != null && button.isEnabled) sb.AppendLine("  [" + go.name + "]");
+			}
+			return sb.ToString();
+		}
+	}
+}

@@ -1,0 +1,25 @@
+// Stand-in for Anti-Cheat Toolkit's ObscuredBool: a bool kept as it is, nothing encoded.
+using System;
+
+namespace CodeStage.AntiCheat.ObscuredTypes {
+	[Serializable]
+	public struct ObscuredBool : IEquatable<ObscuredBool> {
+		readonly bool value;
+
+		ObscuredBool(bool value) {
+			this.value = value;
+		}
+
+		public static implicit operator ObscuredBool(bool value) => new ObscuredBool(value);
+
+		public static implicit operator bool(ObscuredBool value) => value.value;
+
+		public bool Equals(ObscuredBool other) => value == other.value;
+
+		public override bool Equals(object obj) => obj is ObscuredBool other && Equals(other);
+
+		public override int GetHashCode() => value.GetHashCode();
+
+		public override string ToString() => value.ToString();
+	}
+}

@@ -1,0 +1,20 @@
+// Stand-in for the GameAnalytics SDK's GA_Queue: records the events in a list and sends nothing.
+using System.Collections.Generic;
+
+public static class GA_Queue {
+	static readonly List<string> events = new List<string>();
+
+	/// <summary>Every event recorded, in order, as "category name [value]".</summary>
+	public static IReadOnlyList<string> Events => events;
+
+	/// <summary>How many of Events a submit has taken; the real SDK sends them to its server, this one sends nothing.</summary>
+	public static int Submitted { get; private set; }
+
+	internal static void Add(string gameEvent) {
+		events.Add(gameEvent);
+	}
+
+	public static void ForceSubmit() {
+		Submitted = events.Count;
+	}
+}

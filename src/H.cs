@@ -124,4 +124,178 @@ public static class H {
 		}
 		return list.Select(x => (int)x).ToList();
 	}
+
+	// level scene
+
+	public static string musicBackground = GlobalStates.music_normalLevelBackground;
+	public static string musicAccent = GlobalStates.music_normalLevelAccent;
+
+	/// <summary>
+	/// Picks the music of the current level: the special levels have their own, and the normal
+	/// levels take turns between two sets.
+	/// </summary>
+	public static void setMusicBackgroundStrings() {
+		DRANERIXLevel level = MapBridge.get().currentLevel;
+		if (level != null && level.isSpecialLevel) {
+			musicBackground = GlobalStates.music_specialLevelBackground;
+			musicAccent = GlobalStates.music_specialLevelAccent;
+		} else if (level != null && level.levelNumber % 2 == 0) {
+			musicBackground = GlobalStates.music_normalLevelBackground2;
+			musicAccent = GlobalStates.music_normalLevelAccent2;
+		} else {
+			musicBackground = GlobalStates.music_normalLevelBackground;
+			musicAccent = GlobalStates.music_normalLevelAccent;
+		}
+	}
+
+	/// <summary>
+	/// Starts the level's background music, with the accent track silent or at full volume.
+	/// </summary>
+	public static void PlayMainLevelMusic(bool withAccent) {
+		MasterAudio.StopAllOfSound(musicBackground);
+		MasterAudio.StopAllOfSound(musicAccent);
+		MasterAudio.PlaySoundAndForget(musicBackground);
+		MasterAudio.PlaySoundAndForget(musicAccent);
+		MasterAudio.FadeSoundGroupToVolume(musicAccent, withAccent ? 1f : 0f, 0f);
+	}
+
+	public static void RampUpAccentMainLevelMusic(float time) {
+		MasterAudio.FadeSoundGroupToVolume(musicAccent, 1f, time);
+	}
+
+	public static void DuckMainLevelMusic(float time) {
+		MasterAudio.FadeSoundGroupToVolume(musicAccent, 0f, time);
+	}
+
+	public static void FadeMusic(float volume, float time) {
+		MasterAudio.FadeSoundGroupToVolume(musicBackground, volume, time);
+		MasterAudio.FadeSoundGroupToVolume(musicAccent, volume, time);
+	}
+
+	/// <summary>
+	/// Vibrates the device when the player has vibration on.
+	/// </summary>
+	public static void vibrate() {
+		if (Settings.get().SETTING_VIBRATION) {
+			Handheld.Vibrate();
+		}
+	}
+
+	public static void setTargetFPS(int fps = 60) {
+		Application.targetFrameRate = fps;
+	}
+
+	public static bool enu(System.Enum a, System.Enum b) {
+		return a.Equals(b);
+	}
+
+	public static Vector3 putInVectorAtX(float x, Vector3 vector) {
+		vector.x = x;
+		return vector;
+	}
+
+	public static Vector3 putInVectorAtY(float y, Vector3 vector) {
+		vector.y = y;
+		return vector;
+	}
+
+	/// <summary>
+	/// The point between from and to at t (0 to 1), eased in and out.
+	/// </summary>
+	public static Vector3 SmoothMoveToVector(Vector3 from, Vector3 to, float t) {
+		return Vector3.Lerp(from, to, Mathf.SmoothStep(0f, 1f, t));
+	}
+
+	public static IEnumerator SmoothMoveToVectorRoutine(Transform moveThis, Vector3 destination, float inTime) {
+		Vector3 from = moveThis.position;
+		float timePassed = 0f;
+		while (timePassed < inTime && moveThis != null) {
+			moveThis.position = SmoothMoveToVector(from, destination, timePassed / inTime);
+			yield return null;
+			timePassed += Time.deltaTime;
+		}
+		if (moveThis != null) {
+			moveThis.position = destination;
+		}
+	}
+
+	/// <summary>
+	/// The starting velocity that throws an object from origin to target in the given time under
+	/// the 2D gravity.
+	/// </summary>
+	public static Vector3 calculateBestThrowSpeed(Vector3 origin, Vector3 target, float timeToTarget = 1f) {
+		Vector3 toTarget = target - origin;
+		return new Vector3(toTarget.x / timeToTarget, toTarget.y / timeToTarget - 0.5f * Physics2D.gravity.y * timeToTarget, 0f);
+	}
+
+	public static bool intListContains(List<int> list, int value) {
+		return list != null && list.Contains(value);
+	}
+
+	public static bool oIntListContains(List<ObscuredInt> list, ObscuredInt value) {
+		return list != null && list.Any(x => (int)x == (int)value);
+	}
+
+	public static bool lifeListContains(List<Life> list, Life life) {
+		return list != null && list.Contains(life);
+	}
+
+	public static void Shuffle<T>(T[] array) {
+		for (int i = array.Length - 1; i > 0; i--) {
+			int j = UnityEngine.Random.Range(0, i + 1);
+			T tmp = array[i];
+			array[i] = array[j];
+			array[j] = tmp;
+		}
+	}
+
+	/// <summary>
+	/// Shows or hides the contents of a placed level part: its container (the first child) and
+	/// the container's children. The part itself keeps its state.
+	/// </summary>
+	public static void SetActiveLevelPart(GameObject levelPart, bool active) {
+		if (levelPart.transform.childCount == 0) {
+			return;
+		}
+		Transform container = levelPart.transform.GetChild(0);
+		container.gameObject.SetActive(active);
+		foreach (Transform child in container) {
+			child.gameObject.SetActive(active);
+		}
+	}
+
+	public static void SetActiveRecursively(GameObject go, bool active) {
+		go.SetActive(active);
+		foreach (Transform child in go.transform) {
+			SetActiveRecursively(child.gameObject, active);
+		}
+	}
+
+	// analytics, to the GameAnalytics stand-in
+
+	static void track(string eventName, float value = 0f) {
+		GA.API.Design.NewEvent(eventName, value);
+	}
+
+	public static void trackStartupProcess(string step, float value) { track("Startup:" + step, value); }
+	public static void trackIntroWatched(string watched) { track("Intro:Watched:" + watched); }
+	public static void trackLevelStarts() { track("Level:Starts:" + MapBridge.get().currentLevelNumber, ObscuredPrefs.GetInt("levelStarts", 0)); }
+	public static void trackLevelsCompleted() { track("Level:Completed:" + MapBridge.get().currentLevelNumber); }
+	public static void trackLevelCollected(string what, float amount) { track("Level:Collected:" + MapBridge.get().currentLevelNumber + ":" + what, amount); }
+	public static void trackLifeLossInfo(float x) { track("LifeLoss:Level:" + MapBridge.get().currentLevelNumber, x); }
+	public static void trackLifeLossXPos(float x, int livesLeft) { track("LifeLoss:XPos:" + MapBridge.get().currentLevelNumber + ":" + livesLeft, x); }
+	public static void trackLifeLossAverageQuit() { track("LifeLoss:Quit:" + MapBridge.get().currentLevelNumber); }
+	public static void trackLifeLossAverageEnteredGoal() { track("LifeLoss:Goal:" + MapBridge.get().currentLevelNumber); }
+	public static void trackDNADrop(int amount) { track("DNA:Drop", amount); }
+	public static void trackDNASpent(string onWhat, int amount) { track("DNA:Spent:" + onWhat, amount); }
+	public static void trackContinueButtonPress(string button) { track("Continue:" + button); }
+	public static void trackContinueButtonPressFree(string button) { track("Continue:Free:" + button); }
+	public static void trackVideoAdWatched(string network) { track("Ads:Video:" + network); }
+
+	/// <summary>
+	/// Counts the levels started on this device.
+	/// </summary>
+	public static void addToLevelStarts() {
+		ObscuredPrefs.SetInt("levelStarts", ObscuredPrefs.GetInt("levelStarts", 0) + 1);
+	}
 }

@@ -1,6 +1,8 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
 using CodeStage.AntiCheat.ObscuredTypes;
 
 /// <summary>
@@ -78,6 +80,106 @@ public class Tools : MonoBehaviour {
 				Parse.ParseUser.CurrentUser["lastName"] = UserData.Instance.lastName;
 			}
 		});
+		while (!answered) {
+			yield return null;
+		}
+	}
+
+	/// <summary>
+	/// Logs in to Facebook (initialising it first); FB.IsLoggedIn tells the result.
+	/// </summary>
+	public IEnumerator loginWithFacebook() {
+		if (!FB.IsInitialized) {
+			bool initDone = false;
+			FB.Init(() => { initDone = true; });
+			while (!initDone) {
+				yield return null;
+			}
+		}
+		bool answered = false;
+		FB.Login("public_profile,user_friends", result => { answered = true; });
+		while (!answered) {
+			yield return null;
+		}
+	}
+
+	/// <summary>
+	/// Links the backend user to the Facebook account. When another backend user already holds
+	/// that Facebook id, the game switches to that user and loads his data instead.
+	/// </summary>
+	public IEnumerator syncWithParseAndHandleConflicts() {
+		Task inTask = null;
+		yield return StartCoroutine(H.callParseFunction(tok => { var t = Parse.ParseUser.Query.WhereEqualTo("facebookID", FB.UserId).FindAsync(tok); inTask = t; return t; }));
+		if (!H.isTaskCompleted(inTask)) {
+			yield break;
+		}
+		Parse.ParseUser holder = ((Task<IEnumerable<Parse.ParseUser>>)inTask).Result.FirstOrDefault();
+		if (holder != null && Parse.ParseUser.CurrentUser != null && holder.ObjectId != Parse.ParseUser.CurrentUser.ObjectId) {
+			ObscuredPrefs.DeleteKey("uds");
+			yield return StartCoroutine(UserData.Instance.initDataWithFacebook());
+			UserData.Instance.facebookID = FB.UserId;
+		} else {
+			yield return StartCoroutine(UserData.Instance.syncFBAccountToParse());
+		}
+	}
+
+	public void saveHasLoggedInWithFacebook(bool hasLoggedIn) {
+		ObscuredPrefs.SetBool("hasLoggedInWithFacebook", hasLoggedIn);
+		ObscuredPrefs.Save();
+	}
+
+	/// <summary>
+	/// Loads the Facebook friends, keeps those who play (and the player), with their backend data
+	/// and their pictures.
+	/// </summary>
+	public IEnumerator loadFacebookFriends() {
+		List<FacebookFriend> friends = new List<FacebookFriend>();
+		bool answered = false;
+		FB.API("/me?fields=id,first_name,last_name,friends", HttpMethod.GET, result => {
+			answered = true;
+			var me = result.Error == null ? Facebook.MiniJSON.Json.Deserialize(result.Text) as Dictionary<string, object> : null;
+			if (me == null) {
+				return;
+			}
+			friends.Add(new FacebookFriend((string)me["id"], (string)me["first_name"], me.ContainsKey("last_name") ? (string)me["last_name"] : null));
+			var friendsData = me.ContainsKey("friends") ? ((Dictionary<string, object>)me["friends"])["data"] as List<object> : null;
+			if (friendsData != null) {
+				foreach (Dictionary<string, object> friend in friendsData) {
+					string[] names = ((string)friend["name"]).Split(new[] { ' ' }, 2);
+					friends.Add(new FacebookFriend((string)friend["id"], names[0], names.Length > 1 ? names[1] : null));
+				}
+			}
+		});
+		while (!answered) {
+			yield return null;
+		}
+		foreach (FacebookFriend friend in friends) {
+			bool pictureLoaded = false;
+			FB.API("/" + friend.facebookID + "/picture?width=50&height=50", HttpMethod.GET, result => {
+				pictureLoaded = true;
+				friend.profileTexture = result.Texture;
+			});
+			while (!pictureLoaded) {
+				yield return null;
+			}
+		}
+		UserData.Instance.facebookFriendsThatPlayMNR = friends;
+		yield return StartCoroutine(UserData.Instance.getParseDataForFacebookFriends());
+		UserData.Instance.cleanFacebookFriends();
+	}
+
+	/// <summary>
+	/// Brings the friends' completed levels up to date from the backend.
+	/// </summary>
+	public IEnumerator updateFacebookFriendsLevelsCompleted() {
+		if (UserData.Instance.hasFacebookFriendsPlaying()) {
+			yield return StartCoroutine(UserData.Instance.getParseDataForFacebookFriends());
+		}
+	}
+
+	public IEnumerator inviteFacebookFriends() {
+		bool answered = false;
+		FB.AppRequest("Come and run with me!", null, "", null, null, "", "Invite friends", result => { answered = true; });
 		while (!answered) {
 			yield return null;
 		}

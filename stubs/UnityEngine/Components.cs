@@ -1,6 +1,11 @@
 // Stand-in for the Unity engine's built-in components and assets: camera, renderers, sprites, textures, animators, particles, text mesh, light, 3D collider.
 using System.Collections.Generic;
 
+namespace UnityEngine.SocialPlatforms
+{
+	public interface ILocalUser { }
+}
+
 namespace UnityEngine
 {
 	/// <summary>Orthographic only: the view is orthographicSize*2 world units high, centred on the transform.</summary>
@@ -114,7 +119,9 @@ namespace UnityEngine
 		public int GetInteger(string n) => parameters.TryGetValue(n, out var v) && v is int i ? i : 0;
 		public void SetTrigger(string n) => triggers.Add(n);
 		public void ResetTrigger(string n) => triggers.Remove(n);
+		public static int StringToHash(string name) => name.GetHashCode();
 		public void Play(string state, int layer = -1, float normalizedTime = 0f) => currentState = state;
+		public void Play(int stateNameHash, int layer = -1, float normalizedTime = 0f) { }
 		public void CrossFade(string state, float t, int layer = -1) => currentState = state;
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) => new AnimatorStateInfo { state = currentState, length = 1f };
 		internal override Component CloneFor(GameObject owner) { var a = new Animator { speed = speed, currentState = currentState, applyRootMotion = applyRootMotion }; a.gameObject = owner; return a; }
@@ -166,7 +173,19 @@ namespace UnityEngine
 	public class AudioSource : Behaviour { public bool mute, loop; public float volume = 1f, pitch = 1f; public void Play() { } public void Stop() { } }
 
 	/// <summary>3D collider: only its enabled state matters here (NGUI's input blockers).</summary>
-	public class Collider : Component { public bool enabled = true; public bool isTrigger; }
-	public class BoxCollider : Collider { public Vector3 size = Vector3.one, center; }
+	public class Collider : Component
+	{
+		public bool enabled = true;
+		public bool isTrigger;
+		public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
+	}
+	public class BoxCollider : Collider
+	{
+		public Vector3 size = Vector3.one, center;
+		public override Bounds bounds { get { var s = transform.lossyScale; return new Bounds(transform.TransformPoint(center), new Vector3(System.Math.Abs(size.x * s.x), System.Math.Abs(size.y * s.y), System.Math.Abs(size.z * s.z))); } }
+	}
+	public static class Shader { public static void WarmupAllShaders() { } }
+	/// <summary>Counts the vibrations asked for.</summary>
+	public static class Handheld { public static int vibrations; public static void Vibrate() => vibrations++; }
 	public class Rigidbody : Component { public bool isKinematic; public Vector3 velocity; }
 }

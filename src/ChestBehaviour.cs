@@ -1,0 +1,24 @@
+using UnityEngine;
+
+/// <summary>
+/// The gold chest after the goal; the gold key opens it.
+/// </summary>
+public class ChestBehaviour : MonoBehaviour {
+
+	public float yOffset = 0f;
+	public GameObject closedObject;
+	public GameObject openObject;
+
+	[HideInInspector]
+	public bool isOpen = false;
+
+	public void open() {
+		isOpen = true;
+		if (closedObject != null) {
+			closedObject.SetActive(false);
+		}
+		if (openObject != null) {
+			openObject.SetActive(true);
+		}
+	}
+}

@@ -1,0 +1,5 @@
+/// <summary>
+/// A DNA pickup: each one adds to the player's DNA stash.
+/// </summary>
+public class DNABehaviour : CollectableBehaviour {
+}

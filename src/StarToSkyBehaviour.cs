@@ -1,0 +1,19 @@
+using UnityEngine;
+using System.Collections;
+
+/// <summary>
+/// The star that flies up from a fluffy when it becomes happy.
+/// </summary>
+public class StarToSkyBehaviour : MonoBehaviour {
+
+	public float flyHeight = 10f;
+	public float flyTime = 1f;
+
+	[HideInInspector]
+	public bool hasPlayed = false;
+
+	public void play() {
+		hasPlayed = true;
+		StartCoroutine(H.SmoothMoveToVectorRoutine(transform, transform.position + new Vector3(0f, flyHeight, 0f), flyTime));
+	}
+}

@@ -11,6 +11,13 @@ namespace Example
 		{
 			EngineHost.RegisterScene("LoadingScene", LoadingScene);
 			EngineHost.RegisterScene("BetweenLevels", BetweenLevelsScene);
+			EngineHost.RegisterScene("MapScene", MapScenes.Map);
+			EngineHost.RegisterScene("IntroScene", MapScenes.Intro);
+			EngineHost.RegisterScene("LevelScene", LevelScene.Build);
+			foreach (var (layer, name) in new[] { (8, "Character"), (9, "SprintChar"), (10, "Ground"), (11, "SuperGround"), (12, "SuperUnderGround"), (13, "Enemy"), (14, "Obstacle"), (15, "CollectableFloating"), (16, "CollectableRigid"), (17, "Acid"), (18, "Checkpoint"), (19, "EnemyPassing") })
+				LayerMask.Define(layer, name);
+			LevelScene.RegisterPrefabs();
+			EngineHost.executionOrder[typeof(LevelController)] = 100;
 		}
 
 		/// <summary>Build index 0: Tools with the level manager, and the loading overlays that live across scenes.</summary>

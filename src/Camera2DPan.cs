@@ -105,6 +105,7 @@ public class Camera2DPan : MonoBehaviour {
 		Gesture.onDraggingE += onDragging;
 		Gesture.onTouchDownE += onTouchDown;
 		Gesture.onTouchUpE += onTouchUp;
+		Gesture.onPinchE += onPinch;
 	}
 	
 	/// <summary>
@@ -133,6 +134,7 @@ public class Camera2DPan : MonoBehaviour {
 		Gesture.onDraggingE -= onDragging;
 		Gesture.onTouchDownE -= onTouchDown;
 		Gesture.onTouchUpE -= onTouchUp;
+		Gesture.onPinchE -= onPinch;
 	}
 	
 	
@@ -153,13 +155,14 @@ public class Camera2DPan : MonoBehaviour {
 		if (MapController.inputDisabled) {
 			return;
 		}
-        // Pinch magnitude is negated before zoom, which currently does nothing.
+        // Pinch magnitude is negated, so spreading the fingers (positive) zooms in.
         pi.magnitude *= -1;
         zoom(pi.magnitude);
 	}
 	
 	
 	void zoom(float f) {
+		cam.orthographicSize = Mathf.Clamp(cam.orthographicSize + f * zoomSpeed, minZoom, maxZoom);
 	}
 
 	/// <summary>

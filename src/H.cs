@@ -298,4 +298,14 @@ public static class H {
 	public static void addToLevelStarts() {
 		ObscuredPrefs.SetInt("levelStarts", ObscuredPrefs.GetInt("levelStarts", 0) + 1);
 	}
+
+	// map scene
+
+	/// <summary>
+	/// Moves x and y to the destination's, eased in and out over inTime; z stays.
+	/// </summary>
+	public static IEnumerator SmoothMoveToVectorRoutineNoZ(Transform moveThis, Vector3 destination, float inTime) {
+		destination.z = moveThis.position.z;
+		return SmoothMoveToVectorRoutine(moveThis, destination, inTime);
+	}
 }

@@ -602,6 +602,7 @@ public class LevelController : MonoBehaviour {
 		H.trackStartupProcess("007", 0);
 		H.trackStartupProcess("015", 1);
 		H.addToLevelStarts();
+		gui.hideLargeLoadingWindow();
 		yield return StartCoroutine(LoadingUI.Instance.fadeController.fadeToGame(1f));
 		
 		characterBehaviour.transform.position = playerStartPosition;

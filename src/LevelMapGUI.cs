@@ -367,6 +367,7 @@ public class LevelMapGUI : MonoBehaviour {
 			settingsWindow.SetActive(false);
 			MapController.inputDisabled = false;
 			StartCoroutine(shopController.restorePurchasesClickedFromSettings());
+			StartCoroutine(loadIntroRoutine());
 		});
 		settingsScaleTween.PlayReverse();
 	}

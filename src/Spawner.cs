@@ -68,6 +68,7 @@ public class Spawner : MonoBehaviour {
 		while (!Tools.hasLoadedDataFromParseFirstTime){
 			yield return null;
 		}
+		loadDRANERIXLevel(MapBridge.get().currentLevel);
         
 
 

@@ -184,4 +184,32 @@ public class Tools : MonoBehaviour {
 			yield return null;
 		}
 	}
+
+	// map scene
+
+	/// <summary>
+	/// Sets the player's nick, here and on the backend.
+	/// </summary>
+	public void changeName(string nick) {
+		UserData.Instance.nick = nick;
+		Parse.ParseUser.CurrentUser["nick"] = nick;
+		StartCoroutine(UserData.Instance.saveUserDataToServer());
+	}
+
+	// The settings' Facebook test calls: each asks once and prints the answer.
+	public IEnumerator fbMeAndFriendsOneCall() { return printFacebookAnswer("/me?fields=id,name,friends"); }
+	public IEnumerator fbFriends() { return printFacebookAnswer("/me/friends"); }
+	public IEnumerator fbFriendIDAndName() { return printFacebookAnswer("/me?fields=id,name"); }
+	public IEnumerator fbTestPermissions() { return printFacebookAnswer("/me/permissions"); }
+
+	IEnumerator printFacebookAnswer(string query) {
+		bool answered = false;
+		FB.API(query, HttpMethod.GET, result => {
+			answered = true;
+			H.print(query + ": " + (result.Error ?? result.Text));
+		});
+		while (!answered) {
+			yield return null;
+		}
+	}
 }

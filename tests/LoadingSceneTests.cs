@@ -11,9 +11,9 @@ public class LoadingSceneTests
 	{
 		string folder = GameRun.NewFolder();
 		GameRun.Start(folder);
-		EngineHost.RunUntil(() => EngineHost.stopped != null, 10f);
+		EngineHost.RunUntil(() => BetweenLevels.loadThisLevel != null, 10f);
 
-		Assert.Contains("IntroScene", EngineHost.stopped);
+		Assert.Equal("IntroScene", BetweenLevels.loadThisLevel);
 		Assert.True(Tools.hasLoadedDataFromParseFirstTime);
 		Assert.StartsWith("Guest", (string)UserData.Instance.nick);
 		Assert.Equal(3, LevelsManager.levels.Length);
@@ -25,9 +25,9 @@ public class LoadingSceneTests
 		ObscuredPrefs.SetString("levelsData", cached);
 
 		GameRun.Start(folder);
-		EngineHost.RunUntil(() => EngineHost.stopped != null, 10f);
+		EngineHost.RunUntil(() => BetweenLevels.loadThisLevel != null, 10f);
 
-		Assert.Contains("MapScene", EngineHost.stopped);
+		Assert.Equal("MapScene", BetweenLevels.loadThisLevel);
 		Assert.Equal(userId, Parse.ParseUser.CurrentUser.ObjectId);
 		Assert.StartsWith("Guest", (string)UserData.Instance.nick);
 		Assert.Equal("From Cache", LevelsManager.levels[0].levelName);

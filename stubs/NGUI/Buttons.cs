@@ -120,3 +120,21 @@ public class UIToggle : MonoBehaviour
 	void Start() { begun = true; Apply(startsActive); }
 	void OnClick() { if (enabled) value = !value; }
 }
+
+/// <summary>Runs its lists on the press, release and click messages that the host sends.</summary>
+public class UIEventTrigger : MonoBehaviour
+{
+	public List<EventDelegate> onPress = new List<EventDelegate>();
+	public List<EventDelegate> onRelease = new List<EventDelegate>();
+	public List<EventDelegate> onClick = new List<EventDelegate>();
+
+	void OnPress(bool pressed)
+	{
+		if (enabled) EventDelegate.Execute(pressed ? onPress : onRelease);
+	}
+
+	void OnClick()
+	{
+		if (enabled) EventDelegate.Execute(onClick);
+	}
+}

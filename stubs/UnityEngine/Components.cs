@@ -45,6 +45,7 @@ namespace UnityEngine
 	public class Material : Object
 	{
 		public Color color = Color.white;
+		public Texture mainTexture;
 		readonly Dictionary<string, object> props = new Dictionary<string, object>();
 		public Material() { }
 		public Material(Material m) { color = m.color; }
@@ -130,16 +131,17 @@ namespace UnityEngine
 	public class AnimationClip : Object { public float length = 1f; }
 	public class AnimationState { public float speed = 1f, time, normalizedTime, length = 1f; public string name; }
 	public enum WrapMode { Default, Once, Loop, PingPong, ClampForever }
-	/// <summary>Legacy animation: remembers the clip asked to play.</summary>
+	/// <summary>Legacy animation: remembers the clip asked to play, which plays for one second (the stand-in's clip length).</summary>
 	public class Animation : Behaviour
 	{
 		public AnimationClip clip;
 		public string playing;
 		public bool playAutomatically = true;
 		public WrapMode wrapMode;
-		public bool isPlaying => playing != null;
-		public bool Play() { playing = clip?.name ?? "default"; return true; }
-		public bool Play(string name) { playing = name; return true; }
+		float endsAt;
+		public bool isPlaying => playing != null && Time.time < endsAt;
+		public bool Play() => Play(clip?.name ?? "default");
+		public bool Play(string name) { playing = name; endsAt = Time.time + 1f; return true; }
 		public void CrossFade(string name) => playing = name;
 		public void Stop() => playing = null;
 		public void Stop(string name) => playing = null;

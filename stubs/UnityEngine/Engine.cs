@@ -204,6 +204,28 @@ namespace UnityEngine
 			foreach (var child in src.children) CopyTree(child, map).transform.SetParent(go.transform, false);
 			return go;
 		}
+		/// <summary>
+		/// As the engine's serializer leaves a script: its serialized strings, lists, arrays and [Serializable] objects
+		/// are never null, but empty or default.
+		/// </summary>
+		internal static void FillSerializedDefaults(object obj, int depth)
+		{
+			if (IsEngineType(obj.GetType()) || depth > 3) return;
+			foreach (var f in obj.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+			{
+				if (f.IsInitOnly || f.IsNotSerialized || !f.IsPublic && f.GetCustomAttribute<SerializeField>() == null || f.GetValue(obj) != null) continue;
+				var t = f.FieldType;
+				if (t == typeof(string)) f.SetValue(obj, "");
+				else if (t.IsArray && Serializable(t.GetElementType())) f.SetValue(obj, Array.CreateInstance(t.GetElementType(), 0));
+				else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) && Serializable(t.GetGenericArguments()[0])) f.SetValue(obj, Activator.CreateInstance(t));
+				else if (t.IsClass && !t.IsAbstract && !t.IsGenericType && t.IsSerializable && !typeof(Object).IsAssignableFrom(t) && !typeof(Delegate).IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null)
+				{
+					var v = Activator.CreateInstance(t);
+					FillSerializedDefaults(v, depth + 1);
+					f.SetValue(obj, v);
+				}
+			}
+		}
 		static bool IsEngineType(Type t) => t.Assembly == typeof(Engine).Assembly;
 		/// <summary>Copies the fields the engine would serialize, pointing references inside the copied tree at the copies.</summary>
 		static void Remap(Component src, Component copy, Dictionary<Object, Object> map)
@@ -288,7 +310,7 @@ namespace UnityEngine
 			Time.time += Time.deltaTime;
 			Time.frameCount = frame;
 
-			foreach (var b in toStart.ToList())
+			foreach (var b in toStart.OrderBy(Order).ToList())
 			{
 				if (b.destroyed) { toStart.Remove(b); continue; }
 				if (!b.isActiveAndEnabled) continue;
@@ -352,12 +374,13 @@ namespace UnityEngine
 			built.Clear();
 			try { EngineHost.sceneBuilders[index](); }
 			finally { building = false; }
-			foreach (var go in built.ToList())
-				if (go.activeInHierarchy) foreach (var b in go.components.OfType<Behaviour>().ToList()) Wake(b);
+			foreach (var b in built.Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<Behaviour>()).OrderBy(Order).ToList()) Wake(b);
 			Broadcast("OnLevelWasLoaded", index);
 			if (pendingOperation != null) { pendingOperation.isDone = true; pendingOperation = null; }
 			EngineHost.sceneLoaded?.Invoke(name);
 		}
+
+		static int Order(Behaviour b) => EngineHost.executionOrder.TryGetValue(b.GetType(), out int o) ? o : 0;
 
 		internal static void Reset()
 		{
@@ -378,6 +401,8 @@ namespace UnityEngine
 		internal static readonly Dictionary<string, Object> resources = new Dictionary<string, Object>();
 		public static readonly List<Exception> exceptions = new List<Exception>();
 		public static float frameTime = 0.02f;
+		/// <summary>The project's script execution order: scripts with a higher number wake and start later.</summary>
+		public static readonly Dictionary<Type, int> executionOrder = new Dictionary<Type, int>();
 		public static Action beforeUpdate;
 		public static Action<string> sceneLoaded;
 		/// <summary>Why the run stopped (Application.Quit or a scene that is not built); null while it runs.</summary>
@@ -422,7 +447,7 @@ namespace UnityEngine
 		public static void Reset()
 		{
 			Engine.Reset();
-			sceneNames.Clear(); sceneBuilders.Clear(); resources.Clear(); exceptions.Clear();
+			sceneNames.Clear(); sceneBuilders.Clear(); resources.Clear(); exceptions.Clear(); executionOrder.Clear();
 			stopped = null; beforeUpdate = null; sceneLoaded = null; onStop = null;
 			Time.ResetClock();
 			PlayerPrefs.Reload();

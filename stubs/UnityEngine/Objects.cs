@@ -81,6 +81,7 @@ namespace UnityEngine
 		{
 			var c = (Component)Activator.CreateInstance(type, true);
 			c.gameObject = this;
+			Engine.FillSerializedDefaults(c, 0);
 			components.Add(c);
 			foreach (var req in type.GetCustomAttributes(typeof(RequireComponent), true).Cast<RequireComponent>())
 				foreach (var r in req.types) if (r != null && GetComponent(r) == null) AddComponent(r);

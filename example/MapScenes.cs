@@ -1,0 +1,240 @@
+using System;
+using System.Collections;
+using System.Linq;
+using UnityEngine;
+using static Example.Build;
+
+namespace Example
+{
+	/// <summary>Builds the map scene and the intro scene from the game's own components.</summary>
+	public static class MapScenes
+	{
+		/// <summary>
+		/// The map: one Level object for each loaded level, in map parts that each end with a special (castle) level
+		/// while there are special levels; the map character, the cameras, the map's labels and windows, and the level
+		/// start window. The pictures of a level (its lock, stars, key, gate) are labels, so that the screen shows them.
+		/// </summary>
+		public static void Map()
+		{
+			Obj("FirstRunningScript").AddComponent<FirstRunningScriptMapScene>();
+			var mainCamera = Add<Camera>("MapCamera");
+			mainCamera.tag = "MainCamera";
+			mainCamera.transform.position = new Vector3(0, 0, -10);
+			var pan = mainCamera.gameObject.AddComponent<Camera2DPan>();
+			var controller = Add<MapController>("MapController");
+			controller.camera2d = pan;
+			controller.mapCharacter = Add<MapCharacaterController>("MapCharacter");
+
+			var ui = Obj("UIRoot").transform;
+			var gui = controller.levelMapGUI = Add<LevelMapGUI>("MapGUI", ui);
+			gui.mapController = controller;
+			gui.camera2d = pan;
+			gui.mainCamera = mainCamera;
+			gui.uiCamera = Add<Camera>("UICamera", ui);
+			gui.fluffyCamera = Add<Camera>("FluffyCamera");
+			gui.fluffyCamera.enabled = false;
+			gui.dnaLabel = Label("DNA", ui);
+			gui.totalStarsLabel = Label("TotalStars", ui);
+			gui.totalStarsLabelTween = Tween<TweenScale>(gui.totalStarsLabel);
+			gui.totalFluffiesLabel = Label("TotalFluffies", ui);
+			gui.totalFluffiesLabelTween = Tween<TweenScale>(gui.totalFluffiesLabel);
+			gui.silverKeysGameObject = Obj("SilverKeys", ui);
+			gui.silverKeysLabel = Label("SilverKeysCount", gui.silverKeysGameObject.transform);
+			gui.silverKeysLabelTween = Tween<TweenScale>(gui.silverKeysLabel);
+			gui.silverKeysSprite = Add<UI2DSprite>("SilverKeyIcon", gui.silverKeysGameObject.transform);
+			gui.silverKeysSpriteToAnimate = Add<UI2DSprite>("FlyingSilverKey", gui.silverKeysGameObject.transform);
+			gui.silverKeysGainedPositionTween = Tween<TweenPosition>(gui.silverKeysSpriteToAnimate, 1.2f);
+			gui.silverKeysGainedAlphaTween = Tween<TweenAlpha>(gui.silverKeysSpriteToAnimate, 1.2f);
+			gui.darkEdges = Obj("DarkEdges", ui);
+			gui.backyardButton = Obj("BackyardSign", ui);
+			gui.mapButton = Obj("MapSign", ui, false);
+			Button("SettingsButton", ui, gui, "settingsButtonClicked");
+
+			var settings = gui.settingsWindow = Obj("SettingsWindow", ui, false);
+			gui.settingsScaleTween = Tween<TweenScale>(settings.transform);
+			gui.soundToggle = Toggle("SoundToggle", settings.transform, gui, "soundOnOffButtonClicked");
+			gui.vibrationToggle = Toggle("VibrationToggle", settings.transform, gui, "vibrationOnOffButtonClicked");
+			Button("WatchIntroButton", settings.transform, gui, "watchIntroClicked");
+			gui.nameChangeButton = Button("ChangeNickButton", settings.transform, null, null);
+			Button("SettingsExitButton", settings.transform, gui, "settingsExitButtonClicked");
+
+			var castle = gui.unlockChallengeLevelWindow = Obj("CastleUnlockWindow", ui, false);
+			gui.challTween = Tween<TweenScale>(castle.transform);
+			gui.challLevelName = Label("CastleName", castle.transform);
+			gui.challSilverKeysLabel = Label("PlayersKeys", castle.transform);
+			gui.challSilverKeysReqLabel = Label("KeysNeeded", castle.transform);
+			gui.challSilverKeysReqLabelTween = Tween<TweenPosition>(gui.challSilverKeysReqLabel);
+			gui.challUnlockButtton = Button("UnlockButton", castle.transform, gui, "challUnlockButtonClicked");
+			Button("CastleExitButton", castle.transform, gui, "challExitButtonClicked");
+
+			controller.dialogController = gui.dialogController = Dialog("Dialog", ui);
+			gui.creditsController = Dialog("CreditsDialog", ui);
+			// The nick dialog, the tutorials, the shop and the backyard's speech come with their own jobs.
+			Wire(gui);
+			UnderWindow(gui.inputDialogController, gui.inputDialogController.window);
+			foreach (var hidden in new[] { gui.backyardTutorial.window, gui.shopController.window, gui.fluffySpeech.speechBubbleStandard })
+				hidden.SetActive(false);
+
+			var start = LevelStart(ui, controller, gui.uiCamera);
+
+			// The levels, left to right, each with a path from the one before.
+			var normals = LevelsManager.levels ?? new DRANERIXLevel[0];
+			var specials = LevelsManager.specialLevels ?? new DRANERIXLevel[0];
+			int perPart = (normals.Length + specials.Length) / (specials.Length + 1), spot = 0;
+			Level Place(int number, Transform part)
+			{
+				var at = new Vector3(4 * spot, spot % 2 * 2, 0);
+				var from = new Vector3(4 * spot - 4, (spot + 1) % 2 * 2, 0);
+				spot++;
+				return LevelObject("Level" + number, part, at, from, start);
+			}
+			controller.mapParts = Enumerable.Range(0, specials.Length + 1).Select(p =>
+			{
+				var part = Add<MapPart>("MapPart" + (p + 1));
+				part.levels = normals.Skip(p * perPart).Take(p == specials.Length ? normals.Length : perPart).Select(l => Place(l.levelNumber, part.transform)).ToArray();
+				if (p < specials.Length) part.specialLevel = Place(specials[p].levelNumber, part.transform);
+				return part;
+			}).ToArray();
+			pan.leftEdge = Obj("LeftEdge").At(-10, 0).transform;
+			pan.rightEdge = Obj("RightEdge").At(4 * spot + 6, 0).transform;
+			pan.topEdge = Obj("TopEdge").At(0, 8).transform;
+			pan.bottomEdge = Obj("BottomEdge").At(0, -8).transform;
+		}
+
+		/// <summary>The level start window; its high-score lists' objects are there, their job comes with the leaderboards.</summary>
+		static LevelStartUI LevelStart(Transform ui, MapController controller, Camera uiCamera)
+		{
+			var start = Add<LevelStartUI>("LevelStartUI", ui);
+			start.mapController = controller;
+			start.uiCamera = uiCamera;
+			var window = start.window = Obj("LevelStartWindow", start.transform, false);
+			start.animateWindowTweenScale = Tween<TweenScale>(window.transform);
+			start.animateWindowTweenScale.onFinished.Add(new EventDelegate(start, "windowAnimationComplete"));
+			var number = Label("LevelNumber", window.transform);
+			var castleName = Label("CastleLevelName", window.transform);
+			var highScore = Label("HighScore", window.transform);
+			start.distanceNumberLabel = Label("Distance", window.transform);
+			start.levelStars = Enumerable.Range(1, 3).Select(i => Add<UISprite>("LevelStar" + i, window.transform)).ToArray();
+			var fluffies = start.fluffyNGUIManager = Add<FluffiesNGUIManager>("Fluffies", window.transform);
+			fluffies.fluffySprites = Enumerable.Range(1, 3).Select(i => Add<UI2DSprite>("Fluffy" + i, fluffies.transform)).ToArray();
+			fluffies.savedLabel = Label("FluffiesSaved", fluffies.transform);
+			Button("StartButton", window.transform, start, "startLevelButtonClicked");
+			Button("ExitButton", window.transform, start, "exitButtonClicked");
+			Button("BackButton", window.transform, start, "backButtonPressedAndroid");
+
+			var scores = start.highscoresWindow = Obj("HighScoresWindow", window.transform, false);
+			var scoresNumber = Label("HighScoresLevelNumber", scores.transform);
+			var scoresName = Label("HighScoresLevelName", scores.transform, "", false);
+			start.highScoresLevelNumber = scoresNumber.gameObject;
+			start.highScoresLevelLabel = Label("HighScoresLevelLabel", scores.transform, "level").gameObject;
+			start.highScoresLevelName = scoresName.gameObject;
+			start.levelNumberLabels = new[] { number, scoresNumber };
+			start.specialLevelNames = new[] { castleName, scoresName };
+			start.highscoreLabels = new[] { highScore };
+			start.hasCompletedLevelObjects = new[] { highScore.gameObject };
+			start.hasNotCompletedLevelObjects = new[] { Label("NewLevel", window.transform, "new level").gameObject };
+			start.isViewingNormalLevelObjects = new[] { number.gameObject, start.distanceNumberLabel.gameObject };
+			start.isViewingSpecialLevelObjects = new[] { castleName.gameObject };
+			start.scoresFacebookRow = EngineHost.Prefab("ScoreRowFacebook", go => Wire(go.AddComponent<ScoreRowFacebook>()));
+			start.scoresWorldRow = EngineHost.Prefab("ScoreRowWorld", go => Wire(go.AddComponent<ScoreRowWorld>()));
+			start.worldScoresDividerPrefab = EngineHost.Prefab("ScoresDivider", go => Wire(go.AddComponent<ScoresDivider>()));
+			start.scoresInviteFriendsRowGameObject = EngineHost.Prefab("InviteFriendsRow", go => { });
+			// The abilities, in the order the levels teach them: one a level.
+			start.abilityData = Add<AbilityData>("AbilityData");
+			start.abilityData._abilities = Enum.GetValues(typeof(Ability.AbilityType)).Cast<Ability.AbilityType>().Select(t => new Ability { type = t, atLevel = (int)t + 1 }).ToArray();
+			Wire(start);
+			foreach (var t in start.transform.Cast<Transform>().Where(t => t != window.transform)) t.SetParent(scores.transform, false);
+			return start;
+		}
+
+		static Level LevelObject(string name, Transform part, Vector3 at, Vector3 from, LevelStartUI start)
+		{
+			var go = Obj(name, part);
+			go.transform.position = at;
+			go.AddComponent<BoxCollider>();
+			go.AddComponent<BoxCollider2D>();
+			go.AddComponent<UIButton>();
+			go.AddComponent<ButtonClickSounds>();
+			go.AddComponent<Animation>();
+			var level = go.AddComponent<Level>();
+			level.levelStartUI = start;
+			Obj("FBFriendsHolder", go.transform);
+			Obj("Point", Obj("Path", go.transform).transform).transform.position = (at + from) / 2;
+			level.levelNumberObject = Obj(name + "Number", go.transform);
+			level.levelNumberTextMesh = level.levelNumberObject.AddComponent<TextMesh>();
+			level.backgroundRenderer = Add<SpriteRenderer>(name + "Background", go.transform);
+			level.particleEffect = Obj(name + "Particles", go.transform);
+			level.levelLock = Label(name + "Lock", go.transform, "locked").gameObject;
+			level.silverKeyGameObject = Label(name + "SilverKey", go.transform, "silver key", false).gameObject;
+			level.playableGraphics = Label(name + "Gate", go.transform, "open gate", false).gameObject;
+			level.completedSpecialLevelGraphics = Label(name + "Flag", go.transform, "conquered", false).gameObject;
+			var stars = Add<StarHolder>(name + "Stars", go.transform);
+			stars.stars = Enumerable.Range(1, 3).Select(i => Label(name + "Star" + i, stars.transform, "star").gameObject).ToArray();
+			return level;
+		}
+
+		/// <summary>The intro: its scripts, a screen-wide button that takes the player's taps, and the skip button it shows.</summary>
+		public static void Intro()
+		{
+			var intro = Obj("Intro");
+			var ending = intro.AddComponent<IntroEndingBehaviour>();
+			ending.animator = intro.AddComponent<Animator>();
+			intro.AddComponent<IntroSoundTriggers>();
+			intro.AddComponent<IntroAnimation>();
+			Button("IntroScreen", null, ending, "sceneClicked");
+			ending.skipIntroButton = Button("SkipIntroButton", null, ending, "skipIntroButtonClicked", false).gameObject;
+		}
+
+		/// <summary>
+		/// Stands in for the intro's animation, which the engine stand-in does not play: it sends the animation's events to
+		/// the intro's scripts at their times, as the Animator would, and introAnimationEnded at the intro's end.
+		/// </summary>
+		class IntroAnimation : MonoBehaviour
+		{
+			static readonly (float at, string message)[] events = { (0f, "startBackgroundMusic"), (5f, "playThunder"), (6f, "playEvilLaugh"), (9f, "playSpraySound"), (15f, "introAnimationEnded") };
+
+			IEnumerator Start()
+			{
+				float now = 0f;
+				foreach (var (at, message) in events)
+				{
+					yield return new WaitForSeconds(at - now);
+					now = at;
+					SendMessage(message);
+				}
+			}
+		}
+
+		static SimpleDialogsController Dialog(string name, Transform parent)
+		{
+			var dialog = Add<SimpleDialogsController>(name, parent);
+			dialog.window = Obj(name + "Window", dialog.transform, false);
+			dialog.messageLabel = Label(name + "Message", dialog.window.transform);
+			Button(name + "Ok", dialog.window.transform, dialog, "okButtonClicked");
+			dialog.noButton = Button(name + "No", dialog.window.transform, dialog, "noButtonClicked").gameObject;
+			return dialog;
+		}
+
+		/// <summary>Puts the objects that Wire made for a script under its window, which starts hidden.</summary>
+		static void UnderWindow(Component script, GameObject window)
+		{
+			foreach (Transform t in script.transform) if (t.gameObject != window) t.SetParent(window.transform, false);
+			window.SetActive(false);
+		}
+
+		static UIToggle Toggle(string name, Transform parent, MonoBehaviour target, string method)
+		{
+			var toggle = Button(name, parent, null, null).gameObject.AddComponent<UIToggle>();
+			toggle.onChange.Add(new EventDelegate(target, method));
+			return toggle;
+		}
+
+		static T Tween<T>(Component on, float duration = 0.3f) where T : UITweener
+		{
+			var tween = on.gameObject.AddComponent<T>();
+			tween.duration = duration;
+			tween.enabled = false;
+			return tween;
+		}
+	}
+}

@@ -105,5 +105,37 @@ namespace Example
 
 		public static BoxCollider2D Box(this GameObject go, float w, float h, bool trigger = false, float ox = 0, float oy = 0)
 			=> go.With<BoxCollider2D>(b => { b.size = new Vector2(w, h); b.isTrigger = trigger; b.offset = new Vector2(ox, oy); });
+
+		public static SimpleDialogsController Dialog(string name, Transform parent)
+		{
+			var dialog = Add<SimpleDialogsController>(name, parent);
+			dialog.window = Obj(name + "Window", dialog.transform, false);
+			dialog.messageLabel = Label(name + "Message", dialog.window.transform);
+			Button(name + "Ok", dialog.window.transform, dialog, "okButtonClicked");
+			dialog.noButton = Button(name + "No", dialog.window.transform, dialog, "noButtonClicked").gameObject;
+			return dialog;
+		}
+
+		/// <summary>Puts the objects that Wire made for a script under its window, which starts hidden.</summary>
+		public static void UnderWindow(Component script, GameObject window)
+		{
+			foreach (Transform t in script.transform) if (t.gameObject != window) t.SetParent(window.transform, false);
+			window.SetActive(false);
+		}
+
+		public static UIToggle Toggle(string name, Transform parent, MonoBehaviour target, string method)
+		{
+			var toggle = Button(name, parent, null, null).gameObject.AddComponent<UIToggle>();
+			toggle.onChange.Add(new EventDelegate(target, method));
+			return toggle;
+		}
+
+		public static T Tween<T>(Component on, float duration = 0.3f) where T : UITweener
+		{
+			var tween = on.gameObject.AddComponent<T>();
+			tween.duration = duration;
+			tween.enabled = false;
+			return tween;
+		}
 	}
 }

@@ -150,7 +150,6 @@ namespace Example
 			gui.floatingMessagePrefab = Resources.Load<GameObject>("FloatingMessage");
 			gui.powerupsData = Obj("PowerupsData", root.transform).AddComponent<PowerupsData>();
 			gui.powerupsData.powerups = new PowerupsData.PowerupData[0];
-			gui.powerupLoaders = new PowerupGUILoader[0];
 
 			var lifeGos = Enumerable.Range(1, 4).Select(i => Obj("Life" + i)).ToList();
 			foreach (var l in lifeGos) { l.AddComponent<UISprite>(); var life = l.AddComponent<Life>(); life.activeSpriteName = "heart"; life.emptySpriteName = "heart_empty"; }
@@ -175,10 +174,115 @@ namespace Example
 
 			var score = Obj("NinjaScoreWindow", root.transform).AddComponent<NinjaScoreGUI>();
 			score.totalScoreSmoothTime = 0.3f;
-			var finished = Obj("LevelFinishedUI", root.transform).AddComponent<LevelFinishedUI>();
-			finished.controller = controller;
-			controller.levelfinishedUI = finished;
+			controller.levelfinishedUI = Results(root.transform, controller);
+			gui.continueWindowController = Continue(root.transform, gui);
+			Windows(root.transform, gui);
 			return gui;
+		}
+
+		/// <summary>The results window: level, stars, the counted rows and the high-score lists.</summary>
+		static LevelFinishedUI Results(Transform root, LevelController controller)
+		{
+			var fin = Add<LevelFinishedUI>("LevelFinishedUI", root);
+			fin.controller = controller;
+			var window = fin.window = Obj("ResultsWindow", fin.transform);
+			fin.animateWindowTweenScale = Tween<TweenScale>(window.transform);
+			fin.animateWindowTweenScale.onFinished.Add(new EventDelegate(fin, "windowAnimationComplete"));
+			var number = Label("ResultsLevelNumber", window.transform);
+			var castle = Label("ResultsCastleName", window.transform);
+			fin.levelNumberLabels = new[] { number };
+			fin.specialLevelNames = new[] { castle };
+			fin.normalLevelElements = new[] { number.gameObject };
+			fin.specialLevelElements = new[] { castle.gameObject };
+			fin.levelScoreLabels = new[] { Label("ResultsScore", window.transform) };
+			fin.levelStars = Enumerable.Range(1, 3).Select(i => { var star = Add<UISprite>("ResultsStar" + i, window.transform); star.spriteName = "star"; Tween<TweenScale>(star); return star; }).ToArray();
+			UILabel Row(string name, out GameObject row) { row = Obj(name + "Row", window.transform); Tween<TweenScale>(row.transform); return Label(name, row.transform); }
+			fin.potionsCollectedNumberLabel = Row("PotionsCollected", out fin.potionsCollectedGameObject);
+			fin.enemiesKilledNumberLabel = Row("EnemiesKilled", out fin.enemiesKilledGameObject);
+			fin.fluffiesNotSavedNumberLabel = Row("FluffiesNotSaved", out fin.fluffiesNotSavedGameObject);
+			fin.ninjaBonusLabel = Label("NinjaBonus", window.transform);
+			Tween<TweenScale>(fin.ninjaBonusLabel);
+			fin.timeBonusLabel = Label("TimeBonus", window.transform);
+			Tween<TweenScale>(fin.timeBonusLabel);
+			fin.continueButton = Button("ContinueButton", window.transform, fin, "continueButtonClicked");
+			fin.restartButtonLabel = Label("RestartButtonLabel", Button("RestartButton", window.transform, fin, "restartButtonClicked").transform);
+			fin.scoresFacebookRow = EngineHost.Prefab("ScoreRowFacebook", go => Wire(go.AddComponent<ScoreRowFacebook>()));
+			fin.scoresWorldRow = EngineHost.Prefab("ScoreRowWorld", go => Wire(go.AddComponent<ScoreRowWorld>()));
+			fin.worldScoresDividerPrefab = EngineHost.Prefab("ScoresDivider", go => Wire(go.AddComponent<ScoresDivider>()));
+			fin.scoresInviteFriendsRowGameObject = EngineHost.Prefab("InviteFriendsRow", go => { });
+			var scores = fin.highscoresWindow = Obj("ResultsHighScores", window.transform);
+			fin.toggleWorldScores = Toggle("ResultsWorldToggle", scores.transform, fin, "scoresToggleWorld");
+			fin.toggleWorldScores.startsActive = true;
+			fin.toggleWorldScores.group = 2;
+			fin.toggleFacebookScores = Toggle("ResultsFriendsToggle", scores.transform, fin, "scoresToggleFacebook");
+			fin.toggleFacebookScores.group = 2;
+			Button("ResultsConnectFacebook", scores.transform, fin, "ConnectWithFacebookButtonClicked");
+			Button("ResultsInviteFriends", scores.transform, fin, "InviteFriendsButtonClicked");
+			Wire(fin);
+			foreach (var t in fin.transform.Cast<Transform>().Where(t => t != window.transform)) t.SetParent(scores.transform, false);
+			window.SetActive(false);
+			return fin;
+		}
+
+		/// <summary>The continue window that game over opens.</summary>
+		static ContinueWindowController Continue(Transform root, LevelSceneGUI gui)
+		{
+			var cont = Add<ContinueWindowController>("ContinueWindow", root);
+			cont.mainGUI = gui;
+			var window = cont.window = Obj("ContinueDialog", cont.transform);
+			cont.windowTween = Tween<TweenScale>(window.transform);
+			cont.dnaCost = Label("ContinueCost", window.transform);
+			cont.adsLeftLabel = Label("AdsLeft", window.transform);
+			cont.yesButton = Button("ContinueYes", window.transform, cont, "yesButtonClicked");
+			cont.noButton = Button("ContinueNo", window.transform, cont, "noButtonClicked");
+			cont.buyWithDNAGameObject = Obj("BuyWithDNA", window.transform, false);
+			cont.buyWithDNAButton = Button("BuyLifeWithDNA", cont.buyWithDNAGameObject.transform, cont, "refillWithDNAClicked");
+			cont.buyWithDNAButtonTween = Tween<TweenScale>(cont.buyWithDNAGameObject.transform);
+			cont.watchAdButton = Button("WatchAdForLife", window.transform, cont, "refillWithAdClicked", false);
+			cont.watchAdButtonTween = Tween<TweenScale>(cont.watchAdButton);
+			cont.shopRibbon = Obj("ShopRibbon", window.transform, false);
+			window.SetActive(false);
+			return cont;
+		}
+
+		/// <summary>The pause, tutorial, power-ups, store-skip and developer windows with their buttons.</summary>
+		static void Windows(Transform root, LevelSceneGUI gui)
+		{
+			Button("PauseButton", root, gui, "PauseButtonPressed");
+			var paused = gui.pausedWindow = Obj("PausedWindow", root);
+			gui.pauseTweenScale = Tween<TweenScale>(paused.transform);
+			Button("ResumeButton", paused.transform, gui, "ExitSettingsLiteButtonClicked");
+			gui.restartButton = Button("PauseRestartButton", paused.transform, gui, "RestartButtonClicked");
+			Button("BackToMapButton", paused.transform, gui, "BackToMapButtonClicked");
+			gui.soundOnButton = Button("SoundOnButton", paused.transform, gui, "SoundSettingButtonPressed").gameObject;
+			gui.soundOffButton = Button("SoundOffButton", paused.transform, gui, "SoundSettingButtonPressed").gameObject;
+			Button("FPSButton", paused.transform, gui, "FPSButtonPressed");
+			Button("DevToolsButton", paused.transform, gui, "devToolsButtonClicked");
+			gui.fpsSettingsWindow = Obj("FPSSettingsWindow", root, false);
+			Button("FPSWindowOk", gui.fpsSettingsWindow.transform, gui, "hideFPSWindow");
+			paused.SetActive(false);
+			var tutorial = gui.tutorialPanel = Obj("TutorialPanel", root, false);
+			gui.tutorialPanelTween = Tween<TweenScale>(tutorial.transform);
+			gui.tutorialSprite = Add<UI2DSprite>("TutorialSprite", tutorial.transform);
+			Button("TutorialOk", tutorial.transform, gui, "tutorialOKButtonPressed");
+			gui.storeSkipButton = Button("StoreSkipButton", root, gui, "clickedSkipShopInLevel", false).gameObject;
+			gui.storeSkipLabel = Label("StoreSkipLabel", gui.storeSkipButton.transform);
+			var dev = gui.devToolsWindow = Obj("DevToolsWindow", root, false);
+			foreach (var method in new[] { "exitDevToolsClicked", "maxPotionsEnemiesClicked", "completeLevelClicked", "completeLevelGetBackClicked", "setDNAStashZeroClicked", "InfLivesClicked", "unlockAbilitiesClicked" })
+				Button(method, dev.transform, gui, method);
+			var powerups = gui.powerupsPanel = Obj("PowerupsPanel", root, false);
+			gui.powerupsTween = Tween<TweenScale>(powerups.transform);
+			gui.powerupsDNATank = Label("PowerupsDNATank", powerups.transform);
+			gui.powerupLoaders = Enumerable.Range(1, 3).Select(i =>
+			{
+				var slot = Add<PowerupGUILoader>("PowerupSlot" + i, powerups.transform);
+				slot.button = Button("PowerupSlot" + i + "Buy", slot.transform, gui, "clickedPowerUpSlot" + i);
+				slot.buttonLabel = Label("PowerupSlot" + i + "Price", slot.button.transform);
+				slot.icon = Add<UI2DSprite>("PowerupSlot" + i + "Icon", slot.transform);
+				return slot;
+			}).ToArray();
+			gui.skipPowerupsButton = Button("SkipPowerupsButton", powerups.transform, gui, "skipButtonClicked").gameObject;
+			gui.showPowerupsButton = Button("ShowPowerupsButton", root, gui, "showPowerupStoreButtonClicked", false).gameObject;
 		}
 
 		/// <summary>A control that reacts to being pressed and released, as the on-screen controls' event triggers do.</summary>

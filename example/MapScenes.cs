@@ -205,36 +205,8 @@ namespace Example
 			}
 		}
 
-		static SimpleDialogsController Dialog(string name, Transform parent)
-		{
-			var dialog = Add<SimpleDialogsController>(name, parent);
-			dialog.window = Obj(name + "Window", dialog.transform, false);
-			dialog.messageLabel = Label(name + "Message", dialog.window.transform);
-			Button(name + "Ok", dialog.window.transform, dialog, "okButtonClicked");
-			dialog.noButton = Button(name + "No", dialog.window.transform, dialog, "noButtonClicked").gameObject;
-			return dialog;
-		}
 
-		/// <summary>Puts the objects that Wire made for a script under its window, which starts hidden.</summary>
-		static void UnderWindow(Component script, GameObject window)
-		{
-			foreach (Transform t in script.transform) if (t.gameObject != window) t.SetParent(window.transform, false);
-			window.SetActive(false);
-		}
 
-		static UIToggle Toggle(string name, Transform parent, MonoBehaviour target, string method)
-		{
-			var toggle = Button(name, parent, null, null).gameObject.AddComponent<UIToggle>();
-			toggle.onChange.Add(new EventDelegate(target, method));
-			return toggle;
-		}
 
-		static T Tween<T>(Component on, float duration = 0.3f) where T : UITweener
-		{
-			var tween = on.gameObject.AddComponent<T>();
-			tween.duration = duration;
-			tween.enabled = false;
-			return tween;
-		}
 	}
 }

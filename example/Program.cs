@@ -87,8 +87,11 @@ namespace Example
 			{
 				var label = go.GetComponent<UILabel>();
 				if (label != null && label.enabled && label.text.Length > 0) sb.AppendLine("  " + go.name + ": " + label.text);
+				var sprite = go.GetComponent<UISprite>();
+				if (sprite != null && sprite.enabled && !string.IsNullOrEmpty(sprite.spriteName)) sb.AppendLine("  " + go.name + ": (" + sprite.spriteName + ")");
+				var toggle = go.GetComponent<UIToggle>();
 				var button = go.GetComponent<UIButton>();
-				if (button != null && button.isEnabled) sb.AppendLine("  [" + go.name + "]");
+				if (button != null && button.isEnabled) sb.AppendLine("  [" + go.name + "]" + (toggle != null ? (toggle.value ? " on" : " off") : ""));
 			}
 			return sb.ToString();
 		}

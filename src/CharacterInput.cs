@@ -15,7 +15,10 @@ public class CharacterInput : MonoBehaviour {
 
     void OnEnable()
     {
-   
+        Gesture.onTouchDownE += onTouchDown;
+        Gesture.onMouse1DownE += onMouse1Down;
+        Gesture.onChargeStartE += chargeStart;
+        Gesture.onChargeEndE += chargeEnd;
     }
 
     public void chargeEnd(ChargedInfo ci)
@@ -31,6 +34,10 @@ public class CharacterInput : MonoBehaviour {
 
     void OnDisable()
     {
+        Gesture.onTouchDownE -= onTouchDown;
+        Gesture.onMouse1DownE -= onMouse1Down;
+        Gesture.onChargeStartE -= chargeStart;
+        Gesture.onChargeEndE -= chargeEnd;
     }
     
 	public void onTouchDown (Vector2 pos) {

@@ -20,6 +20,8 @@ static class GameRun
 		Environment.SetEnvironmentVariable("GAME_DEVICE_DIR", Path.Combine(folder, device));
 		Environment.SetEnvironmentVariable("GAME_SERVER_DIR", Path.Combine(folder, "server"));
 		EngineHost.Reset();
+		Gesture.HostReset();
+		MasterAudio.HostReset();
 		ResetStatics(typeof(Tools).Assembly);
 		var parseUser = typeof(Parse.ParseUser);
 		parseUser.GetField("current", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);

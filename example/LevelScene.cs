@@ -25,8 +25,9 @@ namespace Example
 			var controllerGo = Obj("Controller");
 			controllerGo.AddComponent<FirstRunningScriptLevelScene>();
 			var controller = controllerGo.AddComponent<LevelController>();
-			controller.adManager = controllerGo.AddComponent<AdManager>();
-			Obj("SpawnedObjects");
+			// AdManager keeps its object across scenes, so it has one of its own; the spawned parts sit under a container.
+			controller.adManager = Obj("AdManager").AddComponent<AdManager>();
+			Obj("SpawnedObjects", Obj("LevelObjects").transform);
 			controller.SpawnedObjectsGameObject = GameObject.Find("SpawnedObjects");
 			controller.startPlacingLevelPartsHere = Obj("StartPlacingLevelPartsHere").At(25, 0);
 			controller.dnaTorque = 50f;
@@ -74,6 +75,8 @@ namespace Example
 
 			var gui = Gui(controller);
 			controller.gui = gui;
+			DesignerScenes.Fps(controller, gui);
+			PowerupsAndParts.Level(controller);
 			WireAll();
 		}
 
@@ -105,7 +108,13 @@ namespace Example
 			cb.groundCheckRight = GroundCheck("GroundCheckRight", go.transform, 0.4f, 0.3f);
 			cb.groundLandingCheck = GroundCheck("GroundLandingCheck", go.transform, 0f, 2f);
 			var animatorGo = Obj("Animator", go.transform);
-			animatorGo.AddComponent<Animator>();
+			// The ninja's clips and their events: the kick, the sword and hair attacks, and the glide.
+			var animator = animatorGo.AddComponent<Animator>();
+			animator.HostEvent(GlobalStates.isInAttackStateString, 0.3f, "kickAttackAlmostDone", a => a.GetInteger(GlobalStates.attackComboString) == 0);
+			animator.HostEvent(GlobalStates.isInAttackStateString, 0.4f, "kickAttackAnimationLastFrame", a => a.GetInteger(GlobalStates.attackComboString) == 0);
+			animator.HostEvent(GlobalStates.isInAttackStateString, 0.4f, "attackAnimationLastFrame", a => a.GetInteger(GlobalStates.attackComboString) > 0);
+			animator.HostEvent(GlobalStates.isGlidingString, 0f, "GlidingStartFrameFor2DMat");
+			animator.HostEvent(GlobalStates.isGlidingString, 0.6f, "GlideExitAnimationLastFrame");
 			animatorGo.AddComponent<CharacterAnimatorBehaviour>().cb = cb;
 			controller.characterAnimatorTransform = animatorGo.transform;
 			var detector = Obj("EnemyDetector", go.transform).Layer("Character");
@@ -206,18 +215,8 @@ namespace Example
 			Tween<TweenScale>(fin.timeBonusLabel);
 			fin.continueButton = Button("ContinueButton", window.transform, fin, "continueButtonClicked");
 			fin.restartButtonLabel = Label("RestartButtonLabel", Button("RestartButton", window.transform, fin, "restartButtonClicked").transform);
-			fin.scoresFacebookRow = EngineHost.Prefab("ScoreRowFacebook", go => Wire(go.AddComponent<ScoreRowFacebook>()));
-			fin.scoresWorldRow = EngineHost.Prefab("ScoreRowWorld", go => Wire(go.AddComponent<ScoreRowWorld>()));
-			fin.worldScoresDividerPrefab = EngineHost.Prefab("ScoresDivider", go => Wire(go.AddComponent<ScoresDivider>()));
-			fin.scoresInviteFriendsRowGameObject = EngineHost.Prefab("InviteFriendsRow", go => { });
 			var scores = fin.highscoresWindow = Obj("ResultsHighScores", window.transform);
-			fin.toggleWorldScores = Toggle("ResultsWorldToggle", scores.transform, fin, "scoresToggleWorld");
-			fin.toggleWorldScores.startsActive = true;
-			fin.toggleWorldScores.group = 2;
-			fin.toggleFacebookScores = Toggle("ResultsFriendsToggle", scores.transform, fin, "scoresToggleFacebook");
-			fin.toggleFacebookScores.group = 2;
-			Button("ResultsConnectFacebook", scores.transform, fin, "ConnectWithFacebookButtonClicked");
-			Button("ResultsInviteFriends", scores.transform, fin, "InviteFriendsButtonClicked");
+			Leaderboards.Lists(fin, scores, "Results");
 			Wire(fin);
 			foreach (var t in fin.transform.Cast<Transform>().Where(t => t != window.transform)) t.SetParent(scores.transform, false);
 			window.SetActive(false);
@@ -368,7 +367,7 @@ namespace Example
 			hole.Box(4f, 2f, true);
 			hole.AddComponent<HoleBehaviour>();
 			var acid = Obj("HoleBottom", c.transform).Layer("Acid").At(10, -6);
-			acid.Box(4f, 1f, true);
+			acid.Box(20f, 1f, true); // the acid pool spans the part, so a fall through the hole lands in it
 		}
 
 		static void Fluffy(GameObject go, int id)

@@ -57,6 +57,7 @@ namespace Example
 			Button("WatchIntroButton", settings.transform, gui, "watchIntroClicked");
 			gui.nameChangeButton = Button("ChangeNickButton", settings.transform, null, null);
 			Button("SettingsExitButton", settings.transform, gui, "settingsExitButtonClicked");
+			Leaderboards.DebugButtons(gui);
 
 			var castle = gui.unlockChallengeLevelWindow = Obj("CastleUnlockWindow", ui, false);
 			gui.challTween = Tween<TweenScale>(castle.transform);
@@ -69,11 +70,12 @@ namespace Example
 
 			controller.dialogController = gui.dialogController = Dialog("Dialog", ui);
 			gui.creditsController = Dialog("CreditsDialog", ui);
-			// The nick dialog, the tutorials, the shop and the backyard's speech come with their own jobs.
+			MapWindows.Build(gui, controller); // the backyard, the nick dialog, the tutorials, credits, reset and redeem; the shop comes with its own job
 			Wire(gui);
 			UnderWindow(gui.inputDialogController, gui.inputDialogController.window);
 			foreach (var hidden in new[] { gui.backyardTutorial.window, gui.shopController.window, gui.fluffySpeech.speechBubbleStandard })
 				hidden.SetActive(false);
+			PowerupsAndParts.Map(gui);
 
 			var start = LevelStart(ui, controller, gui.uiCamera);
 
@@ -135,10 +137,7 @@ namespace Example
 			start.hasNotCompletedLevelObjects = new[] { Label("NewLevel", window.transform, "new level").gameObject };
 			start.isViewingNormalLevelObjects = new[] { number.gameObject, start.distanceNumberLabel.gameObject };
 			start.isViewingSpecialLevelObjects = new[] { castleName.gameObject };
-			start.scoresFacebookRow = EngineHost.Prefab("ScoreRowFacebook", go => Wire(go.AddComponent<ScoreRowFacebook>()));
-			start.scoresWorldRow = EngineHost.Prefab("ScoreRowWorld", go => Wire(go.AddComponent<ScoreRowWorld>()));
-			start.worldScoresDividerPrefab = EngineHost.Prefab("ScoresDivider", go => Wire(go.AddComponent<ScoresDivider>()));
-			start.scoresInviteFriendsRowGameObject = EngineHost.Prefab("InviteFriendsRow", go => { });
+			Leaderboards.Lists(start, scores);
 			// The abilities, in the order the levels teach them: one a level.
 			start.abilityData = Add<AbilityData>("AbilityData");
 			start.abilityData._abilities = Enum.GetValues(typeof(Ability.AbilityType)).Cast<Ability.AbilityType>().Select(t => new Ability { type = t, atLevel = (int)t + 1 }).ToArray();
@@ -158,7 +157,7 @@ namespace Example
 			go.AddComponent<Animation>();
 			var level = go.AddComponent<Level>();
 			level.levelStartUI = start;
-			Obj("FBFriendsHolder", go.transform);
+			Leaderboards.FriendSlots(name, go.transform);
 			Obj("Point", Obj("Path", go.transform).transform).transform.position = (at + from) / 2;
 			level.levelNumberObject = Obj(name + "Number", go.transform);
 			level.levelNumberTextMesh = level.levelNumberObject.AddComponent<TextMesh>();

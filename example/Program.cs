@@ -38,7 +38,7 @@ namespace Example
 	/// <summary>The commands a player types.</summary>
 	public static class Commands
 	{
-		public const string Help = "frames N | wait SECONDS | click NAME | tap X Y | hold X Y SECONDS | drag X Y DX DY | pinch MAGNITUDE | key NAME | type TEXT | screen | quit";
+		public const string Help = "frames N | wait SECONDS | click NAME | tap X Y | hold X Y SECONDS | drag X Y DX DY | pinch MAGNITUDE | key NAME | type TEXT | screen | open SCENE | quit";
 
 		static float F(string s) => float.Parse(s, CultureInfo.InvariantCulture);
 
@@ -54,7 +54,12 @@ namespace Example
 				case "click":
 					var button = EngineHost.SceneObjects.Where(g => g.name == arg && g.activeInHierarchy).Select(g => g.GetComponent<UIButton>()).FirstOrDefault(b => b != null);
 					if (button == null) { Console.WriteLine("! no button " + arg + " on screen"); break; }
-					if (!button.HostClick()) Console.WriteLine("! " + arg + " is not enabled");
+					if (!button.isEnabled) { Console.WriteLine("! " + arg + " is not enabled"); break; }
+					// A tap on a button: pressed, released, then clicked, as NGUI sends them.
+					button.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+					EngineHost.Step();
+					button.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+					button.HostClick();
 					EngineHost.Step();
 					break;
 				case "tap":
@@ -62,6 +67,7 @@ namespace Example
 					Gesture.HostTouchDown(pos); EngineHost.Step(); Gesture.HostTouchUp(pos); EngineHost.Step();
 					break;
 				case "hold":
+					if (a.Length == 2) { Hold(a[0], F(a[1])); break; }
 					var hp = new Vector2(F(a[0]), F(a[1]));
 					Gesture.HostTouchDown(hp);
 					for (float t = 0; t < F(a[2]); t += EngineHost.frameTime) { Gesture.HostTouch(hp); Gesture.HostCharging(new ChargedInfo { pos = hp, percent = Mathf.Clamp01(t / F(a[2])) }); EngineHost.Step(); }
@@ -74,21 +80,45 @@ namespace Example
 				case "key": Input.HostPress((KeyCode)Enum.Parse(typeof(KeyCode), arg, true)); EngineHost.Step(); break;
 				case "type": if (!UIInput.HostType(arg)) Console.WriteLine("! no input field is active"); EngineHost.Step(); break;
 				case "screen": Console.Write(Screen()); break;
+				case "open": Application.LoadLevel(arg); EngineHost.Step(); break;
 				default: Console.WriteLine("! commands: " + Help); break;
 			}
 		}
 
-		/// <summary>What a player sees: the active labels' text and the enabled buttons, by object name.</summary>
+		/// <summary>Presses the active object of that name, runs frames for the seconds, and releases it (NGUI's OnPress messages).</summary>
+		static void Hold(string name, float seconds)
+		{
+			var go = EngineHost.SceneObjects.FirstOrDefault(g => g.name == name && g.activeInHierarchy);
+			if (!UICamera.HostPress(go, true)) { Console.WriteLine("! no button " + name + " on screen"); return; }
+			EngineHost.Seconds(seconds);
+			UICamera.HostPress(go, false);
+			EngineHost.Step();
+		}
+
+		/// <summary>An object under a camera that is switched off is not seen.</summary>
+		static bool Unseen(GameObject go)
+		{
+			for (var t = go.transform; t != null; t = t.parent) if (t.GetComponent<Camera>() is Camera c && !c.enabled) return true;
+			return false;
+		}
+
+		/// <summary>What a player sees: the active labels' and text meshes' text, the pictures (a sprite by its name) and the enabled buttons, by object name.</summary>
 		public static string Screen()
 		{
 			var sb = new System.Text.StringBuilder();
 			sb.AppendLine("== " + Application.loadedLevelName);
-			foreach (var go in EngineHost.SceneObjects.Where(g => g.activeInHierarchy).ToList())
+			foreach (var go in EngineHost.SceneObjects.Where(g => g.activeInHierarchy && !Unseen(g)).ToList())
 			{
 				var label = go.GetComponent<UILabel>();
 				if (label != null && label.enabled && label.text.Length > 0) sb.AppendLine("  " + go.name + ": " + label.text);
+				var mesh = go.GetComponent<TextMesh>();
+				if (mesh != null && !string.IsNullOrEmpty(mesh.text)) sb.AppendLine("  " + go.name + ": " + mesh.text);
 				var sprite = go.GetComponent<UISprite>();
 				if (sprite != null && sprite.enabled && !string.IsNullOrEmpty(sprite.spriteName)) sb.AppendLine("  " + go.name + ": (" + sprite.spriteName + ")");
+				var sprite2D = go.GetComponent<UI2DSprite>();
+				if (sprite2D != null && sprite2D.enabled && sprite2D.sprite2D != null && !string.IsNullOrEmpty(sprite2D.sprite2D.name)) sb.AppendLine("  " + go.name + ": (" + sprite2D.sprite2D.name + ")");
+				var picture = go.GetComponent<UITexture>();
+				if (picture != null && picture.enabled && picture.mainTexture != null) sb.AppendLine("  " + go.name + ": (picture)");
 				var toggle = go.GetComponent<UIToggle>();
 				var button = go.GetComponent<UIButton>();
 				if (button != null && button.isEnabled) sb.AppendLine("  [" + go.name + "]" + (toggle != null ? (toggle.value ? " on" : " off") : ""));

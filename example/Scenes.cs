@@ -14,9 +14,12 @@ namespace Example
 			EngineHost.RegisterScene("MapScene", MapScenes.Map);
 			EngineHost.RegisterScene("IntroScene", MapScenes.Intro);
 			EngineHost.RegisterScene("LevelScene", LevelScene.Build);
+			EngineHost.RegisterScene("AdAlgorithmTest", () => Obj("TestingAdAlgoritm").AddComponent<TestingAdAlgoritm>());
+			EngineHost.RegisterScene("LevelPartTools", DesignerScenes.LevelPartToolsScene);
 			foreach (var (layer, name) in new[] { (8, "Character"), (9, "SprintChar"), (10, "Ground"), (11, "SuperGround"), (12, "SuperUnderGround"), (13, "Enemy"), (14, "Obstacle"), (15, "CollectableFloating"), (16, "CollectableRigid"), (17, "Acid"), (18, "Checkpoint"), (19, "EnemyPassing") })
 				LayerMask.Define(layer, name);
 			LevelScene.RegisterPrefabs();
+			PowerupsAndParts.RegisterPrefabs();
 			EngineHost.executionOrder[typeof(LevelController)] = 100;
 		}
 
@@ -24,9 +27,11 @@ namespace Example
 		static void LoadingScene()
 		{
 			var tools = Obj("Tools");
+			tools.AddComponent<AdSystem>();
 			var levelsManager = tools.AddComponent<LevelsManager>();
 			var toolsScript = tools.AddComponent<Tools>();
 			toolsScript.levelsManager = levelsManager;
+			DesignerScenes.OnTools(toolsScript);
 
 			var ui = Obj("LoadingUI", tools.transform);
 			var fadePanel = Add<UIPanel>("FadePanel", ui.transform);

@@ -9,7 +9,7 @@ using System.Collections;
 public class CollectableBehaviour : MonoBehaviour {
 
 	public string pickupSoundName;
-	public float suckSmoothTime = 0.15f;
+	public float suckSpeed = 40f;
 
 	[HideInInspector]
 	public bool comingFromEnemy = false;
@@ -40,10 +40,9 @@ public class CollectableBehaviour : MonoBehaviour {
 		if (rigidbody2D != null) {
 			rigidbody2D.isKinematic = true;
 		}
-		Vector3 velocity = Vector3.zero;
 		while (isGettingSuckedByPlayer && target != null) {
 			Vector3 to = new Vector3(target.position.x, target.position.y, transform.position.z);
-			transform.position = Vector3.SmoothDamp(transform.position, to, ref velocity, suckSmoothTime);
+			transform.position = Vector3.MoveTowards(transform.position, to, suckSpeed * Time.deltaTime);
 			yield return null;
 		}
 	}

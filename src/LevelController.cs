@@ -604,6 +604,7 @@ public class LevelController : MonoBehaviour {
 		H.addToLevelStarts();
 		gui.hideLargeLoadingWindow();
 		yield return StartCoroutine(LoadingUI.Instance.fadeController.fadeToGame(1f));
+		yield return StartCoroutine(gui.showAndCompletePowerupsGUI(true));
 		
 		characterBehaviour.transform.position = playerStartPosition;
 		
@@ -994,6 +995,7 @@ public class LevelController : MonoBehaviour {
 	}
 	
 	public void dieAndRestart() {
+		adManager.maybeShowAnAdHere();
 		StartCoroutine(restartLevelSequence());
 	}
 	
@@ -1310,6 +1312,7 @@ public class LevelController : MonoBehaviour {
 			while (!hasCompletedRestartAfterLifelossRoutine) {
 				yield return null;
 			}
+			yield return StartCoroutine(gui.showAndCompletePowerupsGUI(false));
 			characterBehaviour.anim.SetBool(GlobalStates.setRunningString, true);
 			yield return null;
 			characterBehaviour.currentState = CharacterBehaviour.PlayerState.Running;

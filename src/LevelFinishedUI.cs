@@ -598,12 +598,14 @@ public class LevelFinishedUI : MonoBehaviour {
 	}	
 	
 	/// <summary>
-	/// Only sets a flag here. The Facebook list is rebuilt by updateListsNewData once the
-	/// presentation ends, so the rows do not change during the count-up.
+	/// During the presentation this only sets a flag; the Facebook list is rebuilt by
+	/// updateListsNewData once the presentation ends, so the rows do not change during the
+	/// count-up. Scores that arrive after it has ended are shown at once.
 	/// </summary>
 	void levelScoreFacebookComplete(bool success) {
 		if (success) {
 			hasLoadedNewScores = true;
+			if (hasFinishedPresentation) StartCoroutine(updateListsNewData());
 		}
 	}
 	

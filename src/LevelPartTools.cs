@@ -90,8 +90,38 @@ public class LevelPartTools : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// Puts an instance of prefab in the place of each object under this one whose name starts with
+    /// prefix. The old object's rotation and scale are kept only when asked; otherwise the prefab's
+    /// own are used, or identity when asked.
+    /// </summary>
     public void ReplaceGameobjectsWithPrefab(string prefix, GameObject prefab, bool replaceScale, bool replaceRotation, bool setScaleToIdentity, bool setRotationToIdentity)
     {
+        List<GameObject> children = new List<GameObject>();
+        findAllChildrenOfParent(children, gameObject);
+        foreach (GameObject child in children)
+        {
+            if (child == gameObject || !child.name.StartsWith(prefix))
+            {
+                continue;
+            }
+            GameObject replacement = (GameObject)Instantiate(prefab, child.transform.position, replaceRotation ? child.transform.rotation : prefab.transform.rotation);
+            replacement.name = prefab.name;
+            replacement.transform.parent = child.transform.parent;
+            if (replaceScale)
+            {
+                replacement.transform.localScale = child.transform.localScale;
+            }
+            if (setScaleToIdentity)
+            {
+                replacement.transform.localScale = Vector3.one;
+            }
+            if (setRotationToIdentity)
+            {
+                replacement.transform.localRotation = Quaternion.identity;
+            }
+            Destroy(child);
+        }
     }
 
 	public void saveGeneratedLevelToParse()

@@ -192,6 +192,7 @@ public class LevelSceneGUI:MonoBehaviour{
 		
 		showPowerupsButton.SetActive(false);
 		
+		loadStartPowerups();
 		powerupsPanel.SetActive(true);
 		powerupsTween.PlayForward();
 		

@@ -166,6 +166,11 @@ public class LevelStartUI : MonoBehaviour {
 				
 			}
 		}
+		else
+		{
+			// Log-in refused: the fluffies come back.
+			fluffyNGUIManager.showFluffies();
+		}
 	}
 	
 	public void InviteFriendsButtonClicked()

@@ -61,6 +61,20 @@ public class LevelsManager : MonoBehaviour {
 		yield return null;
 		int i = 0;
 		while (i < levels.Length) {
+			DRANERIXLevel level = levels[i];
+			Task inTask = null;
+			yield return StartCoroutine(H.callParseFunction(tok => inTask = ParseObject.GetQuery("Level").WhereEqualTo("levelNumber", level.levelNumber).FirstOrDefaultAsync(tok)));
+			// A failed lookup skips the level, so that no second row is made for its number.
+			if (H.isTaskCompleted(inTask)) {
+				ParseObject parseLevel = ((Task<ParseObject>) inTask).Result;
+				if (parseLevel == null) {
+					parseLevel = new ParseObject("Level");
+					level.fillNewParseLevel(parseLevel);
+				} else {
+					level.fillExistingParseLevel(parseLevel);
+				}
+				yield return StartCoroutine(H.callParseFunction(tok => parseLevel.SaveAsync(tok)));
+			}
 			i++;
 		}
 	}

@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using CodeStage.AntiCheat.ObscuredTypes;
 
 /// <summary>
 /// The map scene's controller. It fills the map's levels from the loaded levels and the player's
@@ -25,6 +26,7 @@ public class MapController : MonoBehaviour {
 	public MapCharacaterController mapCharacter;
 	public Camera2DPan camera2d;
 	public MapPart[] mapParts;
+	public BackyardController backyardController;
 
 	[HideInInspector]
 	public List<Level> loadedGUILevels = new List<Level>();
@@ -47,6 +49,10 @@ public class MapController : MonoBehaviour {
 		levelMapGUI.setTotalFluffiesTo(UserData.Instance.totalFluffies - justGainedNumberOfFluffies);
 		levelMapGUI.setSilverKeysNoTween(UserData.Instance.silverKeysAmount - (justGainedSilverKey ? 1 : 0));
 
+		// The backyard shows every fluffy saved so far.
+		UserData.Instance.calculateFluffyDictionary();
+		backyardController.loadFluffies();
+
 		// The character and the camera start at the last level played.
 		int lastPlayed = lastLevelAttempted > 0 ? lastLevelAttempted : (int)UserData.Instance.lastCompletedLevel;
 		Level at = loadedGUILevels.Concat(loadedSpecialLevels).FirstOrDefault(l => l.mnrLevel.levelNumber == lastPlayed) ?? loadedGUILevels[0];
@@ -65,6 +71,23 @@ public class MapController : MonoBehaviour {
 		justGainedNumberOfStars = justGainedNumberOfFluffies = 0;
 		completedLevelToAnimate = unlockedLevelToAnimate = null;
 		inputDisabled = false;
+		showTutorialOnce();
+	}
+
+	/// <summary>
+	/// The backyard tutorial shows the first time the player has saved a fluffy, the castle
+	/// tutorial the first time a castle can be unlocked; each only once, and one a visit.
+	/// </summary>
+	void showTutorialOnce() {
+		Level castle = loadedSpecialLevels.FirstOrDefault(l => l.levelState == Level.LevelState.Unlocked);
+		if (UserData.Instance.totalFluffies > 0 && !ObscuredPrefs.GetBool(GlobalStates.hasSeenFluffyTutorial)) {
+			ObscuredPrefs.SetBool(GlobalStates.hasSeenFluffyTutorial, true);
+			levelMapGUI.showBackyardTutorial();
+		} else if (castle != null && !ObscuredPrefs.GetBool(GlobalStates.hasSeenCastleTutorial)) {
+			ObscuredPrefs.SetBool(GlobalStates.hasSeenCastleTutorial, true);
+			levelMapGUI.showCastleTutorial(castle);
+		}
+		ObscuredPrefs.Save();
 	}
 
 	/// <summary>
@@ -170,14 +193,15 @@ public class MapController : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Puts each Facebook friend who plays on the level after the last one they completed.
+	/// Puts each Facebook friend who plays on the last level they completed (on the first level
+	/// when they have completed none).
 	/// </summary>
 	public IEnumerator placeFBFriendsOnMap() {
 		foreach (FacebookFriend friend in UserData.Instance.facebookFriendsThatPlayMNR) {
 			// A frame first, so that the levels have started and found their picture slots.
 			yield return null;
 			if (friend.facebookID != UserData.Instance.facebookID) {
-				loadedGUILevels[Mathf.Min(friend.levelsCompleted, loadedGUILevels.Count - 1)].placeFBFriendOnGUI(friend);
+				loadedGUILevels[Mathf.Clamp(friend.levelsCompleted - 1, 0, loadedGUILevels.Count - 1)].placeFBFriendOnGUI(friend);
 			}
 		}
 	}

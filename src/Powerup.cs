@@ -44,6 +44,7 @@ public class Powerup : MonoBehaviour {
 	public bool seeIfShouldStartCouting = false;
 
 	bool isActive = false;
+	int jumpsBefore;
 	CharacterBehaviour characterBehaviour;
 
 	void Awake() {
@@ -64,19 +65,24 @@ public class Powerup : MonoBehaviour {
 
 	IEnumerator activate() {
 		characterBehaviour = CharacterBehaviour.instance;
-		if (characterBehaviour.activePowerup != null && characterBehaviour.activePowerup != this) {
-			yield return StartCoroutine(characterBehaviour.cancelActivePowerupAndDestroy());
-		}
-		isActive = true;
-		characterBehaviour.activePowerup = this;
+		// Taken at once, so a second collider of the player can't pick it up again.
 		foreach (Collider2D c in GetComponentsInChildren<Collider2D>()) {
 			c.enabled = false;
+		}
+		if (rigidbody2D != null) {
+			rigidbody2D.isKinematic = true;
 		}
 		if (visualObject != null) {
 			visualObject.SetActive(false);
 		}
 		transform.parent = characterBehaviour.transform;
+		if (characterBehaviour.activePowerup != null && characterBehaviour.activePowerup != this) {
+			yield return StartCoroutine(characterBehaviour.cancelActivePowerupAndDestroy());
+		}
+		isActive = true;
+		characterBehaviour.activePowerup = this;
 		setEffect(true);
+		showActiveSprite(myData != null ? myData.sprite : null);
 		timePassed = 0f;
 		while (isActive && timePassed < duration) {
 			if (dontCountDown && seeIfShouldStartCouting && characterBehaviour.transform.position.x > killedAtX) {
@@ -104,6 +110,7 @@ public class Powerup : MonoBehaviour {
 	public IEnumerator cancelActions(bool timedOut, bool destroy) {
 		if (isActive) {
 			setEffect(false);
+			showActiveSprite(null);
 		}
 		isActive = false;
 		if (characterBehaviour != null && characterBehaviour.activePowerup == this) {
@@ -115,13 +122,28 @@ public class Powerup : MonoBehaviour {
 		}
 	}
 
+	/// <summary>
+	/// The GUI shows the picture of the power-up that is active.
+	/// </summary>
+	void showActiveSprite(Sprite sprite) {
+		characterBehaviour.levelController.gui.activePowerupSprite.sprite2D = sprite;
+	}
+
 	void setEffect(bool on) {
 		switch (type) {
 		case PowerupType.AcidShield: characterBehaviour.acidShieldOn = on; break;
 		case PowerupType.LighnShield: characterBehaviour.lightningShieldOn = on; break;
 		case PowerupType.FireShield: characterBehaviour.fireShieldOn = on; break;
 		case PowerupType.SlowTime: Time.timeScale = on ? slowTimeScale : 1f; break;
-		case PowerupType.InfJumps: characterBehaviour.infJumpsOn = on; break;
+		case PowerupType.InfJumps:
+			// CharacterBehaviour.jump counts jumps up to maxJumps; while this is on there is no
+			// such limit.
+			characterBehaviour.infJumpsOn = on;
+			if (on) {
+				jumpsBefore = characterBehaviour.maxJumps;
+			}
+			characterBehaviour.maxJumps = on ? int.MaxValue : jumpsBefore;
+			break;
 		case PowerupType.FastRun: characterBehaviour.fastRunOn = on; break;
 		case PowerupType.ExtraHeart:
 			if (on) {

@@ -2,6 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// One slot of the start power-ups panel: the power-up's icon and the label of its buy button.
+/// A slot with no power-up is hidden.
 /// </summary>
 public class PowerupGUILoader : MonoBehaviour {
 
@@ -15,9 +16,7 @@ public class PowerupGUILoader : MonoBehaviour {
 	public void loadPowerup(PowerupsData.PowerupData powerupData, string buttonLabelText) {
 		data = powerupData;
 		gameObject.SetActive(true);
-		if (icon != null) {
-			icon.sprite2D = powerupData.sprite;
-		}
+		icon.sprite2D = powerupData.sprite;
 		buttonLabel.text = buttonLabelText;
 		button.isEnabled = true;
 	}
@@ -26,5 +25,6 @@ public class PowerupGUILoader : MonoBehaviour {
 		data = null;
 		buttonLabel.text = "";
 		button.isEnabled = false;
+		gameObject.SetActive(false);
 	}
 }

@@ -2,7 +2,8 @@ using UnityEngine;
 
 /// <summary>
 /// One power-up offered by the in-level shop: its price label and buy button. Buying takes the
-/// DNA, drops the power-up at the player for the shop's duration and ends the visit.
+/// DNA, drops the power-up at the player for the shop's duration and ends the visit, so the
+/// visit's exit button goes too.
 /// </summary>
 public class PowerupStoreLoader : MonoBehaviour {
 
@@ -62,6 +63,7 @@ public class PowerupStoreLoader : MonoBehaviour {
 			powerup.duration = storeData.durationSeconds;
 		}
 		character.levelController.gui.setDNALabelToStash();
+		character.levelController.gui.hideStoreSkipButton();
 		shop.sayThanks();
 		shop.hasPurchasedPowerup = true;
 	}

@@ -1,7 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Keeps an object moving along with a cart; reset puts it back where it started.
+/// Moves an object along at the cart's horizontal speed, so it keeps its place beside the cart;
+/// reset puts it back where it started.
 /// </summary>
 public class SameSpeedAsCart : MonoBehaviour {
 
@@ -14,9 +15,7 @@ public class SameSpeedAsCart : MonoBehaviour {
 	}
 
 	void FixedUpdate() {
-		if (cart != null) {
-			transform.position = new Vector3(cart.transform.position.x, transform.position.y, transform.position.z);
-		}
+		transform.position += new Vector3(cart.velocity.x * Time.deltaTime, 0f, 0f);
 	}
 
 	public void reset() {

@@ -2,16 +2,19 @@ using System.Collections;
 using UnityEngine;
 
 /// <summary>
-/// The DNA power shop window.
+/// The DNA power shop window: it shows the player's DNA stash and stays open until the player
+/// closes it, after which the caller goes on where the shop was opened from.
 /// </summary>
 public class ShopController : MonoBehaviour {
 
 	public GameObject window;
+	public UILabel dnaStashLabel;
 
 	/// <summary>
 	/// Shows the shop until the player closes it.
 	/// </summary>
 	public IEnumerator openWindowAndHandlePurchases() {
+		dnaStashLabel.text = UserData.Instance.dnaStash.ToString();
 		window.SetActive(true);
 		while (window.activeSelf) {
 			yield return null;
@@ -23,8 +26,8 @@ public class ShopController : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Asks the store for what this account bought before. The store (the billing stand-in) has
-	/// no earlier purchases, so nothing is given back.
+	/// Asks the store for what this account bought before. Nothing is sold for money here, so
+	/// there is nothing to give back.
 	/// </summary>
 	public IEnumerator restorePurchasesClickedFromSettings() {
 		yield break;

@@ -45,10 +45,19 @@ public class Tools : MonoBehaviour {
 
 		yield return StartCoroutine(H.hasInternetConnection());
 		yield return StartCoroutine(RemoteSettings.load());
+		AdSystem.instance.initNetworks();
 
 		bool isFirstStart = Parse.ParseUser.CurrentUser == null && ObscuredPrefs.GetString("parseUserID").Length == 0;
 		yield return StartCoroutine(UserData.Instance.initData());
 		yield return StartCoroutine(levelsManager.loadLevelsFromParseOrCacheRoutine());
+
+		// A player who has connected before is logged in to Facebook again and gets his friends.
+		if (ObscuredPrefs.GetBool("hasLoggedInWithFacebook") && UserData.Instance.isParseAccountConnectedToFacebook()) {
+			yield return StartCoroutine(loginWithFacebook());
+			if (FB.IsLoggedIn) {
+				yield return StartCoroutine(loadFacebookFriends());
+			}
+		}
 
 		hasLoadedDataFromParseFirstTime = true;
 
@@ -86,7 +95,8 @@ public class Tools : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Logs in to Facebook (initialising it first); FB.IsLoggedIn tells the result.
+	/// Logs in to Facebook (initialising it first); FB.IsLoggedIn tells the result. When the log-in
+	/// is refused, the small loading window that the caller opened says so and then closes.
 	/// </summary>
 	public IEnumerator loginWithFacebook() {
 		if (!FB.IsInitialized) {
@@ -100,6 +110,11 @@ public class Tools : MonoBehaviour {
 		FB.Login("public_profile,user_friends", result => { answered = true; });
 		while (!answered) {
 			yield return null;
+		}
+		if (!FB.IsLoggedIn) {
+			LoadingUI.Instance.showLoadingWindow("Could not connect to Facebook.");
+			yield return new WaitForSeconds(2f);
+			LoadingUI.Instance.hideLoadingWindowSmall();
 		}
 	}
 
@@ -116,6 +131,7 @@ public class Tools : MonoBehaviour {
 		Parse.ParseUser holder = ((Task<IEnumerable<Parse.ParseUser>>)inTask).Result.FirstOrDefault();
 		if (holder != null && Parse.ParseUser.CurrentUser != null && holder.ObjectId != Parse.ParseUser.CurrentUser.ObjectId) {
 			ObscuredPrefs.DeleteKey("uds");
+			UserData.Instance.clearAllHighScores();
 			yield return StartCoroutine(UserData.Instance.initDataWithFacebook());
 			UserData.Instance.facebookID = FB.UserId;
 		} else {

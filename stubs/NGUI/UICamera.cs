@@ -21,4 +21,14 @@ public class UICamera : MonoBehaviour
 		finally { hoveredObject = before; }
 		return true;
 	}
+
+	/// <summary>Host side: a press (true) or release (false) on a UI object: the OnPress message, under the same conditions as HostClick.</summary>
+	public static bool HostPress(GameObject go, bool pressed)
+	{
+		if (go == null || !go.activeInHierarchy) return false;
+		var col = go.GetComponent<Collider>();
+		if (col != null && !col.enabled) return false;
+		go.SendMessage("OnPress", pressed, SendMessageOptions.DontRequireReceiver);
+		return true;
+	}
 }

@@ -1,5 +1,7 @@
 // Stand-in for the Unity engine's built-in components and assets: camera, renderers, sprites, textures, animators, particles, text mesh, light, 3D collider.
+using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine.SocialPlatforms
 {
@@ -104,7 +106,11 @@ namespace UnityEngine
 		public int nameHash => state?.GetHashCode() ?? 0;
 	}
 
-	/// <summary>Keeps the parameters that scripts set and the state they asked to play.</summary>
+	/// <summary>
+	/// Keeps the parameters that scripts set and the state they asked to play. Clips' animation events are what the
+	/// host declares with HostEvent: setting a bool true (or a trigger) sends the event's message to this object after
+	/// the clip's time, as the clip reaching that frame would.
+	/// </summary>
 	public class Animator : Behaviour
 	{
 		public readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
@@ -112,23 +118,41 @@ namespace UnityEngine
 		public string currentState = "";
 		public float speed = 1f;
 		public bool applyRootMotion;
-		public void SetBool(string n, bool v) => parameters[n] = v;
+		readonly List<(string parameter, float delay, string message, Func<Animator, bool> when)> events = new List<(string, float, string, Func<Animator, bool>)>();
+		readonly List<(float at, string message)> pending = new List<(float, string)>();
+		public void HostEvent(string parameter, float delay, string message, Func<Animator, bool> when = null) => events.Add((parameter, delay, message, when));
+		void Raise(string parameter)
+		{
+			foreach (var e in events) if (e.parameter == parameter && (e.when == null || e.when(this))) pending.Add((Time.time + e.delay, e.message));
+		}
+		void Update()
+		{
+			foreach (var p in pending.Where(p => Time.time >= p.at).ToList()) { pending.Remove(p); gameObject.SendMessage(p.message, SendMessageOptions.DontRequireReceiver); }
+		}
+		public void SetBool(string n, bool v) { bool was = GetBool(n); parameters[n] = v; if (v && !was) Raise(n); }
 		public bool GetBool(string n) => parameters.TryGetValue(n, out var v) && v is bool b && b;
 		public void SetFloat(string n, float v) => parameters[n] = v;
 		public float GetFloat(string n) => parameters.TryGetValue(n, out var v) && v is float f ? f : 0f;
 		public void SetInteger(string n, int v) => parameters[n] = v;
 		public int GetInteger(string n) => parameters.TryGetValue(n, out var v) && v is int i ? i : 0;
-		public void SetTrigger(string n) => triggers.Add(n);
+		public void SetTrigger(string n) { triggers.Add(n); Raise(n); }
 		public void ResetTrigger(string n) => triggers.Remove(n);
 		public static int StringToHash(string name) => name.GetHashCode();
 		public void Play(string state, int layer = -1, float normalizedTime = 0f) => currentState = state;
 		public void Play(int stateNameHash, int layer = -1, float normalizedTime = 0f) { }
 		public void CrossFade(string state, float t, int layer = -1) => currentState = state;
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) => new AnimatorStateInfo { state = currentState, length = 1f };
-		internal override Component CloneFor(GameObject owner) { var a = new Animator { speed = speed, currentState = currentState, applyRootMotion = applyRootMotion }; a.gameObject = owner; return a; }
+		internal override Component CloneFor(GameObject owner) { var a = new Animator { speed = speed, currentState = currentState, applyRootMotion = applyRootMotion }; a.events.AddRange(events); a.gameObject = owner; return a; }
 	}
 
-	public class AnimationClip : Object { public float length = 1f; }
+	public class AnimationEvent { public float time; public string functionName; }
+	/// <summary>Its events call their function on the playing Animation's object when the clip reaches their time.</summary>
+	public class AnimationClip : Object
+	{
+		public float length = 1f;
+		internal readonly List<AnimationEvent> events = new List<AnimationEvent>();
+		public void AddEvent(AnimationEvent e) { events.Add(e); events.Sort((a, b) => a.time.CompareTo(b.time)); }
+	}
 	public class AnimationState { public float speed = 1f, time, normalizedTime, length = 1f; public string name; }
 	public enum WrapMode { Default, Once, Loop, PingPong, ClampForever }
 	/// <summary>Legacy animation: remembers the clip asked to play, which plays for one second (the stand-in's clip length).</summary>
@@ -138,10 +162,17 @@ namespace UnityEngine
 		public string playing;
 		public bool playAutomatically = true;
 		public WrapMode wrapMode;
-		float endsAt;
+		float endsAt, startedAt;
+		int eventsSent;
 		public bool isPlaying => playing != null && Time.time < endsAt;
 		public bool Play() => Play(clip?.name ?? "default");
-		public bool Play(string name) { playing = name; endsAt = Time.time + 1f; return true; }
+		public bool Play(string name) { playing = name; startedAt = Time.time; eventsSent = 0; endsAt = Time.time + 1f; return true; }
+		void Update()
+		{
+			if (clip == null || playing != clip.name) return;
+			while (eventsSent < clip.events.Count && Time.time >= startedAt + clip.events[eventsSent].time)
+				gameObject.SendMessage(clip.events[eventsSent++].functionName, SendMessageOptions.DontRequireReceiver);
+		}
 		public void CrossFade(string name) => playing = name;
 		public void Stop() => playing = null;
 		public void Stop(string name) => playing = null;

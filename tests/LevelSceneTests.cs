@@ -1,0 +1,140 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class LevelSceneTests
+{
+	static LevelController controller => GameObject.Find("Controller")?.GetComponent<LevelController>();
+	static CharacterBehaviour ninja => CharacterBehaviour.instance;
+
+	/// <summary>A new player's game opens a level as the map's start button does, with abilities the map hands on (learnt earlier).</summary>
+	static void StartLevel(int level, params Ability.AbilityType[] abilities)
+	{
+		GameRun.Start(GameRun.NewFolder());
+		EngineHost.RunUntil(() => Application.loadedLevelName == "IntroScene", 10f);
+		AbilityData.abilities = Enum.GetValues<Ability.AbilityType>().Select(t => new Ability { type = t, atLevel = abilities.Contains(t) ? 0 : 99 }).ToArray();
+		MapBridge.get().currentLevelNumber = level;
+		H.loadLevel("LevelScene");
+		Assert.True(EngineHost.RunUntil(() => controller != null && controller.hasStartedGameSequence, 10f));
+	}
+
+	/// <summary>Runs on, tapping the right half of the screen to jump each enemy and closing tutorials, until the condition holds.</summary>
+	static bool RunJumpingEnemies(Func<bool> until, float seconds = 40f) => EngineHost.RunUntil(() =>
+	{
+		if (GameObject.Find("TutorialOk") != null) Example.Commands.Run("click TutorialOk");
+		if (ninja.grounded && UnityEngine.Object.FindObjectsOfType<EnemyBehaviour>().Any(e => !e.isDead && e.transform.position.x - ninja.transform.position.x is > 4.5f and < 7f))
+			Example.Commands.Run("tap 1000 400");
+		return until();
+	}, seconds);
+
+	[Fact]
+	public void TheNinjaRunsAlongTheLevelAndTheDistanceLeftCountsDown()
+	{
+		StartLevel(1);
+		Assert.Contains("DISTANCE LEFT: 30", Example.Commands.Screen());
+		EngineHost.Seconds(2f);
+
+		Assert.Equal(CharacterBehaviour.PlayerState.Running, ninja.currentState);
+		Assert.InRange(ninja.transform.position.x, 20f, 40f);
+		Assert.InRange(controller.metersLeft, 20, 29);
+		Assert.Equal(6, controller.spawnedObjects.transform.Cast<Transform>().Count(t => t.name.StartsWith("jumpBlocks")));
+	}
+
+	[Fact]
+	public void TapsJumpAndDoubleJumpOnlyWithTheAbilityAndTheButtonsAttackAndGlide()
+	{
+		StartLevel(1);
+		Example.Commands.Run("tap 1000 400");
+		Example.Commands.Run("tap 1000 400");
+		Assert.Equal((CharacterBehaviour.PlayerState.Jumping, 1), (ninja.currentState, ninja.jumpCount));
+
+		StartLevel(1, Ability.AbilityType.DOUBLE_JUMP_HOLD, Ability.AbilityType.ATTACK_1, Ability.AbilityType.GLIDE);
+		Assert.Contains("[hitButton]", Example.Commands.Screen());
+		Example.Commands.Run("tap 1000 400");
+		Example.Commands.Run("frames 5");
+		Example.Commands.Run("tap 1000 400");
+		Assert.Equal(2, ninja.jumpCount);
+		EngineHost.RunUntil(() => ninja.grounded && ninja.currentState.Equals(CharacterBehaviour.PlayerState.Running), 3f);
+
+		Example.Commands.Run("click hitButton");
+		Assert.Equal(CharacterBehaviour.PlayerState.Attacking, ninja.currentState);
+		EngineHost.Seconds(0.6f);
+		Assert.Equal(CharacterBehaviour.PlayerState.Running, ninja.currentState);
+
+		Example.Commands.Run("click glideButton");
+		Assert.Equal(CharacterBehaviour.PlayerState.Gliding, ninja.currentState);
+	}
+
+	[Fact]
+	public void PickupsCountAndAnAttackKillsAnEnemyThatDropsItsDNA()
+	{
+		StartLevel(1, Ability.AbilityType.ATTACK_1);
+		Assert.True(EngineHost.RunUntil(() =>
+		{
+			if (GameObject.Find("TutorialOk") != null) Example.Commands.Run("click TutorialOk");
+			if (ninja.grounded && UnityEngine.Object.FindObjectsOfType<EnemyBehaviour>().Any(e => !e.isDead && e.transform.position.x - ninja.transform.position.x is > 1.5f and < 3.5f))
+				Example.Commands.Run("click hitButton");
+			return controller.killedEnemies > 0;
+		}, 10f));
+		EngineHost.Seconds(3f);
+
+		Assert.True(controller.potions >= 1);
+		Assert.True(ninja.ninjaBonusTotal > 0);
+		Assert.True(UserData.Instance.dnaFromEnemies > 0);
+		Assert.True(UserData.Instance.dnaStash > UserData.Instance.dnaFromEnemies);
+		Assert.Equal(UserData.Instance.dnaStash.ToString(), GameObject.Find("dnaLabel").GetComponent<UILabel>().text);
+	}
+
+	[Fact]
+	public void PassingACheckpointShowsItAndTheSpawnerRemembersIt()
+	{
+		StartLevel(1);
+		Assert.True(RunJumpingEnemies(() => controller.obstacleSpawner.lastCheckpoint != null));
+		EngineHost.Seconds(0.5f);
+
+		Assert.Contains("CHECKPOINT!", Example.Commands.Screen());
+		Assert.NotNull(controller.obstacleSpawner.lastCheckpoint.GetComponentInChildren<CheckpointBehaviour>(true));
+	}
+
+	[Fact]
+	public void AtTheGoalTheFluffiesGetThePotionsAndTheResultIsSavedAndShown()
+	{
+		StartLevel(1);
+		Assert.True(RunJumpingEnemies(() => GameObject.Find("ResultsWindow") != null, 60f));
+		EngineHost.Seconds(12f);
+		string screen = Example.Commands.Screen();
+
+		// Four potions save the fluffies needing 1 and 3 potions but not the one needing 5: two stars.
+		Assert.Equal(2, (int)controller.starsEarnedThisLevel);
+		Assert.Contains("FluffiesNotSaved: 1", screen);
+		Assert.Contains("ResultsScore: " + (int)controller.calculatedScore, screen);
+		Assert.Equal(controller.potions * 50 + (int)ninja.ninjaBonusTotal + (int)ninja.timeBonusTotal, (int)controller.calculatedScore);
+		var saved = UserData.Instance.getLevelResult(1);
+		Assert.Equal((2, 2, (int)controller.calculatedScore), (saved.levelStars, saved.levelFluffiesSaved, saved.levelScore));
+		var row = Parse.ParseObject.GetQuery("LevelResult").WhereEqualTo("levelNumber", 1).FindAsync().Result.Single();
+		Assert.Equal(saved.levelScore, row.Get<int>("levelScore"));
+
+		Example.Commands.Run("click ContinueButton");
+		Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "MapScene", 5f));
+		Assert.True(MapController.completedLastLevel || UserData.Instance.lastCompletedLevel == 1);
+	}
+
+	[Fact]
+	public void LivesAreLostFromTheFrontAndAnExtraHeartIsAFourthLife()
+	{
+		StartLevel(1);
+		var lives = controller.lifeManager;
+		string Hearts() => string.Join(",", lives.GetComponentsInChildren<Life>(true).Select(l => l.gameObject.activeSelf ? l.GetComponent<UISprite>().spriteName : "-"));
+
+		Assert.Equal("heart,heart,heart,-", Hearts());
+		lives.addExtraLife();
+		Assert.Equal(4, lives.getLifesLeft());
+		Assert.True(lives.playerLostALife());
+		lives.refillALife();
+		Assert.False(lives.playerLostALife() && lives.playerLostALife() && lives.playerLostALife() && lives.playerLostALife());
+		Assert.Equal(0, lives.getLifesLeft());
+		lives.resetAllLives();
+		Assert.Equal("heart,heart,heart,-", Hearts());
+	}
+}

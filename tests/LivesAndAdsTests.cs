@@ -1,0 +1,244 @@
+using System;
+using System.IO;
+using System.Linq;
+using CodeStage.AntiCheat.ObscuredTypes;
+using UnityEngine;
+using UnityEngine.Advertisements;
+using Xunit;
+
+public class LivesAndAdsTests
+{
+	static LevelController controller => GameObject.Find("Controller")?.GetComponent<LevelController>();
+	static CharacterBehaviour ninja => CharacterBehaviour.instance;
+	static string Screen => Example.Commands.Screen();
+	static int Videos => Advertisement.adsShown + AdColony.videosShown;
+	static bool WindowOpen => GameObject.Find("ContinueDialog") != null;
+
+	/// <summary>A new player's game, with what earlier play left on the device, opens a level as the map does.</summary>
+	static void StartLevel(int level, Action before = null, params Ability.AbilityType[] abilities)
+	{
+		GameRun.Start(GameRun.NewFolder());
+		EngineHost.RunUntil(() => Application.loadedLevelName == "IntroScene", 10f);
+		before?.Invoke();
+		if (abilities.Length > 0) AbilityData.abilities = abilities.Select(t => new Ability { type = t, atLevel = level }).ToArray();
+		MapBridge.get().currentLevelNumber = level;
+		H.loadLevel("LevelScene");
+		Assert.True(EngineHost.RunUntil(() => SkipPowerups() && controller.hasStartedGameSequence, 30f));
+	}
+
+	static bool SkipPowerups()
+	{
+		if (GameObject.Find("SkipPowerupsButton") != null) Example.Commands.Run("click SkipPowerupsButton");
+		return controller != null;
+	}
+
+	static bool EnemyAhead(float from, float to) => ninja.grounded && UnityEngine.Object.FindObjectsOfType<EnemyBehaviour>().Any(e => !e.isDead && e.transform.position.x - ninja.transform.position.x > from && e.transform.position.x - ninja.transform.position.x < to);
+
+	/// <summary>Jumps the enemies up to the checkpoint, then runs into the next enemy until the game is over.</summary>
+	static void GameOverAfterTheCheckpoint()
+	{
+		Assert.True(EngineHost.RunUntil(() =>
+		{
+			if (controller.obstacleSpawner.lastCheckpoint == null && EnemyAhead(4.5f, 7f)) Example.Commands.Run("tap 1000 400");
+			return WindowOpen;
+		}, 60f));
+		EngineHost.Seconds(1f);
+	}
+
+	static bool RunsAgain(int lives) => EngineHost.RunUntil(() => lives == controller.lifeManager.getLifesLeft() && ninja.currentState.Equals(CharacterBehaviour.PlayerState.Running) && !WindowOpen, 15f);
+
+	[Fact]
+	public void RunningIntoAnEnemyCostsALifeResetsTheEnemiesAndTheRunGoesOnFromBeforeTheKillersParts()
+	{
+		StartLevel(1, null, Ability.AbilityType.ATTACK_1);
+		var first = UnityEngine.Object.FindObjectsOfType<EnemyBehaviour>().OrderBy(e => e.transform.position.x).First();
+		Assert.True(EngineHost.RunUntil(() => { if (EnemyAhead(1.5f, 3.5f)) Example.Commands.Run("click hitButton"); return first.isDead; }, 10f));
+		EngineHost.RunUntil(() => controller.lifeManager.getLifesLeft() < 3, 20f);
+
+		Assert.Contains("Life1: (heart)\n  Life2: (heart)\n  Life3: (heart_empty)", Screen.Replace("\r", ""));
+		Assert.True(RunsAgain(2));
+		Assert.False(first.isDead);
+		Assert.InRange(ninja.transform.position.x, -50f, controller.obstacleSpawner.lastCheckpoint.transform.position.x);
+		EngineHost.Seconds(1f);
+		Assert.Equal(CharacterBehaviour.PlayerState.Running, ninja.currentState);
+
+		int fromEnemies = UserData.Instance.dnaFromEnemies, stash = UserData.Instance.dnaStash;
+		Assert.True(fromEnemies > 0);
+		controller.exitToMapWithoutCompleting();
+		Assert.Equal(stash - fromEnemies, (int)UserData.Instance.dnaStash);
+	}
+
+	[Fact]
+	public void FallingIntoAHoleCostsALifeAndLeavesTheGroundPartOn()
+	{
+		StartLevel(2);
+		Assert.True(EngineHost.RunUntil(() => controller.lifeManager.getLifesLeft() < 3, 20f));
+		var hole = UnityEngine.Object.FindObjectsOfType<HoleBehaviour>().First().transform.parent.parent;
+
+		Assert.Contains("Life3: (heart_empty)", Screen);
+		Assert.True(RunsAgain(2));
+		Assert.True(hole.gameObject.activeSelf);
+		Assert.True(ninja.transform.position.x < hole.position.x);
+	}
+
+	[Fact]
+	public void GameOverBeforeACheckpointTossesTheItemsAndRestartsTheLevelWithoutTheEnemiesDNA()
+	{
+		StartLevel(1);
+		UserData.Instance.dnaStash += 5;
+		UserData.Instance.addToDNAFromEnemies(5);
+		int stash = UserData.Instance.dnaStash;
+		Assert.True(EngineHost.RunUntil(() => controller.lostItems.transform.childCount > 0, 30f));
+
+		Assert.Equal("0", GameObject.Find("potionsLabel").GetComponent<UILabel>().text);
+		Assert.All(controller.lostItems.GetComponentsInChildren<CollectableBehaviour>(), c => Assert.StartsWith("PotionSolid", c.name));
+		Assert.True(RunsAgain(3));
+		Assert.False(WindowOpen);
+		Assert.Equal(stash - 5, (int)UserData.Instance.dnaStash);
+		Assert.InRange(ninja.transform.position.x, 0f, 10f);
+	}
+
+	[Fact]
+	public void AfterACheckpointTheDevicesFirstThreeGameOversOfferAFreeRevive()
+	{
+		StartLevel(1, () => ObscuredPrefs.SetInt("giveFreeRevive", 2));
+		GameOverAfterTheCheckpoint();
+		int potions = controller.potions + controller.lostItems.GetComponentsInChildren<PotionBehaviour>().Length;
+
+		Assert.DoesNotContain("BuyLifeWithDNA", Screen);
+		Example.Commands.Run("click ContinueYes");
+		Assert.True(RunsAgain(1));
+		Assert.Equal(potions, (int)controller.potions);
+		Assert.True(ninja.transform.position.x < controller.obstacleSpawner.lastCheckpoint.transform.position.x);
+
+		GameOverAfterTheCheckpoint();
+		Assert.Contains("[BuyLifeWithDNA]", Screen);
+		Assert.DoesNotContain("[ContinueYes]", Screen);
+		Assert.Equal(3, ObscuredPrefs.GetInt("giveFreeRevive", 0));
+	}
+
+	[Fact]
+	public void ALifeCostsTheExtraLifeDNAAndIsRefusedWhenTheStashIsShort()
+	{
+		StartLevel(1, () => ObscuredPrefs.SetInt("giveFreeRevive", 3));
+		GameOverAfterTheCheckpoint();
+		int stash = UserData.Instance.dnaStash;
+		Assert.Contains("ContinueCost: 50", Screen);
+
+		Example.Commands.Run("click BuyLifeWithDNA");
+		controller.gui.shopController.exitButtonClicked();
+		EngineHost.Seconds(1f);
+		Assert.Equal(stash, (int)UserData.Instance.dnaStash);
+		Assert.True(WindowOpen);
+
+		UserData.Instance.dnaStash = 60;
+		Example.Commands.Run("click BuyLifeWithDNA");
+		Assert.Contains("dnaLabel: 10", Screen);
+		Assert.True(RunsAgain(1));
+		Assert.Equal(10, (int)UserData.Instance.dnaStash);
+	}
+
+	[Fact]
+	public void ARewardedVideoFromTheNetworksBuiltAtTheStartBuysALife()
+	{
+		StartLevel(1, () => ObscuredPrefs.SetInt("giveFreeRevive", 3));
+		Assert.Equal(new[] { "UnityAds", "AdColony" }, AdSystem.instance.videoNetworks.Select(n => n.networkName));
+		GameOverAfterTheCheckpoint();
+		int videos = Videos;
+		Assert.Contains("AdsLeft: 1 LEFT THIS RUN", Screen);
+
+		Example.Commands.Run("click WatchAdForLife");
+		Assert.Equal(videos + 1, Videos);
+		Assert.True(RunsAgain(1));
+	}
+
+	[Fact]
+	public void VideoNetworksComeFirstAsOftenAsTheirWeightsSayAndAZeroWeightIsLeftOut()
+	{
+		StartLevel(1);
+		RemoteSettings.AdProbUnityAds = 3f;
+		RemoteSettings.AdProbAdColony = 1f;
+		AdSystem.instance.initNetworks();
+		int unity = Advertisement.adsShown;
+		for (int i = 0; i < 400; i++) AdSystem.instance.showVideoAd();
+		Assert.InRange(Advertisement.adsShown - unity, 250, 350);
+
+		RemoteSettings.AdProbUnityAds = 0f;
+		AdSystem.instance.initNetworks();
+		Assert.Equal("AdColony", AdSystem.instance.videoNetworks.Single().networkName);
+	}
+
+	[Fact]
+	public void AGameOverRestartShowsAFullScreenAdOncePastTheFirstLevels()
+	{
+		StartLevel(1, () => UserData.Instance.levelsCompleted = 4);
+		int shown = Prime31.AdMob.interstitialsShown;
+		Assert.True(EngineHost.RunUntil(() => controller.lostItems.transform.childCount > 0, 30f));
+		Assert.True(RunsAgain(3));
+		Assert.Equal(shown + 1, Prime31.AdMob.interstitialsShown);
+	}
+
+	[Fact]
+	public void TheFullScreenAdWaitsForTheLevelsAndTheIntervalAndNeverShowsWithHiddenAds()
+	{
+		StartLevel(1, () => UserData.Instance.levelsCompleted = 3);
+		var ads = controller.adManager;
+		Assert.False(ads.maybeShowAnAdHere());
+		UserData.Instance.levelsCompleted = 4;
+		Assert.True(ads.maybeShowAnAdHere());
+		Assert.False(ads.maybeShowAnAdHere());
+		RemoteSettings.fullScreenAdIntervalMinutes = 0.0001f;
+		System.Threading.Thread.Sleep(20);
+		UserData.Instance.hideAds = true;
+		Assert.False(ads.maybeShowAnAdHere());
+		UserData.Instance.hideAds = false;
+		Assert.True(ads.maybeShowAnAdHere());
+	}
+
+	[Fact]
+	public void TheAdOrderingCheckPlacedInASceneLogsNoFaultyDraw()
+	{
+		GameRun.Start(GameRun.NewFolder());
+		var log = new StringWriter();
+		var output = Debug.output;
+		Debug.output = log;
+		try
+		{
+			Application.LoadLevel("AdAlgorithmTest");
+			EngineHost.Frames(3);
+		}
+		finally { Debug.output = output; }
+		Assert.NotNull(GameObject.Find("TestingAdAlgoritm"));
+		Assert.DoesNotContain("[error]", log.ToString());
+	}
+}
+public class I5Scratch
+{
+	static LevelController controller => GameObject.Find("Controller")?.GetComponent<LevelController>();
+	static CharacterBehaviour ninja => CharacterBehaviour.instance;
+	static void Log(string s) => File.AppendAllText("/tmp/i5-run/scratch.log", s + "\n");
+	static string K() { var k = (GameObject)typeof(LevelController).GetField("lastKiller", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(controller); return k == null ? "-" : k.name + "@" + k.transform.position.x; }
+	[Fact]
+	public void Scratch()
+	{
+		File.Delete("/tmp/i5-run/scratch.log");
+		GameRun.Start(GameRun.NewFolder());
+		EngineHost.RunUntil(() => Application.loadedLevelName == "IntroScene", 10f);
+		MapBridge.get().currentLevelNumber = int.Parse(Environment.GetEnvironmentVariable("LVL") ?? "1");
+		H.loadLevel("LevelScene");
+		bool jump = Environment.GetEnvironmentVariable("JUMP") != null;
+		for (int i = 0; i < 150; i++)
+		{
+			EngineHost.RunUntil(() =>
+			{
+				if (GameObject.Find("SkipPowerupsButton") != null) Example.Commands.Run("click SkipPowerupsButton");
+				if (controller?.obstacleSpawner?.lastCheckpoint == null && jump && ninja.grounded && UnityEngine.Object.FindObjectsOfType<EnemyBehaviour>().Any(e => !e.isDead && e.transform.position.x - ninja.transform.position.x is > 4.5f and < 7f))
+					Example.Commands.Run("tap 1000 400");
+				return false;
+			}, 0.25f);
+			if (controller == null) continue;
+			Log($"t={Time.time:F2} x={ninja.transform.position.x:F1} y={ninja.transform.position.y:F1} st={ninja.currentState} g={ninja.grounded} lives={controller.lifeManager.getLifesLeft()} pot={(int)controller.potions} dna={(int)UserData.Instance.dnaStash} cp={controller.obstacleSpawner.lastCheckpoint != null} lost={controller.lostItems.transform.childCount} killer={K()} parts={string.Join(",", controller.spawnedObjects.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name.Replace("jumpBlocks_","").Replace("(Clone)","") + "@" + t.position.x))}");
+			if (GameObject.Find("ContinueDialog") != null) { Log(Example.Commands.Screen()); break; }
+		}
+	}
+}

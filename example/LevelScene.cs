@@ -160,6 +160,10 @@ namespace Example
 			gui.powerupsData = Obj("PowerupsData", root.transform).AddComponent<PowerupsData>();
 			gui.powerupsData.powerups = new PowerupsData.PowerupData[0];
 
+			gui.goldenKey = Add<UISprite>("GoldenKeyIcon", root.transform, false).gameObject;
+			gui.goldenKey.GetComponent<UISprite>().spriteName = "gold key";
+			gui.silverKey = Add<UISprite>("SilverKeyIcon", root.transform, false).gameObject;
+			gui.silverKey.GetComponent<UISprite>().spriteName = "silver key";
 			var lifeGos = Enumerable.Range(1, 4).Select(i => Obj("Life" + i)).ToList();
 			foreach (var l in lifeGos) { l.AddComponent<UISprite>(); var life = l.AddComponent<Life>(); life.activeSpriteName = "heart"; life.emptySpriteName = "heart_empty"; }
 			var lives = Obj("Lives", root.transform);
@@ -181,6 +185,9 @@ namespace Example
 			distance.moveInTime = 0.3f; distance.moveInTimeLower = 0.3f; distance.metersInterval = 50; distance.secondsBetweenMin = 5f;
 			controller.distanceLeftController = distance;
 
+			var messages = gui.messageManager = Add<FloatingMessageManager>("FloatingMessages", root.transform);
+			messages.poolSize = 5;
+			messages.floatingMessagePrefab = gui.floatingMessagePrefab;
 			var score = Obj("NinjaScoreWindow", root.transform).AddComponent<NinjaScoreGUI>();
 			score.totalScoreSmoothTime = 0.3f;
 			controller.levelfinishedUI = Results(root.transform, controller);

@@ -38,7 +38,7 @@ namespace Example
 	/// <summary>The commands a player types.</summary>
 	public static class Commands
 	{
-		public const string Help = "frames N | wait SECONDS | click NAME | tap X Y | hold X Y SECONDS | drag X Y DX DY | pinch MAGNITUDE | key NAME | type TEXT | screen | open SCENE | quit";
+		public const string Help = "frames N | wait SECONDS | click NAME | tap X Y | hold X Y SECONDS | hold NAME SECONDS | drag X Y DX DY | pinch MAGNITUDE | key NAME | type TEXT | screen | open SCENE | quit";
 
 		static float F(string s) => float.Parse(s, CultureInfo.InvariantCulture);
 

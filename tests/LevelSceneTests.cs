@@ -101,6 +101,9 @@ public class LevelSceneTests
 	public void AtTheGoalTheFluffiesGetThePotionsAndTheResultIsSavedAndShown()
 	{
 		StartLevel(1);
+		Assert.True(RunJumpingEnemies(() => controller.hasChestKey));
+		Assert.Contains("GoldenKeyIcon: (gold key)", Example.Commands.Screen());
+		Assert.Contains(": " + GlobalStates.ChestKeyFoundString, Example.Commands.Screen());
 		Assert.True(RunJumpingEnemies(() => GameObject.Find("ResultsWindow") != null, 60f));
 		EngineHost.Seconds(12f);
 		string screen = Example.Commands.Screen();

@@ -20,7 +20,7 @@ public class LivesAndAdsTests
 		GameRun.Start(GameRun.NewFolder());
 		EngineHost.RunUntil(() => Application.loadedLevelName == "IntroScene", 10f);
 		before?.Invoke();
-		if (abilities.Length > 0) AbilityData.abilities = abilities.Select(t => new Ability { type = t, atLevel = level }).ToArray();
+		AbilityData.abilities = Enum.GetValues<Ability.AbilityType>().Select(t => new Ability { type = t, atLevel = abilities.Contains(t) ? 0 : 99 }).ToArray();
 		MapBridge.get().currentLevelNumber = level;
 		H.loadLevel("LevelScene");
 		Assert.True(EngineHost.RunUntil(() => SkipPowerups() && controller.hasStartedGameSequence, 30f));
@@ -41,7 +41,7 @@ public class LivesAndAdsTests
 		{
 			if (controller.obstacleSpawner.lastCheckpoint == null && EnemyAhead(4.5f, 7f)) Example.Commands.Run("tap 1000 400");
 			return WindowOpen;
-		}, 60f));
+		}, 60f), $"x={ninja.transform.position.x} lives={controller.lifeManager.getLifesLeft()} st={ninja.currentState} cp={controller.obstacleSpawner.lastCheckpoint} t={Time.time}" + Screen);
 		EngineHost.Seconds(1f);
 	}
 
@@ -51,7 +51,7 @@ public class LivesAndAdsTests
 	public void RunningIntoAnEnemyCostsALifeResetsTheEnemiesAndTheRunGoesOnFromBeforeTheKillersParts()
 	{
 		StartLevel(1, null, Ability.AbilityType.ATTACK_1);
-		var first = UnityEngine.Object.FindObjectsOfType<EnemyBehaviour>().OrderBy(e => e.transform.position.x).First();
+		var first = controller.spawnedObjects.GetComponentsInChildren<EnemyBehaviour>(true).OrderBy(e => e.transform.position.x).First();
 		Assert.True(EngineHost.RunUntil(() => { if (EnemyAhead(1.5f, 3.5f)) Example.Commands.Run("click hitButton"); return first.isDead; }, 10f));
 		EngineHost.RunUntil(() => controller.lifeManager.getLifesLeft() < 3, 20f);
 
@@ -77,8 +77,9 @@ public class LivesAndAdsTests
 
 		Assert.Contains("Life3: (heart_empty)", Screen);
 		Assert.True(RunsAgain(2));
-		Assert.True(hole.gameObject.activeSelf);
 		Assert.True(ninja.transform.position.x < hole.position.x);
+		EngineHost.Seconds(3f);
+		Assert.True(hole.gameObject.activeSelf);
 	}
 
 	[Fact]
@@ -87,8 +88,8 @@ public class LivesAndAdsTests
 		StartLevel(1);
 		UserData.Instance.dnaStash += 5;
 		UserData.Instance.addToDNAFromEnemies(5);
-		int stash = UserData.Instance.dnaStash;
 		Assert.True(EngineHost.RunUntil(() => controller.lostItems.transform.childCount > 0, 30f));
+		int stash = UserData.Instance.dnaStash;
 
 		Assert.Equal("0", GameObject.Find("potionsLabel").GetComponent<UILabel>().text);
 		Assert.All(controller.lostItems.GetComponentsInChildren<CollectableBehaviour>(), c => Assert.StartsWith("PotionSolid", c.name));

@@ -16,8 +16,9 @@ public class LoadingSceneTests
 		Assert.Equal("IntroScene", BetweenLevels.loadThisLevel);
 		Assert.True(Tools.hasLoadedDataFromParseFirstTime);
 		Assert.StartsWith("Guest", (string)UserData.Instance.nick);
-		Assert.Equal(3, LevelsManager.levels.Length);
-		Assert.Single(LevelsManager.specialLevels);
+		var bundled = Newtonsoft.Json.JsonConvert.DeserializeObject<LevelsData>(Resources.Load<TextAsset>("levelsdata").text);
+		Assert.Equal(bundled.levels.Length, LevelsManager.levels.Length);
+		Assert.Equal(bundled.specialLevels.Length, LevelsManager.specialLevels.Length);
 		string userId = Parse.ParseUser.CurrentUser.ObjectId;
 
 		// The cached levels, not the bundled ones, are read on the next start.

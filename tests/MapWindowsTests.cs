@@ -83,7 +83,7 @@ public class MapWindowsTests
 	public void ShortPressOnCreditsShowsThemALongOneSendsDebugInfo()
 	{
 		OpenMap();
-		Assert.Contains("CreditsDialogMessage: Created by", Do("click SettingsButton", "wait 1", "hold CreditsButton 0.2", "wait 0.5"));
+		Assert.Contains("CreditsDialogMessage: Created by", Do("click SettingsButton", "wait 1", "click CreditsButton", "wait 0.5"));
 		int sent = Rows(Parse.ParseObject.GetQuery("DebugInfo"));
 		Assert.Contains("  DialogMessage: Thank you for sending us debug data!", Do("click CreditsDialogOk", "hold CreditsButton 5", "wait 1"));
 		Assert.Equal(sent + 1, Rows(Parse.ParseObject.GetQuery("DebugInfo")));

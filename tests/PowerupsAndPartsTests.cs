@@ -49,12 +49,56 @@ public class PowerupsAndPartsTests
 		var bought = ninja.activePowerup;
 		Assert.True(bought.isPurchased && ninja.fastRunOn && !controller.gui.powerupsPanel.activeSelf);
 
-		for (int i = 0; i < 20; i++) { EngineHost.Seconds(0.25f); System.IO.File.AppendAllText("/tmp/i6run/dbg.log", $"x={X:F1} y={ninja.transform.position.y:F1} vx={ninja.rigidbody2D.velocity.x:F1} st={ninja.currentState} lives={controller.lifeManager.getLifesLeft()} holes={string.Join(",", UnityEngine.Object.FindObjectsOfType<HoleBehaviour>().Select(h => h.transform.position.x))}\n"); }
 		Assert.True(Until(() => controller.lifeManager.getLifesLeft() == 2));
 		Assert.True(Until(() => controller.gui.showPowerupsButton.activeSelf, 10f));
 		EngineHost.Seconds(3.1f);
 		Assert.DoesNotContain("ShowPowerupsButton", Example.Commands.Screen());
 		Assert.Equal(State.Running, ninja.currentState);
 		Assert.True(ninja.activePowerup == bought && ninja.fastRunOn && bought.timePassed < 1f);
+	}
+
+	[Fact]
+	public void APowerUpPickedUpWorksOnTheNinjaForItsTimeAndGivesWayToTheNextOne()
+	{
+		StartLevel(4, dna: 15);
+		Do("click PowerupSlot2Buy");
+		Assert.True(Until(() => ninja.infJumpsOn && !controller.noInput, 5f));
+		Assert.Contains("ActivePowerup: (PowerupInfJumps)", Do("tap 1000 400", "frames 10", "tap 1000 400", "frames 10", "tap 1000 400"));
+		Assert.Equal(3, ninja.jumpCount);
+
+		Assert.True(Until(() => ninja.acidShieldOn));
+		Assert.True(!ninja.infJumpsOn && ninja.maxJumps == 2);
+		Assert.True(Until(() => ninja.fireShieldOn));
+		Assert.Contains("ActivePowerup: (PowerupFireShield)", Example.Commands.Screen());
+		Assert.False(ninja.acidShieldOn || ninja.lightningShieldOn);
+		Assert.True(Until(() => ninja.activePowerup == null, 11f));
+		Assert.False(ninja.fireShieldOn);
+		Assert.DoesNotContain("ActivePowerup", Example.Commands.Screen());
+	}
+
+	[Fact]
+	public void TheShopInTheLevelStopsTheRunSellsAPowerUpAndLetsTheRunGoOnOrIsSkipped()
+	{
+		StartLevel(4, dna: 6);
+		Do("click SkipPowerupsButton");
+		Assert.True(Until(() => ninja.currentState.Equals(State.Idle) && X > 200f));
+		string screen = Example.Commands.Screen();
+		Assert.Contains("ShopKeeperSays: Power-ups for DNA!", screen);
+		Assert.Contains("ShopPowerup1Price: 5", screen);
+		Assert.Contains("ShopPowerup2Ribbon: SHOP", screen);
+		Assert.Contains("StoreSkipLabel: Exit", screen);
+
+		screen = Do("click ShopPowerup1", "frames 5");
+		Assert.Contains("ShopKeeperSays: Thanks for shopping!", screen);
+		Assert.Contains("dnaLabel: 1", screen);
+		Assert.DoesNotContain("StoreSkipButton", screen);
+		Assert.True(ninja.infJumpsOn && ninja.currentState.Equals(State.Running) && !controller.noInput);
+
+		Do("click PauseButton", "click PauseRestartButton");
+		Assert.True(Until(() => X < 5f) && Until(() => X > 230f && controller.gui.storeSkipButton.activeSelf));
+		Assert.Contains("StoreSkipLabel: Skip", Example.Commands.Screen());
+		Do("click StoreSkipButton");
+		Assert.True(Until(() => X > 275f, 5f));
+		Assert.Equal(State.Running, ninja.currentState);
 	}
 }

@@ -8,9 +8,9 @@ namespace Example
 	{
 		/// <summary>
 		/// Lays out a window's high-score lists as its script (LevelStartUI or LevelFinishedUI, fields set by name)
-		/// expects: a toggle and a tab for the world and the friends lists, each list a scroll view (a panel) holding its
-		/// grid, the friends tab's connect prompt, a hidden invite row that the script copies into the friends grid, the
-		/// loading note, and the row prefabs. Object names start with the prefix.
+		/// expects: a toggle (ungrouped: the script keeps one on) and a tab for the world and the friends lists, each
+		/// list a scroll view (a panel) holding its grid, the friends tab's connect prompt, a hidden invite row that the
+		/// script copies into the friends grid, the loading note, and the row prefabs. Names start with the prefix.
 		/// </summary>
 		public static void Lists(MonoBehaviour ui, GameObject scores, string prefix = "")
 		{
@@ -18,7 +18,6 @@ namespace Example
 			var t = scores.transform;
 			var worldToggle = Toggle(prefix + "WorldToggle", t, ui, "scoresToggleWorld");
 			var friendsToggle = Toggle(prefix + "FriendsToggle", t, ui, "scoresToggleFacebook");
-			worldToggle.group = friendsToggle.group = 2;
 			Set("toggleWorldScores", worldToggle);
 			Set("toggleFacebookScores", friendsToggle);
 			var world = Obj(prefix + "WorldScores", t);

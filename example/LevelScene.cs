@@ -115,7 +115,11 @@ namespace Example
 			animator.HostEvent(GlobalStates.isInAttackStateString, 0.4f, "attackAnimationLastFrame", a => a.GetInteger(GlobalStates.attackComboString) > 0);
 			animator.HostEvent(GlobalStates.isGlidingString, 0f, "GlidingStartFrameFor2DMat");
 			animator.HostEvent(GlobalStates.isGlidingString, 0.6f, "GlideExitAnimationLastFrame");
-			animatorGo.AddComponent<CharacterAnimatorBehaviour>().cb = cb;
+			// The get-up clip of a revive jumps the ninja up into the potions and keys pulled back over him.
+			animator.HostEvent(GlobalStates.getUpAndJumpString, 2.3f, "addVelocityForGetUpAnimation");
+			var animatorEvents = animatorGo.AddComponent<CharacterAnimatorBehaviour>();
+			animatorEvents.cb = cb;
+			animatorEvents.velocityGetUp = new Vector2(10f, 12f);
 			controller.characterAnimatorTransform = animatorGo.transform;
 			var detector = Obj("EnemyDetector", go.transform).Layer("Character");
 			detector.Box(3f, 2f, true, 1.5f);

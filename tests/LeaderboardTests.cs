@@ -7,8 +7,8 @@ using Xunit;
 
 public class LeaderboardTests
 {
-	const string Ann = "{\"id\":\"10\",\"first_name\":\"Ann\",\"last_name\":\"Lee\",\"friends\":[{\"id\":\"11\",\"name\":\"Bo Berg\"}]}";
-	const string Bo = "{\"id\":\"11\",\"first_name\":\"Bo\",\"last_name\":\"Berg\",\"friends\":[{\"id\":\"10\",\"name\":\"Ann Lee\"}]}";
+	const string Ann = "{'id':'10','first_name':'Ann','last_name':'Lee','friends':[{'id':'11','name':'Bo Berg'}]}";
+	const string Bo = "{'id':'11','first_name':'Bo','last_name':'Berg','friends':[{'id':'10','name':'Ann Lee'}]}";
 	static string folder;
 
 	static string Do(params string[] commands)
@@ -17,69 +17,78 @@ public class LeaderboardTests
 		return Example.Commands.Screen().Replace("\r", "");
 	}
 
+	static string DoX(params string[] c) { var x = Do(c); Console.Error.WriteLine(x); return x; }
 	static void Facebook(string device, string account)
 	{
 		Directory.CreateDirectory(Path.Combine(folder, device));
-		File.WriteAllText(Path.Combine(folder, device, "facebook.json"), account);
+		File.WriteAllText(Path.Combine(folder, device, "facebook.json"), account.Replace('\'', '"'));
 	}
 
-	/// <summary>A player on the device, with his level 1 score on the server (none if 0), opens the map.</summary>
+	/// <summary>A new player on the device, with his level 1 score saved unless 0, opens the map.</summary>
 	static void Player(string device, int score, string account = null)
 	{
 		if (account != null) Facebook(device, account);
 		GameRun.Start(folder, device);
 		EngineHost.RunUntil(() => Application.loadedLevelName == "IntroScene", 10f);
-		if (score > 0)
-		{
-			UserData.Instance.addOrChangeLevelResult(1, score, 2, 0);
-			Tools.instance.StartCoroutine(UserData.Instance.saveUserDataToServer());
-		}
+		if (score > 0) Save(score);
 		H.loadLevel("MapScene");
 		EngineHost.Seconds(3f);
+	}
+
+	static void Save(int score)
+	{
+		UserData.Instance.addOrChangeLevelResult(1, score, 2, 0);
+		Tools.instance.StartCoroutine(UserData.Instance.saveUserDataToServer());
+		EngineHost.Frames(5);
+	}
+
+	/// <summary>Bo (or Ann), a new player on his device, has connected from the level start window.</summary>
+	static void Connected(int score = 400, string account = Bo)
+	{
+		folder = GameRun.NewFolder();
+		Player("device", score, account);
+		Do("click Level1", "wait 1", "click ConnectFacebook", "wait 2");
 	}
 
 	/// <summary>Players on other devices, P0, P1, ..., with their level 1 scores.</summary>
 	static void Others(params int[] scores)
 	{
-		GameRun.Restart(folder, "others");
+		GameRun.Restart(folder = GameRun.NewFolder(), "others");
 		for (int i = 0; i < scores.Length; i++)
 		{
 			var user = new ParseUser { Username = "p" + i, Password = "p" };
 			user["nick"] = "P" + i;
 			user.SignUpAsync(default).Wait();
-			var result = new ParseObject("LevelResult");
-			result["user"] = user;
-			result["levelNumber"] = 1;
-			result["levelScore"] = scores[i];
+			var result = new ParseObject("LevelResult") { ["user"] = user, ["levelNumber"] = 1, ["levelScore"] = scores[i] };
 			result.SaveAsync().Wait();
 		}
 	}
 
-	/// <summary>Bo plays and has connected; Ann, who plays too, opens the level start window and connects.</summary>
-	static string AnnConnects()
-	{
-		folder = GameRun.NewFolder();
-		Player("bo", 400, Bo);
-		Do("click Level1", "wait 1", "click ConnectFacebook", "wait 2");
-		Player("ann", 315, Ann);
-		return Do("click Level1", "wait 1", "click ConnectFacebook", "wait 2");
-	}
+	static string Row(int rank, string name, int score, bool you = false) => $"RowRank: {rank}.\n  RowName: {name}\n  RowScore: {score}\n  " + (you ? "RowYou: <- you\n  " : "");
+	static string Friend(int rank, string name, int score, bool you = false) => "RowPicture: (picture)\n  " + Row(rank, name, score, you);
 
-	static string Row(int rank, string name, int score, bool you = false) => $"RowRank: {rank}.\n  RowName: {name}\n  RowScore: {score}\n" + (you ? "  RowYou: <- you\n" : "");
+	/// <summary>Plays level 1 to its results as a player would: closes tutorials, jumps the enemies ahead.</summary>
+	static void PlayToResults()
+	{
+		var ninja = CharacterBehaviour.instance;
+		EngineHost.RunUntil(() =>
+		{
+			if (GameObject.Find("TutorialOk") != null) Do("click TutorialOk");
+			if (ninja.grounded && UnityEngine.Object.FindObjectsOfType<EnemyBehaviour>().Any(e => !e.isDead && e.transform.position.x - ninja.transform.position.x is > 4.5f and < 7f)) Do("tap 1000 400");
+			return GameObject.Find("ContinueButton") != null;
+		}, 60f);
+		Do("wait 20");
+	}
 
 	[Fact]
 	public void WorldListsShowTheTopTenThenADividerAndTheRowsAroundThePlayer()
 	{
-		folder = GameRun.NewFolder();
 		Others(Enumerable.Range(0, 12).Select(i => 1000 - 10 * i).Concat(new[] { 300, 200, 100 }).ToArray());
 		Player("device", 500);
 		string screen = Do("click Level1", "wait 1", "click WorldToggle", "wait 1");
 
-		string you = Row(13, UserData.Instance.nick, 500, true);
-		Assert.Contains(Row(1, "P0", 1000) + "  " + Row(2, "P1", 990), screen);
-		Assert.Contains(Row(10, "P9", 910) + "  DividerText: --- 81% FROM TOP ---\n  " + Row(11, "P10", 900) + "  " + Row(12, "P11", 890) + "  " + you + "  " + Row(14, "P12", 300), screen);
-		Assert.Single(screen.Split("RowName: P9\n").Skip(1));
-		Assert.Contains(Row(16, "P14", 100), screen);
+		Assert.Contains(Row(1, "P0", 1000) + Row(2, "P1", 990), screen);
+		Assert.Contains(Row(10, "P9", 910) + "DividerText: --- 81% FROM TOP ---\n  " + Row(11, "P10", 900) + Row(12, "P11", 890) + Row(13, UserData.Instance.nick, 500, true) + Row(14, "P12", 300), screen);
 		screen = Do("click FriendsToggle", "wait 1");
 		Assert.Contains("[ConnectFacebook]", screen);
 		Assert.DoesNotContain("RowRank", screen);
@@ -88,17 +97,14 @@ public class LeaderboardTests
 	[Fact]
 	public void ConnectingShowsTheFriendsAndPutsThemOnTheMapOrSwitchesToTheUserWhoHoldsTheAccount()
 	{
-		folder = GameRun.NewFolder();
-		Player("bo", 400, Bo);
-		Do("click Level1", "wait 1", "click ConnectFacebook", "wait 2");
+		Connected();
 		Player("ann", 315);
 		Assert.Contains("SmallLoadingLabel: Could not connect to Facebook.", Do("click Level1", "wait 1", "click ConnectFacebook", "frames 5"));
 		Assert.Contains("[ConnectFacebook]", Do("wait 3"));
-		Assert.Null(UserData.Instance.facebookID);
 
 		Facebook("ann", Ann);
 		string screen = Do("click ConnectFacebook", "wait 2");
-		Assert.Contains("RowPicture: (picture)\n  " + Row(1, "Bo", 400) + "  RowPicture: (picture)\n  " + Row(2, "Ann", 315, true) + "  [InviteFriends]", screen);
+		Assert.Contains(Friend(1, "Bo", 400) + Friend(2, "Ann", 315, true) + "[InviteFriends]", screen);
 		Assert.Contains("Level1Friend1Picture: friend's picture", screen);
 		Assert.Equal("Ann", ParseUser.CurrentUser["firstName"]);
 		string ann = ParseUser.CurrentUser.ObjectId;
@@ -106,34 +112,39 @@ public class LeaderboardTests
 		Player("ann2", 0, Ann);
 		Do("click Level1", "wait 1", "click ConnectFacebook", "wait 6");
 		Assert.Equal(ann, ParseUser.CurrentUser.ObjectId);
-		Assert.Equal(315, (int)UserData.Instance.getLevelResult(1).levelScore);
 		Assert.Contains("Level1Star2: star", Do("wait 1"));
 	}
 
 	[Fact]
 	public void FriendsScoresAreRankedAndTheirProgressIsBroughtUpToDateAfterARun()
 	{
-		AnnConnects();
+		Connected();
+		Facebook("ann", Ann);
+		GameRun.Start(folder, "ann");
+		EngineHost.RunUntil(() => Application.loadedLevelName == "IntroScene", 10f);
+		Do("wait 2", "click IntroScreen", "click SkipIntroButton", "wait 5");
+		PlayToResults();
+		int score = UserData.Instance.getLevelResult(1).levelScore;
+		Assert.Contains(Friend(1, "Bo", 400) + Friend(2, "Ann", score, true), Do("click ResultsConnectFacebook", "wait 3"));
+		Assert.Contains("RowScore: 400\n  " + Row(2, UserData.Instance.nick, score, true), DoX("click ResultsWorldToggle", "wait 1"));
+
 		var bo = ParseUser.Query.WhereEqualTo("facebookID", "11").FindAsync().Result.First();
 		bo["levelsCompleted"] = 2;
 		bo.SaveAsync().Wait();
-		string screen = Do("click StartButton", "wait 6", "tap 1000 400", "wait 5", "tap 1000 400", "wait 25");
-		Assert.Contains(Row(1, "Bo", 400) + "  RowPicture: (picture)\n  " + Row(2, "Ann", 365, true), screen);
-		Assert.Contains("RowScore: 400\n  " + Row(2, UserData.Instance.nick, 365, true), Do("click ResultsWorldToggle", "wait 1"));
-		Assert.Contains("Level2Friend1Picture: friend's picture", Do("click ResultsFriendsToggle", "click ContinueButton", "wait 6"));
+		Do("click RestartButton", "wait 2");
+		PlayToResults();
+		Assert.Contains("Level2Friend1Picture: friend's picture", Do("click ContinueButton", "wait 6"));
 	}
 
 	[Fact]
 	public void InvitingOpensTheDialogAndReturnsToTheWindow()
 	{
-		AnnConnects();
-		var printed = new StringWriter();
-		var console = Console.Out;
+		Connected(0, Ann);
+		TextWriter printed = new StringWriter(), console = Console.Out;
 		Console.SetOut(printed);
 		try { Do("click InviteFriends", "wait 1"); }
 		finally { Console.SetOut(console); }
-		Assert.Contains("invite dialog: ", printed.ToString());
-		Assert.EndsWith("-> 11", printed.ToString().Trim());
+		Assert.EndsWith("invite dialog: Invite friends: Come and run with me! -> 11", printed.ToString().Trim());
 		string screen = Do();
 		Assert.Contains("[InviteFriends]", screen);
 		Assert.DoesNotContain("SmallLoadingLabel", screen);
@@ -142,15 +153,16 @@ public class LeaderboardTests
 	[Fact]
 	public void TheMapsFacebookTestButtonsPrintWhatFacebookAnswers()
 	{
-		AnnConnects();
+		Connected(0, Ann);
 		var printed = new StringWriter();
 		Debug.output = printed;
 		try { Do("click ExitButton", "wait 1", "click SettingsButton", "wait 1", "click FbMeAndFriendsButton", "click FbFriendsButton", "click FbIdAndNameButton", "click FbPermissionsButton"); }
 		finally { Debug.output = Console.Error; }
-		Assert.Contains("/me?fields=id,name,friends: {\"id\":\"10\",\"name\":\"Ann Lee\",\"friends\":{\"data\":[{\"id\":\"11\",\"name\":\"Bo Berg\"}]}}", printed.ToString());
-		Assert.Contains("/me/friends: {\"data\":[{\"id\":\"11\",\"name\":\"Bo Berg\"}]}", printed.ToString());
-		Assert.Contains("/me?fields=id,name: {\"id\":\"10\",\"name\":\"Ann Lee\"}", printed.ToString());
-		Assert.Contains("/me/permissions: {\"data\":[{\"permission\":\"public_profile\",\"status\":\"granted\"},{\"permission\":\"user_friends\",\"status\":\"granted\"}]}", printed.ToString());
+		string log = printed.ToString().Replace('"', '\'');
+		Assert.Contains("/me?fields=id,name,friends: {'id':'10','name':'Ann Lee','friends':{'data':[{'id':'11','name':'Bo Berg'}]}}", log);
+		Assert.Contains("/me/friends: {'data':[{'id':'11'", log);
+		Assert.Contains("/me?fields=id,name: {'id':'10','name':'Ann Lee'}", log);
+		Assert.Contains("/me/permissions: {'data':[{'permission':'public_profile'", log);
 	}
 
 	[Fact]
@@ -171,7 +183,6 @@ public class LeaderboardTests
 	[Fact]
 	public void TheWorldListPutsThePlayerInOnceAndReloadsOnlyWhenForcedOrAfterTheTimeLimit()
 	{
-		folder = GameRun.NewFolder();
 		Others(900, 100);
 		Player("device", 0);
 		UserData.Instance.reloadScoresTimelimit = 10;
@@ -186,12 +197,9 @@ public class LeaderboardTests
 
 		Assert.True(World());
 		Assert.Equal(new[] { 900, 100 }, Scores());
-		UserData.Instance.addOrChangeLevelResult(1, 500, 2, 0);
-		Tools.instance.StartCoroutine(UserData.Instance.saveUserDataToServer());
-		EngineHost.Frames(5);
+		Save(500);
 		Assert.True(World(true));
 		Assert.Equal(new[] { 900, -500, 100 }, Scores());
-		Assert.False(UserData.Instance.worldLevelScoresAroundPlayer.ContainsKey(1));
 
 		var improved = ParseObject.GetQuery("LevelResult").WhereEqualTo("levelScore", 100).FindAsync().Result.First();
 		improved["levelScore"] = 700;

@@ -23,37 +23,39 @@ public class LivesAndAdsTests
 		AbilityData.abilities = Enum.GetValues<Ability.AbilityType>().Select(t => new Ability { type = t, atLevel = abilities.Contains(t) ? 0 : 99 }).ToArray();
 		MapBridge.get().currentLevelNumber = level;
 		H.loadLevel("LevelScene");
-		Assert.True(EngineHost.RunUntil(() => SkipPowerups() && controller.hasStartedGameSequence, 30f));
+		Assert.True(Play(() => controller.hasStartedGameSequence));
 	}
 
-	static bool SkipPowerups()
+	/// <summary>Runs on until the condition holds, closing the power-ups panel and the key tutorials as a player would.</summary>
+	static bool Play(Func<bool> until, float seconds = 30f) => EngineHost.RunUntil(() =>
 	{
-		if (GameObject.Find("SkipPowerupsButton") != null) Example.Commands.Run("click SkipPowerupsButton");
-		return controller != null;
-	}
+		foreach (var button in new[] { "SkipPowerupsButton", "TutorialOk" })
+			if (GameObject.Find(button) != null) Example.Commands.Run("click " + button);
+		return controller != null && until();
+	}, seconds);
 
 	static bool EnemyAhead(float from, float to) => ninja.grounded && UnityEngine.Object.FindObjectsOfType<EnemyBehaviour>().Any(e => !e.isDead && e.transform.position.x - ninja.transform.position.x > from && e.transform.position.x - ninja.transform.position.x < to);
 
 	/// <summary>Jumps the enemies up to the checkpoint, then runs into the next enemy until the game is over.</summary>
 	static void GameOverAfterTheCheckpoint()
 	{
-		Assert.True(EngineHost.RunUntil(() =>
+		Assert.True(Play(() =>
 		{
 			if (controller.obstacleSpawner.lastCheckpoint == null && EnemyAhead(4.5f, 7f)) Example.Commands.Run("tap 1000 400");
 			return WindowOpen;
-		}, 60f), $"x={ninja.transform.position.x} lives={controller.lifeManager.getLifesLeft()} st={ninja.currentState} cp={controller.obstacleSpawner.lastCheckpoint} t={Time.time}" + Screen);
+		}, 60f));
 		EngineHost.Seconds(1f);
 	}
 
-	static bool RunsAgain(int lives) => EngineHost.RunUntil(() => lives == controller.lifeManager.getLifesLeft() && ninja.currentState.Equals(CharacterBehaviour.PlayerState.Running) && !WindowOpen, 15f);
+	static bool RunsAgain(int lives) => Play(() => lives == controller.lifeManager.getLifesLeft() && ninja.currentState.Equals(CharacterBehaviour.PlayerState.Running) && !WindowOpen, 15f);
 
 	[Fact]
 	public void RunningIntoAnEnemyCostsALifeResetsTheEnemiesAndTheRunGoesOnFromBeforeTheKillersParts()
 	{
 		StartLevel(1, null, Ability.AbilityType.ATTACK_1);
 		var first = controller.spawnedObjects.GetComponentsInChildren<EnemyBehaviour>(true).OrderBy(e => e.transform.position.x).First();
-		Assert.True(EngineHost.RunUntil(() => { if (EnemyAhead(1.5f, 3.5f)) Example.Commands.Run("click hitButton"); return first.isDead; }, 10f));
-		EngineHost.RunUntil(() => controller.lifeManager.getLifesLeft() < 3, 20f);
+		Assert.True(Play(() => { if (EnemyAhead(1.5f, 3.5f)) Example.Commands.Run("click hitButton"); return first.isDead; }, 10f));
+		Play(() => controller.lifeManager.getLifesLeft() < 3);
 
 		Assert.Contains("Life1: (heart)\n  Life2: (heart)\n  Life3: (heart_empty)", Screen.Replace("\r", ""));
 		Assert.True(RunsAgain(2));
@@ -72,7 +74,7 @@ public class LivesAndAdsTests
 	public void FallingIntoAHoleCostsALifeAndLeavesTheGroundPartOn()
 	{
 		StartLevel(2);
-		Assert.True(EngineHost.RunUntil(() => controller.lifeManager.getLifesLeft() < 3, 20f));
+		Assert.True(Play(() => controller.lifeManager.getLifesLeft() < 3, 20f));
 		var hole = UnityEngine.Object.FindObjectsOfType<HoleBehaviour>().First().transform.parent.parent;
 
 		Assert.Contains("Life3: (heart_empty)", Screen);
@@ -88,7 +90,7 @@ public class LivesAndAdsTests
 		StartLevel(1);
 		UserData.Instance.dnaStash += 5;
 		UserData.Instance.addToDNAFromEnemies(5);
-		Assert.True(EngineHost.RunUntil(() => controller.lostItems.transform.childCount > 0, 30f));
+		Assert.True(Play(() => controller.lostItems.transform.childCount > 0, 30f));
 		int stash = UserData.Instance.dnaStash;
 
 		Assert.Equal("0", GameObject.Find("potionsLabel").GetComponent<UILabel>().text);
@@ -108,8 +110,9 @@ public class LivesAndAdsTests
 
 		Assert.DoesNotContain("BuyLifeWithDNA", Screen);
 		Example.Commands.Run("click ContinueYes");
-		Assert.True(RunsAgain(1));
+		Assert.True(Play(() => controller.lifeManager.getLifesLeft() == 1));
 		Assert.Equal(potions, (int)controller.potions);
+		Assert.True(RunsAgain(1));
 		Assert.True(ninja.transform.position.x < controller.obstacleSpawner.lastCheckpoint.transform.position.x);
 
 		GameOverAfterTheCheckpoint();
@@ -174,7 +177,7 @@ public class LivesAndAdsTests
 	{
 		StartLevel(1, () => UserData.Instance.levelsCompleted = 4);
 		int shown = Prime31.AdMob.interstitialsShown;
-		Assert.True(EngineHost.RunUntil(() => controller.lostItems.transform.childCount > 0, 30f));
+		Assert.True(Play(() => controller.lostItems.transform.childCount > 0, 30f));
 		Assert.True(RunsAgain(3));
 		Assert.Equal(shown + 1, Prime31.AdMob.interstitialsShown);
 	}

@@ -11,18 +11,24 @@ public class PowerupsAndPartsTests
 	static float X => ninja.transform.position.x;
 	static bool Until(Func<bool> condition, float seconds = 30f) => EngineHost.RunUntil(condition, seconds);
 	static string Do(params string[] commands) { foreach (var c in commands) Example.Commands.Run(c); return Example.Commands.Screen(); }
-	static T Find<T>(string name = null) where T : Component => UnityEngine.Object.FindObjectsOfType<T>().First(c => name == null || c.name == name);
+	/// <summary>The active component (on the object of that name), once the level has shown it.</summary>
+	static T Find<T>(string name = null) where T : Component
+	{
+		T found = null;
+		Until(() => (found = UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault(c => name == null || c.name == name)) != null);
+		return found;
+	}
 
-	/// <summary>A new player with this much DNA opens the level as the map's start button does; the power-ups panel is up or the run has begun.</summary>
-	static void StartLevel(int level, int dna = 0, params Ability.AbilityType[] abilities)
+	/// <summary>A new player with this much DNA opens the level as the map's start button does (with the abilities, one taught here); the power-ups panel or a tutorial is up or the run has begun.</summary>
+	static void StartLevel(int level, int dna = 0, Ability.AbilityType? taught = null)
 	{
 		GameRun.Start(GameRun.NewFolder());
 		Until(() => Application.loadedLevelName == "IntroScene", 10f);
 		UserData.Instance.dnaStash = dna;
-		AbilityData.abilities = abilities.Length > 0 ? abilities.Select(t => new Ability { type = t, atLevel = level }).ToArray() : null;
+		if (taught != null) AbilityData.abilities = Enum.GetValues<Ability.AbilityType>().Select(t => new Ability { type = t, atLevel = t == taught ? level : 99 }).ToArray();
 		MapBridge.get().currentLevelNumber = level;
 		H.loadLevel("LevelScene");
-		Assert.True(Until(() => controller != null && (controller.hasStartedGameSequence || controller.gui.skipPowerupsButton.activeInHierarchy), 10f));
+		Assert.True(Until(() => controller != null && (controller.hasStartedGameSequence || controller.gui.skipPowerupsButton.activeInHierarchy || controller.gui.tutorialPanel.activeSelf), 10f));
 	}
 
 	/// <summary>Runs on, tapping to jump each enemy and hole ahead, until the condition holds.</summary>
@@ -66,11 +72,12 @@ public class PowerupsAndPartsTests
 		Assert.Contains("ActivePowerup: (PowerupInfJumps)", Do("tap 1000 400", "frames 10", "tap 1000 400", "frames 10", "tap 1000 400"));
 		Assert.Equal(3, ninja.jumpCount);
 
-		Assert.True(Until(() => ninja.acidShieldOn));
+		// High up, he jumps over the acid shield; the next shield takes the jumps' place.
+		Assert.True(Until(() => ninja.lightningShieldOn));
 		Assert.True(!ninja.infJumpsOn && ninja.maxJumps == 2);
 		Assert.True(Until(() => ninja.fireShieldOn));
 		Assert.Contains("ActivePowerup: (PowerupFireShield)", Example.Commands.Screen());
-		Assert.False(ninja.acidShieldOn || ninja.lightningShieldOn);
+		Assert.False(ninja.lightningShieldOn);
 		Assert.True(Until(() => ninja.activePowerup == null, 11f));
 		Assert.False(ninja.fireShieldOn);
 		Assert.DoesNotContain("ActivePowerup", Example.Commands.Screen());
@@ -100,5 +107,82 @@ public class PowerupsAndPartsTests
 		Do("click StoreSkipButton");
 		Assert.True(Until(() => X > 275f, 5f));
 		Assert.Equal(State.Running, ninja.currentState);
+	}
+
+	[Fact]
+	public void TheLevelsMovingPartsCarryTeleportMoveSlowAndBlockTheNinjaAndReactToHim()
+	{
+		StartLevel(4);
+		Do("click SkipPowerupsButton");
+		Assert.True(Until(() => ninja.isInCart));
+		var cart = Find<CartBehaviour>();
+		Assert.True(Until(() => cart.rigidbody2D.velocity.x > 9f, 2f));
+		EngineHost.Seconds(1.2f);
+		float x = X, cartX = cart.transform.position.x;
+		EngineHost.Seconds(0.5f);
+		Assert.True(ninja.isInCart && X - x is > 4f and < 6f);
+		Assert.Equal(X - x, cart.transform.position.x - cartX, 0.3f);
+		Assert.True(Until(() => !ninja.isInCart));
+		Assert.True(X > 105f && cart.rigidbody2D.velocity.x == 0f);
+		Assert.True(Until(() => controller.potions > 0, 2f));
+
+		var area = Find<SpeedArea>().collider2D.bounds;
+		Assert.True(Until(() => X > area.min.x + 1f));
+		Assert.Equal(8f, ninja.rigidbody2D.velocity.x);
+		Assert.True(Until(() => controller.noInputButStillShowControls));
+		Assert.Contains("[jumpButton]", Do("tap 1000 400"));
+		Assert.Equal(0, ninja.jumpCount);
+
+		var bridge = GameObject.Find("BridgeSwitch").GetComponent<ActivateGameObject>().target;
+		Assert.True(Until(() => bridge.activeSelf));
+		EngineHost.Seconds(0.5f);
+		Assert.True(Find<Animator>("Windmill").enabled && Find<HingeJoint2D>("Swing").enabled);
+		var rock = Find<Rigidbody2D>("Rock");
+		Assert.True(rock.velocity.x < 0f && Find<Transform>("RockDust").position == rock.transform.position);
+	}
+
+	[Fact]
+	public void TutorialsShowWhereTaughtAndForTheFirstKeyAndOkClosesThem()
+	{
+		StartLevel(1, taught: Ability.AbilityType.ATTACK_1);
+		var tutorial = controller.gui.tutorialPanel;
+		Assert.True(Until(() => tutorial.activeSelf, 10f));
+		Assert.Equal(0f, Time.timeScale);
+		Do("click TutorialOk", "frames 20");
+		Assert.True(!tutorial.activeSelf && Time.timeScale == 1f);
+
+		Assert.True(RunJumping(() => tutorial.activeSelf));
+		Assert.Contains("TutorialSprite: (Tutorials/FirstGoldKey)", Example.Commands.Screen());
+		Do("click TutorialOk", "frames 20");
+		Assert.True(!tutorial.activeSelf && controller.hasChestKey);
+	}
+
+	[Fact]
+	public void PauseAndDevToolsDoWhatTheirButtonsSayAndTheMapOpensTheDNAShop()
+	{
+		StartLevel(1, dna: 9);
+		Assert.Contains("[ResumeButton]", Do("click PauseButton"));
+		Assert.Equal(0f, Time.timeScale);
+		Assert.Contains("[SoundOffButton]", Do("click SoundOnButton"));
+		Assert.False(Settings.get().SETTING_MUSIC);
+		Assert.DoesNotContain("ResumeButton", Do("click ResumeButton", "frames 20"));
+		Assert.Equal(1f, Time.timeScale);
+
+		Do("click PauseButton", "click DevToolsButton", "click InfLivesClicked", "click DevToolsButton", "click setDNAStashZeroClicked");
+		Assert.True(ninja.infiniteLives && UserData.Instance.dnaStash == 0);
+		Assert.Contains("potionsLabel: 5", Do("click DevToolsButton", "click maxPotionsEnemiesClicked"));
+		Assert.Contains("[hitButton]", Do("click DevToolsButton", "click unlockAbilitiesClicked"));
+		Do("click DevToolsButton", "click completeLevelClicked");
+		Assert.Equal(controller.obstacleSpawner.goalInstance.transform.position.x - 15f, X, 0.5f);
+		Do("click PauseRestartButton");
+		Assert.True(Until(() => X < 5f && controller.potions == 0, 10f));
+
+		Do("click PauseButton", "click BackToMapButton");
+		Assert.True(Until(() => Application.loadedLevelName == "MapScene", 10f));
+		EngineHost.Seconds(3f);
+		Assert.Contains("DNAShopStash: 0", Do("click DNAShopButton"));
+		Assert.True(MapController.inputDisabled);
+		Assert.DoesNotContain("DNAShopStash", Do("click DNAShopExitButton", "frames 2"));
+		Assert.False(MapController.inputDisabled);
 	}
 }

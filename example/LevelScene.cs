@@ -107,7 +107,8 @@ namespace Example
 			cb.groundCheckCenter = GroundCheck("GroundCheckCenter", go.transform, 0f, 0.3f);
 			cb.groundCheckRight = GroundCheck("GroundCheckRight", go.transform, 0.4f, 0.3f);
 			cb.groundLandingCheck = GroundCheck("GroundLandingCheck", go.transform, 0f, 2f);
-			var animatorGo = Obj("Animator", go.transform);
+			// The rig's root sits low behind the body, so the point a revive pulls the dropped items to is in the ninja's hands.
+			var animatorGo = Obj("Animator", go.transform).At(-2.5f, -3.5f);
 			// The ninja's clips and their events: the kick, the sword and hair attacks, and the glide.
 			var animator = animatorGo.AddComponent<Animator>();
 			animator.HostEvent(GlobalStates.isInAttackStateString, 0.3f, "kickAttackAlmostDone", a => a.GetInteger(GlobalStates.attackComboString) == 0);
@@ -115,11 +116,7 @@ namespace Example
 			animator.HostEvent(GlobalStates.isInAttackStateString, 0.4f, "attackAnimationLastFrame", a => a.GetInteger(GlobalStates.attackComboString) > 0);
 			animator.HostEvent(GlobalStates.isGlidingString, 0f, "GlidingStartFrameFor2DMat");
 			animator.HostEvent(GlobalStates.isGlidingString, 0.6f, "GlideExitAnimationLastFrame");
-			// The get-up clip of a revive jumps the ninja up into the potions and keys pulled back over him.
-			animator.HostEvent(GlobalStates.getUpAndJumpString, 2.3f, "addVelocityForGetUpAnimation");
-			var animatorEvents = animatorGo.AddComponent<CharacterAnimatorBehaviour>();
-			animatorEvents.cb = cb;
-			animatorEvents.velocityGetUp = new Vector2(10f, 12f);
+			animatorGo.AddComponent<CharacterAnimatorBehaviour>().cb = cb;
 			controller.characterAnimatorTransform = animatorGo.transform;
 			var detector = Obj("EnemyDetector", go.transform).Layer("Character");
 			detector.Box(3f, 2f, true, 1.5f);

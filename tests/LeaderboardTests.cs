@@ -17,7 +17,6 @@ public class LeaderboardTests
 		return Example.Commands.Screen().Replace("\r", "");
 	}
 
-	static string DoX(params string[] c) { var x = Do(c); Console.Error.WriteLine(x); return x; }
 	static void Facebook(string device, string account)
 	{
 		Directory.CreateDirectory(Path.Combine(folder, device));
@@ -64,8 +63,8 @@ public class LeaderboardTests
 		}
 	}
 
-	static string Row(int rank, string name, int score, bool you = false) => $"RowRank: {rank}.\n  RowName: {name}\n  RowScore: {score}\n  " + (you ? "RowYou: <- you\n  " : "");
-	static string Friend(int rank, string name, int score, bool you = false) => "RowPicture: (picture)\n  " + Row(rank, name, score, you);
+	static string Row(int rank, string name, int score, bool you = false) => $"  RowRank: {rank}.\n  RowName: {name}\n  RowScore: {score}\n" + (you ? "  RowYou: <- you\n" : "");
+	static string Friend(int rank, string name, int score, bool you = false) => "  RowPicture: (picture)\n" + Row(rank, name, score, you);
 
 	/// <summary>Plays level 1 to its results as a player would: closes tutorials, jumps the enemies ahead.</summary>
 	static void PlayToResults()
@@ -88,7 +87,7 @@ public class LeaderboardTests
 		string screen = Do("click Level1", "wait 1", "click WorldToggle", "wait 1");
 
 		Assert.Contains(Row(1, "P0", 1000) + Row(2, "P1", 990), screen);
-		Assert.Contains(Row(10, "P9", 910) + "DividerText: --- 81% FROM TOP ---\n  " + Row(11, "P10", 900) + Row(12, "P11", 890) + Row(13, UserData.Instance.nick, 500, true) + Row(14, "P12", 300), screen);
+		Assert.Contains(Row(10, "P9", 910) + "  DividerText: --- 81% FROM TOP ---\n" + Row(11, "P10", 900) + Row(12, "P11", 890) + Row(13, UserData.Instance.nick, 500, true) + Row(14, "P12", 300), screen);
 		screen = Do("click FriendsToggle", "wait 1");
 		Assert.Contains("[ConnectFacebook]", screen);
 		Assert.DoesNotContain("RowRank", screen);
@@ -104,7 +103,7 @@ public class LeaderboardTests
 
 		Facebook("ann", Ann);
 		string screen = Do("click ConnectFacebook", "wait 2");
-		Assert.Contains(Friend(1, "Bo", 400) + Friend(2, "Ann", 315, true) + "[InviteFriends]", screen);
+		Assert.Contains(Friend(1, "Bo", 400) + Friend(2, "Ann", 315, true) + "  [InviteFriends]", screen);
 		Assert.Contains("Level1Friend1Picture: friend's picture", screen);
 		Assert.Equal("Ann", ParseUser.CurrentUser["firstName"]);
 		string ann = ParseUser.CurrentUser.ObjectId;
@@ -126,7 +125,7 @@ public class LeaderboardTests
 		PlayToResults();
 		int score = UserData.Instance.getLevelResult(1).levelScore;
 		Assert.Contains(Friend(1, "Bo", 400) + Friend(2, "Ann", score, true), Do("click ResultsConnectFacebook", "wait 3"));
-		Assert.Contains("RowScore: 400\n  " + Row(2, UserData.Instance.nick, score, true), DoX("click ResultsWorldToggle", "wait 1"));
+		Assert.Contains("RowScore: 400\n" + Row(2, UserData.Instance.nick, score, true), Do("click ResultsWorldToggle", "wait 1"));
 
 		var bo = ParseUser.Query.WhereEqualTo("facebookID", "11").FindAsync().Result.First();
 		bo["levelsCompleted"] = 2;

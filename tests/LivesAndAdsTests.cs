@@ -221,28 +221,34 @@ public class I5Scratch
 	static LevelController controller => GameObject.Find("Controller")?.GetComponent<LevelController>();
 	static CharacterBehaviour ninja => CharacterBehaviour.instance;
 	static void Log(string s) => File.AppendAllText("/tmp/i5-run/scratch.log", s + "\n");
-	static string K() { var k = (GameObject)typeof(LevelController).GetField("lastKiller", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(controller); return k == null ? "-" : k.name + "@" + k.transform.position.x; }
 	[Fact]
 	public void Scratch()
 	{
 		File.Delete("/tmp/i5-run/scratch.log");
 		GameRun.Start(GameRun.NewFolder());
 		EngineHost.RunUntil(() => Application.loadedLevelName == "IntroScene", 10f);
-		MapBridge.get().currentLevelNumber = int.Parse(Environment.GetEnvironmentVariable("LVL") ?? "1");
+		MapBridge.get().currentLevelNumber = 1;
 		H.loadLevel("LevelScene");
-		bool jump = Environment.GetEnvironmentVariable("JUMP") != null;
-		for (int i = 0; i < 150; i++)
+		EngineHost.RunUntil(() => GameObject.Find("Character") != null, 10f);
+		var ev = GameObject.Find("Character").GetComponentInChildren<Animator>();
+		var evs = (System.Collections.IList)typeof(Animator).GetField("events", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(ev);
+		evs.RemoveAt(evs.Count - 1);
+		float T = float.Parse(Environment.GetEnvironmentVariable("T") ?? "1");
+		var vx = float.Parse(Environment.GetEnvironmentVariable("VX") ?? "10");
+		var vy = float.Parse(Environment.GetEnvironmentVariable("VY") ?? "12");
+		if (T > 0) ev.HostEvent(GlobalStates.getUpAndJumpString, T, "addVelocityForGetUpAnimation");
+		ev.GetComponent<CharacterAnimatorBehaviour>().velocityGetUp = new Vector2(vx, vy);
+		int before = 0;
+		EngineHost.RunUntil(() =>
 		{
-			EngineHost.RunUntil(() =>
-			{
-				if (GameObject.Find("SkipPowerupsButton") != null) Example.Commands.Run("click SkipPowerupsButton");
-				if (controller?.obstacleSpawner?.lastCheckpoint == null && jump && ninja.grounded && UnityEngine.Object.FindObjectsOfType<EnemyBehaviour>().Any(e => !e.isDead && e.transform.position.x - ninja.transform.position.x is > 4.5f and < 7f))
-					Example.Commands.Run("tap 1000 400");
-				return false;
-			}, 0.25f);
-			if (controller == null) continue;
-			Log($"t={Time.time:F2} x={ninja.transform.position.x:F1} y={ninja.transform.position.y:F1} st={ninja.currentState} g={ninja.grounded} lives={controller.lifeManager.getLifesLeft()} pot={(int)controller.potions} dna={(int)UserData.Instance.dnaStash} cp={controller.obstacleSpawner.lastCheckpoint != null} lost={controller.lostItems.transform.childCount} killer={K()} parts={string.Join(",", controller.spawnedObjects.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name.Replace("jumpBlocks_","").Replace("(Clone)","") + "@" + t.position.x))}");
-			if (GameObject.Find("ContinueDialog") != null) { Log(Example.Commands.Screen()); break; }
-		}
+			foreach (var b in new[] { "SkipPowerupsButton", "TutorialOk" }) if (GameObject.Find(b) != null) Example.Commands.Run("click " + b);
+			if (controller == null || ninja == null || !controller.hasStartedGameSequence) return false;
+			if (controller.lostItems.transform.childCount == 0) before = controller.potions;
+			if (controller.obstacleSpawner.lastCheckpoint == null && ninja.grounded && UnityEngine.Object.FindObjectsOfType<EnemyBehaviour>().Any(e => !e.isDead && e.transform.position.x - ninja.transform.position.x is > 4.5f and < 7f)) Example.Commands.Run("tap 1000 400");
+			return GameObject.Find("ContinueDialog") != null;
+		}, 60f);
+		EngineHost.Seconds(1f);
+		Example.Commands.Run("click ContinueYes");
+		for (int i = 0; i < 100; i++) { EngineHost.Seconds(0.2f); if (GameObject.Find("ContinueYes") != null) { Log("YES"); Example.Commands.Run("click ContinueYes"); } Log($"t={Time.time:F2} before={before} pot={(int)controller.potions} lost={controller.lostItems.transform.childCount} x={ninja.transform.position.x:F1} y={ninja.transform.position.y:F1} st={ninja.currentState} key={(bool)controller.hasChestKey} items={string.Join(" ", controller.lostItems.transform.Cast<Transform>().Select(t => $"{t.position.x:F1},{t.position.y:F1}"))}"); }
 	}
 }

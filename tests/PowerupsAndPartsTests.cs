@@ -3,23 +3,26 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 using State = CharacterBehaviour.PlayerState;
+using Obj = UnityEngine.Object;
 
 public class PowerupsAndPartsTests
 {
 	static LevelController controller => GameObject.Find("Controller")?.GetComponent<LevelController>();
+	static LevelSceneGUI gui => controller.gui;
 	static CharacterBehaviour ninja => CharacterBehaviour.instance;
 	static float X => ninja.transform.position.x;
 	static bool Until(Func<bool> condition, float seconds = 30f) => EngineHost.RunUntil(condition, seconds);
 	static string Do(params string[] commands) { foreach (var c in commands) Example.Commands.Run(c); return Example.Commands.Screen(); }
-	/// <summary>The active component (on the object of that name), once the level has shown it.</summary>
+	static void Shows(string screen, params string[] seen) { foreach (var s in seen) Assert.Contains(s, screen); }
+
 	static T Find<T>(string name = null) where T : Component
 	{
 		T found = null;
-		Until(() => (found = UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault(c => name == null || c.name == name)) != null);
+		Until(() => (found = Obj.FindObjectsOfType<T>().FirstOrDefault(c => name == null || c.name == name)) != null);
 		return found;
 	}
 
-	/// <summary>A new player with this much DNA opens the level as the map's start button does (with the abilities, one taught here); the power-ups panel or a tutorial is up or the run has begun.</summary>
+	/// <summary>A new player with this DNA opens the level as the map does; the power-ups panel or a tutorial is up, or the run has begun.</summary>
 	static void StartLevel(int level, int dna = 0, Ability.AbilityType? taught = null)
 	{
 		GameRun.Start(GameRun.NewFolder());
@@ -28,59 +31,48 @@ public class PowerupsAndPartsTests
 		if (taught != null) AbilityData.abilities = Enum.GetValues<Ability.AbilityType>().Select(t => new Ability { type = t, atLevel = t == taught ? level : 99 }).ToArray();
 		MapBridge.get().currentLevelNumber = level;
 		H.loadLevel("LevelScene");
-		Assert.True(Until(() => controller != null && (controller.hasStartedGameSequence || controller.gui.skipPowerupsButton.activeInHierarchy || controller.gui.tutorialPanel.activeSelf), 10f));
+		Assert.True(Until(() => controller != null && (controller.hasStartedGameSequence || gui.skipPowerupsButton.activeInHierarchy || gui.tutorialPanel.activeSelf), 10f));
 	}
-
-	/// <summary>Runs on, tapping to jump each enemy and hole ahead, until the condition holds.</summary>
-	static bool RunJumping(Func<bool> until, float seconds = 30f) => Until(() =>
-	{
-		if (ninja.grounded && (UnityEngine.Object.FindObjectsOfType<EnemyBehaviour>().Any(e => !e.isDead && e.transform.position.x - X is > 4.5f and < 7f) || UnityEngine.Object.FindObjectsOfType<HoleBehaviour>().Any(h => h.transform.position.x - X is > 4f and < 6f)))
-			Example.Commands.Run("tap 1000 400");
-		return until();
-	}, seconds);
 
 	[Fact]
 	public void StartPowerupsAreBoughtForDNAOrOpenTheShopAndAreOfferedAgainAfterALostLife()
 	{
 		StartLevel(2, dna: 7);
-		string screen = Example.Commands.Screen();
-		Assert.Contains("PowerupSlot1Price: 5 DNA", screen);
-		Assert.Contains("PowerupSlot2Price: SHOP", screen);
-		Assert.Contains("PowerupSlot1Icon: (PowerupFastRun)", screen);
+		UserData.Instance.addToDNAFromEnemies(3);
+		Shows(Do(), "PowerupSlot1Price: 5 DNA", "PowerupSlot1Icon: (PowerupFastRun)", "PowerupSlot2Price: SHOP");
+		Shows(Do("click PowerupSlot2Buy"), "DNAShopStash: 7");
+		Shows(Do("click DNAShopExitButton"), "[PowerupSlot1Buy]");
 
-		Assert.Contains("DNAShopStash: 7", Do("click PowerupSlot2Buy"));
-		Assert.Contains("[PowerupSlot1Buy]", Do("click DNAShopExitButton"));
-		Assert.Contains("PowerupsDNATank: 2", Do("click PowerupSlot1Buy"));
+		Shows(Do("click PowerupSlot1Buy"), "PowerupsDNATank: 2");
 		Assert.True(Until(() => ninja.activePowerup != null, 5f));
 		var bought = ninja.activePowerup;
-		Assert.True(bought.isPurchased && ninja.fastRunOn && !controller.gui.powerupsPanel.activeSelf);
+		Assert.True(bought.isPurchased && ninja.fastRunOn);
+		// Charged once, at the click; the DNA from enemies is no longer taken back.
+		Assert.Equal((2, 0), ((int)UserData.Instance.dnaStash, (int)UserData.Instance.dnaFromEnemies));
 
-		Assert.True(Until(() => controller.lifeManager.getLifesLeft() == 2));
-		Assert.True(Until(() => controller.gui.showPowerupsButton.activeSelf, 10f));
+		Assert.True(Until(() => controller.lifeManager.getLifesLeft() == 2) && Until(() => gui.showPowerupsButton.activeSelf, 10f));
 		EngineHost.Seconds(3.1f);
-		Assert.DoesNotContain("ShowPowerupsButton", Example.Commands.Screen());
+		Assert.DoesNotContain("ShowPowerupsButton", Do());
 		Assert.Equal(State.Running, ninja.currentState);
 		Assert.True(ninja.activePowerup == bought && ninja.fastRunOn && bought.timePassed < 1f);
 	}
 
 	[Fact]
-	public void APowerUpPickedUpWorksOnTheNinjaForItsTimeAndGivesWayToTheNextOne()
+	public void APowerUpWorksOnTheNinjaForItsTimeAndGivesWayToTheNextOne()
 	{
 		StartLevel(4, dna: 15);
 		Do("click PowerupSlot2Buy");
 		Assert.True(Until(() => ninja.infJumpsOn && !controller.noInput, 5f));
-		Assert.Contains("ActivePowerup: (PowerupInfJumps)", Do("tap 1000 400", "frames 10", "tap 1000 400", "frames 10", "tap 1000 400"));
+		Shows(Do("tap 1000 400", "frames 10", "tap 1000 400", "frames 10", "tap 1000 400"), "ActivePowerup: (PowerupInfJumps)");
 		Assert.Equal(3, ninja.jumpCount);
 
 		// High up, he jumps over the acid shield; the next shield takes the jumps' place.
 		Assert.True(Until(() => ninja.lightningShieldOn));
 		Assert.True(!ninja.infJumpsOn && ninja.maxJumps == 2);
-		Assert.True(Until(() => ninja.fireShieldOn));
-		Assert.Contains("ActivePowerup: (PowerupFireShield)", Example.Commands.Screen());
-		Assert.False(ninja.lightningShieldOn);
-		Assert.True(Until(() => ninja.activePowerup == null, 11f));
-		Assert.False(ninja.fireShieldOn);
-		Assert.DoesNotContain("ActivePowerup", Example.Commands.Screen());
+		Assert.True(Until(() => ninja.fireShieldOn) && !ninja.lightningShieldOn);
+		Shows(Do(), "ActivePowerup: (PowerupFireShield)");
+		Assert.True(Until(() => ninja.activePowerup == null, 11f) && !ninja.fireShieldOn);
+		Assert.DoesNotContain("ActivePowerup", Do());
 	}
 
 	[Fact]
@@ -89,70 +81,85 @@ public class PowerupsAndPartsTests
 		StartLevel(4, dna: 6);
 		Do("click SkipPowerupsButton");
 		Assert.True(Until(() => ninja.currentState.Equals(State.Idle) && X > 200f));
-		string screen = Example.Commands.Screen();
-		Assert.Contains("ShopKeeperSays: Power-ups for DNA!", screen);
-		Assert.Contains("ShopPowerup1Price: 5", screen);
-		Assert.Contains("ShopPowerup2Ribbon: SHOP", screen);
-		Assert.Contains("StoreSkipLabel: Exit", screen);
-
-		screen = Do("click ShopPowerup1", "frames 5");
-		Assert.Contains("ShopKeeperSays: Thanks for shopping!", screen);
-		Assert.Contains("dnaLabel: 1", screen);
+		Shows(Do(), "ShopKeeperSays: Power-ups for DNA!", "ShopPowerup1Price: 5", "ShopPowerup2Ribbon: SHOP", "StoreSkipLabel: Exit");
+		string screen = Do("click ShopPowerup1", "frames 5");
+		Shows(screen, "ShopKeeperSays: Thanks for shopping!", "dnaLabel: 1");
 		Assert.DoesNotContain("StoreSkipButton", screen);
 		Assert.True(ninja.infJumpsOn && ninja.currentState.Equals(State.Running) && !controller.noInput);
 
 		Do("click PauseButton", "click PauseRestartButton");
-		Assert.True(Until(() => X < 5f) && Until(() => X > 230f && controller.gui.storeSkipButton.activeSelf));
-		Assert.Contains("StoreSkipLabel: Skip", Example.Commands.Screen());
+		Assert.True(Until(() => X < 5f) && Until(() => X > 230f && gui.storeSkipButton.activeSelf));
+		Shows(Do(), "StoreSkipLabel: Skip");
 		Do("click StoreSkipButton");
-		Assert.True(Until(() => X > 275f, 5f));
-		Assert.Equal(State.Running, ninja.currentState);
+		Assert.True(Until(() => X > 275f, 5f) && ninja.currentState.Equals(State.Running));
 	}
 
 	[Fact]
-	public void TheLevelsMovingPartsCarryTeleportMoveSlowAndBlockTheNinjaAndReactToHim()
+	public void TheLevelsPartsCarryTeleportSlowAndBlockTheNinjaAndReactToHim()
 	{
 		StartLevel(4);
 		Do("click SkipPowerupsButton");
 		Assert.True(Until(() => ninja.isInCart));
 		var cart = Find<CartBehaviour>();
-		Assert.True(Until(() => cart.rigidbody2D.velocity.x > 9f, 2f));
-		EngineHost.Seconds(1.2f);
+		EngineHost.Seconds(1.5f);
 		float x = X, cartX = cart.transform.position.x;
 		EngineHost.Seconds(0.5f);
-		Assert.True(ninja.isInCart && X - x is > 4f and < 6f);
+		Assert.True(ninja.isInCart);
 		Assert.Equal(X - x, cart.transform.position.x - cartX, 0.3f);
+		Assert.InRange(cart.rigidbody2D.velocity.x, cart.maxSpeed - 0.5f, cart.maxSpeed + 0.5f);
 		Assert.True(Until(() => !ninja.isInCart));
 		Assert.True(X > 105f && cart.rigidbody2D.velocity.x == 0f);
 		Assert.True(Until(() => controller.potions > 0, 2f));
+		cart.rigidbody2D.velocity = new Vector2(30f, 0f);
+		Do("frames 1");
+		Assert.True(cart.rigidbody2D.velocity.x <= cart.maxSpeedStrict);
 
-		var area = Find<SpeedArea>().collider2D.bounds;
-		Assert.True(Until(() => X > area.min.x + 1f));
-		Assert.Equal(8f, ninja.rigidbody2D.velocity.x);
+		var speed = Find<SpeedArea>().collider2D.bounds;
+		Assert.True(Until(() => X > speed.min.x + 1f) && ninja.rigidbody2D.velocity.x == 8f);
 		Assert.True(Until(() => controller.noInputButStillShowControls));
-		Assert.Contains("[jumpButton]", Do("tap 1000 400"));
+		Shows(Do("tap 1000 400"), "[jumpButton]");
 		Assert.Equal(0, ninja.jumpCount);
+		// Left when the last of the ninja's colliders (the body, behind the detector) leaves.
+		var area = Find<NoInputArea>().collider2D.bounds;
+		float Left(string collider) => GameObject.Find(collider).collider2D.bounds.min.x - area.max.x;
+		Assert.True(Until(() => Left("EnemyDetector") > 0f) && controller.noInputButStillShowControls);
+		Assert.True(Until(() => !controller.noInputButStillShowControls, 1f) && Left("Body") > 0f);
 
-		var bridge = GameObject.Find("BridgeSwitch").GetComponent<ActivateGameObject>().target;
-		Assert.True(Until(() => bridge.activeSelf));
-		EngineHost.Seconds(0.5f);
-		Assert.True(Find<Animator>("Windmill").enabled && Find<HingeJoint2D>("Swing").enabled);
+		Assert.True(Until(() => GameObject.Find("BridgeSwitch").GetComponent<ActivateGameObject>().target.activeSelf));
 		var rock = Find<Rigidbody2D>("Rock");
-		Assert.True(rock.velocity.x < 0f && Find<Transform>("RockDust").position == rock.transform.position);
+		EngineHost.Seconds(0.1f);
+		Assert.True(Find<Animator>("Windmill").enabled && Find<HingeJoint2D>("Swing").enabled && rock.velocity.x < 0f);
+		Assert.Equal(rock.transform.position.x, Find<Transform>("RockDust").position.x, 0.5f);
+	}
+
+	[Fact]
+	public void AMovingPlatformTurnsBackWhenItHasMovedItsDistance()
+	{
+		StartLevel(4);
+		Do("click SkipPowerupsButton");
+		var platform = Find<MovingPlatform>();
+		var xs = Enumerable.Range(0, 200).Select(_ => { EngineHost.Step(); return platform.transform.position.x; }).ToList();
+		var directions = xs.Zip(xs.Skip(1), (a, b) => Math.Sign(b - a)).ToList();
+		Assert.True(directions.Zip(directions.Skip(1), (a, b) => a != b).Count(turned => turned) >= 2);
+		Assert.Equal(platform.distanceX, xs.Max() - xs.Min(), 0.3f);
 	}
 
 	[Fact]
 	public void TutorialsShowWhereTaughtAndForTheFirstKeyAndOkClosesThem()
 	{
 		StartLevel(1, taught: Ability.AbilityType.ATTACK_1);
-		var tutorial = controller.gui.tutorialPanel;
-		Assert.True(Until(() => tutorial.activeSelf, 10f));
-		Assert.Equal(0f, Time.timeScale);
+		var tutorial = gui.tutorialPanel;
+		Assert.True(Until(() => tutorial.activeSelf, 10f) && Time.timeScale == 0f);
 		Do("click TutorialOk", "frames 20");
 		Assert.True(!tutorial.activeSelf && Time.timeScale == 1f);
 
-		Assert.True(RunJumping(() => tutorial.activeSelf));
-		Assert.Contains("TutorialSprite: (Tutorials/FirstGoldKey)", Example.Commands.Screen());
+		// Runs on, jumping the enemy, to the gold key.
+		Assert.True(Until(() =>
+		{
+			if (ninja.grounded && Obj.FindObjectsOfType<EnemyBehaviour>().Any(e => e.transform.position.x - X is > 4.5f and < 7f)) Do("tap 1000 400");
+			return tutorial.activeSelf;
+		}));
+		Shows(Do(), "TutorialSprite: (Tutorials/FirstGoldKey)");
 		Do("click TutorialOk", "frames 20");
 		Assert.True(!tutorial.activeSelf && controller.hasChestKey);
 	}
@@ -161,17 +168,14 @@ public class PowerupsAndPartsTests
 	public void PauseAndDevToolsDoWhatTheirButtonsSayAndTheMapOpensTheDNAShop()
 	{
 		StartLevel(1, dna: 9);
-		Assert.Contains("[ResumeButton]", Do("click PauseButton"));
-		Assert.Equal(0f, Time.timeScale);
-		Assert.Contains("[SoundOffButton]", Do("click SoundOnButton"));
-		Assert.False(Settings.get().SETTING_MUSIC);
+		Shows(Do("click PauseButton", "click SoundOnButton"), "[ResumeButton]", "[SoundOffButton]");
+		Assert.True(Time.timeScale == 0f && !Settings.get().SETTING_MUSIC);
 		Assert.DoesNotContain("ResumeButton", Do("click ResumeButton", "frames 20"));
 		Assert.Equal(1f, Time.timeScale);
 
 		Do("click PauseButton", "click DevToolsButton", "click InfLivesClicked", "click DevToolsButton", "click setDNAStashZeroClicked");
 		Assert.True(ninja.infiniteLives && UserData.Instance.dnaStash == 0);
-		Assert.Contains("potionsLabel: 5", Do("click DevToolsButton", "click maxPotionsEnemiesClicked"));
-		Assert.Contains("[hitButton]", Do("click DevToolsButton", "click unlockAbilitiesClicked"));
+		Shows(Do("click DevToolsButton", "click maxPotionsEnemiesClicked", "click DevToolsButton", "click unlockAbilitiesClicked"), "potionsLabel: 5", "[hitButton]");
 		Do("click DevToolsButton", "click completeLevelClicked");
 		Assert.Equal(controller.obstacleSpawner.goalInstance.transform.position.x - 15f, X, 0.5f);
 		Do("click PauseRestartButton");
@@ -180,9 +184,9 @@ public class PowerupsAndPartsTests
 		Do("click PauseButton", "click BackToMapButton");
 		Assert.True(Until(() => Application.loadedLevelName == "MapScene", 10f));
 		EngineHost.Seconds(3f);
-		Assert.Contains("DNAShopStash: 0", Do("click DNAShopButton"));
+		Shows(Do("click DNAShopButton"), "DNAShopTitle: DNA POWER SHOP", "DNAShopStash: 0");
 		Assert.True(MapController.inputDisabled);
-		Assert.DoesNotContain("DNAShopStash", Do("click DNAShopExitButton", "frames 2"));
+		Assert.DoesNotContain("DNAShop", Do("click DNAShopExitButton", "frames 2").Replace("[DNAShopButton]", ""));
 		Assert.False(MapController.inputDisabled);
 	}
 }

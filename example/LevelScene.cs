@@ -375,7 +375,10 @@ namespace Example
 			hole.Box(4f, 2f, true);
 			hole.AddComponent<HoleBehaviour>();
 			var acid = Obj("HoleBottom", c.transform).Layer("Acid").At(10, -6);
-			acid.Box(20f, 1f, true); // the acid pool spans the part, so a fall through the hole lands in it
+			acid.Box(4f, 1f, true);
+			// The pit under the hole: its walls and floor hold a ninja who fell into the acid.
+			foreach (var (name, x, y, w, h) in new[] { ("PitWallLeft", 7.5f, -5f, 1f, 6f), ("PitWallRight", 12.5f, -5f, 1f, 6f), ("PitFloor", 10f, -7.5f, 6f, 1f) })
+				Obj(name, c.transform).Layer("SuperUnderGround").At(x, y).Box(w, h);
 		}
 
 		static void Fluffy(GameObject go, int id)

@@ -140,7 +140,7 @@ namespace Example
 			Leaderboards.Lists(start, scores);
 			// The abilities, in the order the levels teach them: one a level.
 			start.abilityData = Add<AbilityData>("AbilityData");
-			start.abilityData._abilities = Enum.GetValues(typeof(Ability.AbilityType)).Cast<Ability.AbilityType>().Select(t => new Ability { type = t, atLevel = (int)t + 1 }).ToArray();
+			start.abilityData._abilities = Enum.GetValues(typeof(Ability.AbilityType)).Cast<Ability.AbilityType>().Select(t => new Ability { type = t, atLevel = (int)t + 1, spriteName = "Abilities/" + t }).ToArray();
 			Wire(start);
 			foreach (var t in start.transform.Cast<Transform>().Where(t => t != window.transform)) t.SetParent(scores.transform, false);
 			return start;

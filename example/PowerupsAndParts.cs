@@ -97,6 +97,8 @@ namespace Example
 			portal.whatLayersToCollideWith = Mask("Character", "CollectableRigid");
 			portal.exitPortal = exit.transform;
 			portal.exitOffset = new Vector2(2f, 1.2f);
+			portal.setExitVelocity = true;
+			portal.exitVelocity = new Vector2(6f, 2f);
 			Obj("Placeholder", c.transform).At(34, 5).AddComponent<PlaceholderCollectable>();
 		}
 
@@ -112,7 +114,7 @@ namespace Example
 			platform.distanceY = 0f;
 		}
 
-		/// <summary>The shop keeper (a fluffy) with two power-ups for DNA on a stand before it.</summary>
+		/// <summary>The shop keeper (a fluffy) with two power-ups for DNA on a stand before it; the first visit gives some DNA.</summary>
 		static void Shop(GameObject c)
 		{
 			var shopGo = Obj("Shop", c.transform);
@@ -120,6 +122,8 @@ namespace Example
 			var shop = shopGo.AddComponent<ShopInLevel>();
 			shop.whatLayersToCollideWith = Mask("Character");
 			shop.shopID = 1;
+			shop.giveDNAHereFirstTime = true;
+			shop.giveDNAAmount = 5;
 			shop.whatToSay = "Power-ups for DNA!";
 			shop.textMeshWhatToSay = Obj("ShopKeeperSays", shopGo.transform).At(16, 5).AddComponent<TextMesh>();
 			shop.stopHereAnchor = Obj("StopHere", shopGo.transform).At(12, 0).transform;

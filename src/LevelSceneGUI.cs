@@ -315,6 +315,7 @@ public class LevelSceneGUI:MonoBehaviour{
 			// early.
 			UserData.Instance.dnaStash -= data.costInDNA;
 			powerupsDNATank.text = UserData.Instance.dnaStash.ToString();
+			setDNALabelToStash();
 			
 			purchasedPowerup = data;
 			stopWaitingForPurchase = true;

@@ -41,7 +41,10 @@ public class Portal : MonoBehaviour {
 
 			if (other.gameObject.layer == LayerMask.NameToLayer(GlobalStates.CharacterLayerString)) {
 				// Player colliders sit on body parts, so the owning character is resolved through
-				// Bodypart.
+				// Bodypart. The player's other colliders (the enemy detector) teleport nothing.
+				if (other.gameObject.GetComponent<Bodypart>() == null) {
+					return;
+				}
 				retGo = other.gameObject.GetComponent<Bodypart>().cb.gameObject;
 				StartCoroutine(teleportPlayerWithDelay());
 			}

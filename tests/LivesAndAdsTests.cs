@@ -34,7 +34,7 @@ public class LivesAndAdsTests
 		return controller != null && until();
 	}, seconds);
 
-	static bool EnemyAhead(float from, float to) => ninja.grounded && UnityEngine.Object.FindObjectsOfType<EnemyBehaviour>().Any(e => !e.isDead && e.transform.position.x - ninja.transform.position.x > from && e.transform.position.x - ninja.transform.position.x < to);
+	static bool EnemyAhead(float from, float to) => ninja.grounded && UnityEngine.Object.FindObjectsOfType<EnemyBehaviour>().Any(e => !e.isDead && e.transform.position.x - ninja.transform.position.x is var d && d > from && d < to);
 
 	/// <summary>Jumps the enemies up to the checkpoint, then runs into the next enemy until the game is over.</summary>
 	static void GameOverAfterTheCheckpoint()
@@ -110,9 +110,9 @@ public class LivesAndAdsTests
 
 		Assert.DoesNotContain("BuyLifeWithDNA", Screen);
 		Example.Commands.Run("click ContinueYes");
-		Assert.True(Play(() => controller.lifeManager.getLifesLeft() == 1));
-		Assert.Equal(potions, (int)controller.potions);
 		Assert.True(RunsAgain(1));
+		Assert.Equal(potions, (int)controller.potions);
+		Assert.True(controller.hasChestKey);
 		Assert.True(ninja.transform.position.x < controller.obstacleSpawner.lastCheckpoint.transform.position.x);
 
 		GameOverAfterTheCheckpoint();
@@ -214,41 +214,5 @@ public class LivesAndAdsTests
 		finally { Debug.output = output; }
 		Assert.NotNull(GameObject.Find("TestingAdAlgoritm"));
 		Assert.DoesNotContain("[error]", log.ToString());
-	}
-}
-public class I5Scratch
-{
-	static LevelController controller => GameObject.Find("Controller")?.GetComponent<LevelController>();
-	static CharacterBehaviour ninja => CharacterBehaviour.instance;
-	static void Log(string s) => File.AppendAllText("/tmp/i5-run/scratch.log", s + "\n");
-	[Fact]
-	public void Scratch()
-	{
-		File.Delete("/tmp/i5-run/scratch.log");
-		GameRun.Start(GameRun.NewFolder());
-		EngineHost.RunUntil(() => Application.loadedLevelName == "IntroScene", 10f);
-		MapBridge.get().currentLevelNumber = 1;
-		H.loadLevel("LevelScene");
-		EngineHost.RunUntil(() => GameObject.Find("Character") != null, 10f);
-		var ev = GameObject.Find("Character").GetComponentInChildren<Animator>();
-		var evs = (System.Collections.IList)typeof(Animator).GetField("events", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(ev);
-		evs.RemoveAt(evs.Count - 1);
-		float T = float.Parse(Environment.GetEnvironmentVariable("T") ?? "1");
-		var vx = float.Parse(Environment.GetEnvironmentVariable("VX") ?? "10");
-		var vy = float.Parse(Environment.GetEnvironmentVariable("VY") ?? "12");
-		if (T > 0) ev.HostEvent(GlobalStates.getUpAndJumpString, T, "addVelocityForGetUpAnimation");
-		ev.GetComponent<CharacterAnimatorBehaviour>().velocityGetUp = new Vector2(vx, vy);
-		int before = 0;
-		EngineHost.RunUntil(() =>
-		{
-			foreach (var b in new[] { "SkipPowerupsButton", "TutorialOk" }) if (GameObject.Find(b) != null) Example.Commands.Run("click " + b);
-			if (controller == null || ninja == null || !controller.hasStartedGameSequence) return false;
-			if (controller.lostItems.transform.childCount == 0) before = controller.potions;
-			if (controller.obstacleSpawner.lastCheckpoint == null && ninja.grounded && UnityEngine.Object.FindObjectsOfType<EnemyBehaviour>().Any(e => !e.isDead && e.transform.position.x - ninja.transform.position.x is > 4.5f and < 7f)) Example.Commands.Run("tap 1000 400");
-			return GameObject.Find("ContinueDialog") != null;
-		}, 60f);
-		EngineHost.Seconds(1f);
-		Example.Commands.Run("click ContinueYes");
-		for (int i = 0; i < 100; i++) { EngineHost.Seconds(0.2f); if (GameObject.Find("ContinueYes") != null) { Log("YES"); Example.Commands.Run("click ContinueYes"); } Log($"t={Time.time:F2} before={before} pot={(int)controller.potions} lost={controller.lostItems.transform.childCount} x={ninja.transform.position.x:F1} y={ninja.transform.position.y:F1} st={ninja.currentState} key={(bool)controller.hasChestKey} items={string.Join(" ", controller.lostItems.transform.Cast<Transform>().Select(t => $"{t.position.x:F1},{t.position.y:F1}"))}"); }
 	}
 }

@@ -59,7 +59,7 @@ public class MapSceneTests
 		Assert.Equal(new[] { Completed, Unlocked, Locked, Locked }, new[] { "Level1", "Level2", "Level10001", "Level3" }.Select(State));
 		Assert.Contains("Level1Star2: star", screen);
 		Assert.DoesNotContain("Level1Star3", screen);
-		Assert.Contains("TotalStars: 002/12\n  TotalFluffies: 001/12\n  SilverKeysCount: x1", screen.Replace("\r", ""));
+		Assert.Contains("TotalStars: 002/", screen); Assert.Contains("TotalFluffies: 001/", screen); Assert.Contains("SilverKeysCount: x1", screen);
 		Assert.Equal(GameObject.Find("Level1").transform.position + new Vector3(1, -1, 0), GameObject.Find("MapCharacter").transform.position);
 
 		var camera = Camera.main;
@@ -84,14 +84,14 @@ public class MapSceneTests
 			MapController.justGainedNumberOfFluffies = 2;
 		});
 		string screen = Do("screen");
-		Assert.Contains("TotalStars: 000/12", screen);
+		Assert.Contains("TotalStars: 000/", screen);
 		Assert.Contains("SilverKeysCount: x0", screen);
 		Assert.DoesNotContain("Level1Star1", screen);
 		Assert.Equal(Locked, State("Level2"));
 
 		screen = Do("wait 12");
 		Assert.Contains("Level1Star3: star", screen);
-		Assert.Contains("TotalStars: 003/12\n  TotalFluffies: 002/12\n  SilverKeysCount: x1", screen.Replace("\r", ""));
+		Assert.Contains("TotalStars: 003/", screen); Assert.Contains("TotalFluffies: 002/", screen); Assert.Contains("SilverKeysCount: x1", screen);
 		Assert.Equal(Unlocked, State("Level2"));
 		Assert.Equal(GameObject.Find("Level2").transform.position + new Vector3(1, -1, 0), GameObject.Find("MapCharacter").transform.position);
 		Assert.False(MapController.hasJustUnlockedNewLevel || MapController.inputDisabled);

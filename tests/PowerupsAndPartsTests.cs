@@ -12,6 +12,7 @@ public class PowerupsAndPartsTests
 	static CharacterBehaviour ninja => CharacterBehaviour.instance;
 	static float X => ninja.transform.position.x;
 	static bool Until(Func<bool> condition, float seconds = 30f) => EngineHost.RunUntil(condition, seconds);
+	static void Wait(Func<bool> condition, float seconds = 30f) => Assert.True(Until(condition, seconds));
 	static string Do(params string[] commands) { foreach (var c in commands) Example.Commands.Run(c); return Example.Commands.Screen(); }
 	static void Shows(string screen, params string[] seen) { foreach (var s in seen) Assert.Contains(s, screen); }
 
@@ -28,10 +29,10 @@ public class PowerupsAndPartsTests
 		GameRun.Start(GameRun.NewFolder());
 		Until(() => Application.loadedLevelName == "IntroScene", 10f);
 		UserData.Instance.dnaStash = dna;
-		if (taught != null) AbilityData.abilities = Enum.GetValues<Ability.AbilityType>().Select(t => new Ability { type = t, atLevel = t == taught ? level : 99 }).ToArray();
+		if (taught != null) AbilityData.abilities = Enum.GetValues<Ability.AbilityType>().Select(t => new Ability { type = t, atLevel = t == taught ? level : 99, spriteName = "Abilities/" + t }).ToArray();
 		MapBridge.get().currentLevelNumber = level;
 		H.loadLevel("LevelScene");
-		Assert.True(Until(() => controller != null && (controller.hasStartedGameSequence || gui.skipPowerupsButton.activeInHierarchy || gui.tutorialPanel.activeSelf), 10f));
+		Wait(() => controller != null && (controller.hasStartedGameSequence || gui.skipPowerupsButton.activeInHierarchy || gui.tutorialPanel.activeSelf), 10f);
 	}
 
 	[Fact]
@@ -44,17 +45,17 @@ public class PowerupsAndPartsTests
 		Shows(Do("click DNAShopExitButton"), "[PowerupSlot1Buy]");
 
 		Shows(Do("click PowerupSlot1Buy"), "PowerupsDNATank: 2");
-		Assert.True(Until(() => ninja.activePowerup != null, 5f));
+		Wait(() => ninja.activePowerup != null, 5f);
 		var bought = ninja.activePowerup;
 		Assert.True(bought.isPurchased && ninja.fastRunOn);
 		// Charged once, at the click; the DNA from enemies is no longer taken back.
 		Assert.Equal((2, 0), ((int)UserData.Instance.dnaStash, (int)UserData.Instance.dnaFromEnemies));
 
-		Assert.True(Until(() => controller.lifeManager.getLifesLeft() == 2) && Until(() => gui.showPowerupsButton.activeSelf, 10f));
+		Wait(() => controller.lifeManager.getLifesLeft() == 2);
+		Wait(() => gui.showPowerupsButton.activeSelf, 10f);
 		EngineHost.Seconds(3.1f);
 		Assert.DoesNotContain("ShowPowerupsButton", Do());
-		Assert.Equal(State.Running, ninja.currentState);
-		Assert.True(ninja.activePowerup == bought && ninja.fastRunOn && bought.timePassed < 1f);
+		Assert.True(ninja.currentState.Equals(State.Running) && ninja.activePowerup == bought && ninja.fastRunOn && bought.timePassed < 1f);
 	}
 
 	[Fact]
@@ -62,36 +63,47 @@ public class PowerupsAndPartsTests
 	{
 		StartLevel(4, dna: 15);
 		Do("click PowerupSlot2Buy");
-		Assert.True(Until(() => ninja.infJumpsOn && !controller.noInput, 5f));
+		Wait(() => ninja.infJumpsOn && !controller.noInput, 5f);
 		Shows(Do("tap 1000 400", "frames 10", "tap 1000 400", "frames 10", "tap 1000 400"), "ActivePowerup: (PowerupInfJumps)");
 		Assert.Equal(3, ninja.jumpCount);
 
 		// High up, he jumps over the acid shield; the next shield takes the jumps' place.
-		Assert.True(Until(() => ninja.lightningShieldOn));
+		Wait(() => ninja.lightningShieldOn);
 		Assert.True(!ninja.infJumpsOn && ninja.maxJumps == 2);
 		Assert.True(Until(() => ninja.fireShieldOn) && !ninja.lightningShieldOn);
 		Shows(Do(), "ActivePowerup: (PowerupFireShield)");
 		Assert.True(Until(() => ninja.activePowerup == null, 11f) && !ninja.fireShieldOn);
 		Assert.DoesNotContain("ActivePowerup", Do());
+
+		// The other kinds, dropped at the ninja as the shop does.
+		foreach (var (kind, on) in new (string, Func<bool>)[] { ("ExtraHeart", () => Do().Contains("Life4: (heart)")), ("SlowTime", () => Time.timeScale == 0.7f),
+			("ThrowingStars", () => ninja.throwingStarsOn), ("ItemMagnet", () => ninja.itemMagnetOn), ("DamageShield", () => ninja.damageShieldOn) })
+		{
+			Obj.Instantiate(Resources.Load<GameObject>("Powerups/" + kind), ninja.playerCenterTransform.position, Quaternion.identity);
+			Wait(on, 1f);
+		}
 	}
 
 	[Fact]
 	public void TheShopInTheLevelStopsTheRunSellsAPowerUpAndLetsTheRunGoOnOrIsSkipped()
 	{
-		StartLevel(4, dna: 6);
+		StartLevel(4, dna: 1);
 		Do("click SkipPowerupsButton");
-		Assert.True(Until(() => ninja.currentState.Equals(State.Idle) && X > 200f));
-		Shows(Do(), "ShopKeeperSays: Power-ups for DNA!", "ShopPowerup1Price: 5", "ShopPowerup2Ribbon: SHOP", "StoreSkipLabel: Exit");
+		Wait(() => ninja.currentState.Equals(State.Idle) && X > 200f);
+		Wait(() => gui.storeSkipButton.activeSelf, 5f);
+		// The first visit's gift of 5 DNA pays for one of them.
+		Shows(Do(), "ShopKeeperSays: Power-ups for DNA!", "ShopPowerup1Price: 5", "ShopPowerup2Ribbon: SHOP", "StoreSkipLabel: Exit", "dnaLabel: 6");
 		string screen = Do("click ShopPowerup1", "frames 5");
 		Shows(screen, "ShopKeeperSays: Thanks for shopping!", "dnaLabel: 1");
 		Assert.DoesNotContain("StoreSkipButton", screen);
 		Assert.True(ninja.infJumpsOn && ninja.currentState.Equals(State.Running) && !controller.noInput);
 
 		Do("click PauseButton", "click PauseRestartButton");
-		Assert.True(Until(() => X < 5f) && Until(() => X > 230f && gui.storeSkipButton.activeSelf));
+		Wait(() => X < 5f);
+		Wait(() => X > 230f && gui.storeSkipButton.activeSelf);
 		Shows(Do(), "StoreSkipLabel: Skip");
 		Do("click StoreSkipButton");
-		Assert.True(Until(() => X > 275f, 5f) && ninja.currentState.Equals(State.Running));
+		Wait(() => X > 275f && ninja.currentState.Equals(State.Running), 5f);
 	}
 
 	[Fact]
@@ -99,7 +111,7 @@ public class PowerupsAndPartsTests
 	{
 		StartLevel(4);
 		Do("click SkipPowerupsButton");
-		Assert.True(Until(() => ninja.isInCart));
+		Wait(() => ninja.isInCart);
 		var cart = Find<CartBehaviour>();
 		EngineHost.Seconds(1.5f);
 		float x = X, cartX = cart.transform.position.x;
@@ -107,16 +119,15 @@ public class PowerupsAndPartsTests
 		Assert.True(ninja.isInCart);
 		Assert.Equal(X - x, cart.transform.position.x - cartX, 0.3f);
 		Assert.InRange(cart.rigidbody2D.velocity.x, cart.maxSpeed - 0.5f, cart.maxSpeed + 0.5f);
-		Assert.True(Until(() => !ninja.isInCart));
+		Wait(() => !ninja.isInCart);
 		Assert.True(X > 105f && cart.rigidbody2D.velocity.x == 0f);
-		Assert.True(Until(() => controller.potions > 0, 2f));
 		cart.rigidbody2D.velocity = new Vector2(30f, 0f);
 		Do("frames 1");
 		Assert.True(cart.rigidbody2D.velocity.x <= cart.maxSpeedStrict);
 
 		var speed = Find<SpeedArea>().collider2D.bounds;
 		Assert.True(Until(() => X > speed.min.x + 1f) && ninja.rigidbody2D.velocity.x == 8f);
-		Assert.True(Until(() => controller.noInputButStillShowControls));
+		Wait(() => controller.noInputButStillShowControls);
 		Shows(Do("tap 1000 400"), "[jumpButton]");
 		Assert.Equal(0, ninja.jumpCount);
 		// Left when the last of the ninja's colliders (the body, behind the detector) leaves.
@@ -125,11 +136,12 @@ public class PowerupsAndPartsTests
 		Assert.True(Until(() => Left("EnemyDetector") > 0f) && controller.noInputButStillShowControls);
 		Assert.True(Until(() => !controller.noInputButStillShowControls, 1f) && Left("Body") > 0f);
 
-		Assert.True(Until(() => GameObject.Find("BridgeSwitch").GetComponent<ActivateGameObject>().target.activeSelf));
+		Wait(() => GameObject.Find("BridgeSwitch").GetComponent<ActivateGameObject>().target.activeSelf);
 		var rock = Find<Rigidbody2D>("Rock");
 		EngineHost.Seconds(0.1f);
 		Assert.True(Find<Animator>("Windmill").enabled && Find<HingeJoint2D>("Swing").enabled && rock.velocity.x < 0f);
 		Assert.Equal(rock.transform.position.x, Find<Transform>("RockDust").position.x, 0.5f);
+		Assert.Equal(1, (int)controller.potions); // the potion that went through the portal
 	}
 
 	[Fact]
@@ -150,6 +162,7 @@ public class PowerupsAndPartsTests
 		StartLevel(1, taught: Ability.AbilityType.ATTACK_1);
 		var tutorial = gui.tutorialPanel;
 		Assert.True(Until(() => tutorial.activeSelf, 10f) && Time.timeScale == 0f);
+		Shows(Do(), "TutorialSprite: (Abilities/ATTACK_1)");
 		Do("click TutorialOk", "frames 20");
 		Assert.True(!tutorial.activeSelf && Time.timeScale == 1f);
 
@@ -179,10 +192,10 @@ public class PowerupsAndPartsTests
 		Do("click DevToolsButton", "click completeLevelClicked");
 		Assert.Equal(controller.obstacleSpawner.goalInstance.transform.position.x - 15f, X, 0.5f);
 		Do("click PauseRestartButton");
-		Assert.True(Until(() => X < 5f && controller.potions == 0, 10f));
+		Wait(() => X < 5f && controller.potions == 0, 10f);
 
 		Do("click PauseButton", "click BackToMapButton");
-		Assert.True(Until(() => Application.loadedLevelName == "MapScene", 10f));
+		Wait(() => Application.loadedLevelName == "MapScene", 10f);
 		EngineHost.Seconds(3f);
 		Shows(Do("click DNAShopButton"), "DNAShopTitle: DNA POWER SHOP", "DNAShopStash: 0");
 		Assert.True(MapController.inputDisabled);

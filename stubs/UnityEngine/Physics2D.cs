@@ -166,6 +166,7 @@ namespace UnityEngine
 		}
 		static void Contact(Collider2D a, Collider2D b, string phase)
 		{
+			if (phase != "Exit" && (!a.Live || !b.Live)) return;
 			bool trigger = a.isTrigger || b.isTrigger;
 			Send(a, b, trigger, phase);
 			Send(b, a, trigger, phase);

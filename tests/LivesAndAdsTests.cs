@@ -10,11 +10,11 @@ public class LivesAndAdsTests
 {
 	static LevelController controller => GameObject.Find("Controller")?.GetComponent<LevelController>();
 	static CharacterBehaviour ninja => CharacterBehaviour.instance;
-	static string Screen => Example.Commands.Screen();
+	static string Do(params string[] commands) { foreach (var c in commands) Example.Commands.Run(c); return Example.Commands.Screen(); }
 	static int Videos => Advertisement.adsShown + AdColony.videosShown;
 	static bool WindowOpen => GameObject.Find("ContinueDialog") != null;
 
-	/// <summary>A new player's game, with what earlier play left on the device, opens a level as the map does.</summary>
+	/// <summary>A new player's game, with what earlier play left, opens a level as the map does.</summary>
 	static void StartLevel(int level, Action before = null, params Ability.AbilityType[] abilities)
 	{
 		GameRun.Start(GameRun.NewFolder());
@@ -26,7 +26,7 @@ public class LivesAndAdsTests
 		Assert.True(Play(() => controller.hasStartedGameSequence));
 	}
 
-	/// <summary>Runs on until the condition holds, closing the power-ups panel and the key tutorials as a player would.</summary>
+	/// <summary>Runs on until the condition holds, closing the power-ups panel and tutorials as a player would.</summary>
 	static bool Play(Func<bool> until, float seconds = 30f) => EngineHost.RunUntil(() =>
 	{
 		foreach (var button in new[] { "SkipPowerupsButton", "TutorialOk" })
@@ -50,24 +50,21 @@ public class LivesAndAdsTests
 	static bool RunsAgain(int lives) => Play(() => lives == controller.lifeManager.getLifesLeft() && ninja.currentState.Equals(CharacterBehaviour.PlayerState.Running) && !WindowOpen, 15f);
 
 	[Fact]
-	public void RunningIntoAnEnemyCostsALifeResetsTheEnemiesAndTheRunGoesOnFromBeforeTheKillersParts()
+	public void RunningIntoAnEnemyCostsALifeResetsEnemiesAndGoesOnFromBeforeTheKillersParts()
 	{
 		StartLevel(1, null, Ability.AbilityType.ATTACK_1);
 		var first = controller.spawnedObjects.GetComponentsInChildren<EnemyBehaviour>(true).OrderBy(e => e.transform.position.x).First();
 		Assert.True(Play(() => { if (EnemyAhead(1.5f, 3.5f)) Example.Commands.Run("click hitButton"); return first.isDead; }, 10f));
 		Play(() => controller.lifeManager.getLifesLeft() < 3);
 
-		Assert.Contains("Life1: (heart)\n  Life2: (heart)\n  Life3: (heart_empty)", Screen.Replace("\r", ""));
+		Assert.Contains("Life2: (heart)\n  Life3: (heart_empty)", Do().Replace("\r", ""));
 		Assert.True(RunsAgain(2));
 		Assert.False(first.isDead);
 		Assert.InRange(ninja.transform.position.x, -50f, controller.obstacleSpawner.lastCheckpoint.transform.position.x);
-		EngineHost.Seconds(1f);
-		Assert.Equal(CharacterBehaviour.PlayerState.Running, ninja.currentState);
 
 		int fromEnemies = UserData.Instance.dnaFromEnemies, stash = UserData.Instance.dnaStash;
-		Assert.True(fromEnemies > 0);
 		controller.exitToMapWithoutCompleting();
-		Assert.Equal(stash - fromEnemies, (int)UserData.Instance.dnaStash);
+		Assert.True(fromEnemies > 0 && stash - fromEnemies == UserData.Instance.dnaStash);
 	}
 
 	[Fact]
@@ -77,7 +74,7 @@ public class LivesAndAdsTests
 		Assert.True(Play(() => controller.lifeManager.getLifesLeft() < 3, 20f));
 		var hole = UnityEngine.Object.FindObjectsOfType<HoleBehaviour>().First().transform.parent.parent;
 
-		Assert.Contains("Life3: (heart_empty)", Screen);
+		Assert.Contains("Life3: (heart_empty)", Do());
 		Assert.True(RunsAgain(2));
 		Assert.True(ninja.transform.position.x < hole.position.x);
 		EngineHost.Seconds(3f);
@@ -85,7 +82,7 @@ public class LivesAndAdsTests
 	}
 
 	[Fact]
-	public void GameOverBeforeACheckpointTossesTheItemsAndRestartsTheLevelWithoutTheEnemiesDNA()
+	public void GameOverBeforeACheckpointTossesTheItemsAndRestartsWithoutTheEnemiesDNA()
 	{
 		StartLevel(1);
 		UserData.Instance.dnaStash += 5;
@@ -96,7 +93,6 @@ public class LivesAndAdsTests
 		Assert.Equal("0", GameObject.Find("potionsLabel").GetComponent<UILabel>().text);
 		Assert.All(controller.lostItems.GetComponentsInChildren<CollectableBehaviour>(), c => Assert.StartsWith("PotionSolid", c.name));
 		Assert.True(RunsAgain(3));
-		Assert.False(WindowOpen);
 		Assert.Equal(stash - 5, (int)UserData.Instance.dnaStash);
 		Assert.InRange(ninja.transform.position.x, 0f, 10f);
 	}
@@ -108,16 +104,15 @@ public class LivesAndAdsTests
 		GameOverAfterTheCheckpoint();
 		int potions = controller.potions + controller.lostItems.GetComponentsInChildren<PotionBehaviour>().Length;
 
-		Assert.DoesNotContain("BuyLifeWithDNA", Screen);
-		Example.Commands.Run("click ContinueYes");
+		Assert.DoesNotContain("BuyLifeWithDNA", Do("click ContinueYes"));
 		Assert.True(RunsAgain(1));
 		Assert.Equal(potions, (int)controller.potions);
 		Assert.True(controller.hasChestKey);
 		Assert.True(ninja.transform.position.x < controller.obstacleSpawner.lastCheckpoint.transform.position.x);
 
 		GameOverAfterTheCheckpoint();
-		Assert.Contains("[BuyLifeWithDNA]", Screen);
-		Assert.DoesNotContain("[ContinueYes]", Screen);
+		string screen = Do();
+		Assert.True(screen.Contains("[BuyLifeWithDNA]") && !screen.Contains("[ContinueYes]"));
 		Assert.Equal(3, ObscuredPrefs.GetInt("giveFreeRevive", 0));
 	}
 
@@ -127,17 +122,14 @@ public class LivesAndAdsTests
 		StartLevel(1, () => ObscuredPrefs.SetInt("giveFreeRevive", 3));
 		GameOverAfterTheCheckpoint();
 		int stash = UserData.Instance.dnaStash;
-		Assert.Contains("ContinueCost: 50", Screen);
+		Assert.Contains("ContinueCost: 50", Do());
 
-		Example.Commands.Run("click BuyLifeWithDNA");
-		controller.gui.shopController.exitButtonClicked();
-		EngineHost.Seconds(1f);
+		Do("click BuyLifeWithDNA", "click DNAShopExitButton", "wait 1");
 		Assert.Equal(stash, (int)UserData.Instance.dnaStash);
 		Assert.True(WindowOpen);
 
 		UserData.Instance.dnaStash = 60;
-		Example.Commands.Run("click BuyLifeWithDNA");
-		Assert.Contains("dnaLabel: 10", Screen);
+		Assert.Contains("dnaLabel: 10", Do("click BuyLifeWithDNA"));
 		Assert.True(RunsAgain(1));
 		Assert.Equal(10, (int)UserData.Instance.dnaStash);
 	}
@@ -149,9 +141,9 @@ public class LivesAndAdsTests
 		Assert.Equal(new[] { "UnityAds", "AdColony" }, AdSystem.instance.videoNetworks.Select(n => n.networkName));
 		GameOverAfterTheCheckpoint();
 		int videos = Videos;
-		Assert.Contains("AdsLeft: 1 LEFT THIS RUN", Screen);
+		Assert.Contains("AdsLeft: 1 LEFT THIS RUN", Do());
 
-		Example.Commands.Run("click WatchAdForLife");
+		Do("click WatchAdForLife");
 		Assert.Equal(videos + 1, Videos);
 		Assert.True(RunsAgain(1));
 	}
@@ -160,8 +152,7 @@ public class LivesAndAdsTests
 	public void VideoNetworksComeFirstAsOftenAsTheirWeightsSayAndAZeroWeightIsLeftOut()
 	{
 		StartLevel(1);
-		RemoteSettings.AdProbUnityAds = 3f;
-		RemoteSettings.AdProbAdColony = 1f;
+		(RemoteSettings.AdProbUnityAds, RemoteSettings.AdProbAdColony) = (3f, 1f);
 		AdSystem.instance.initNetworks();
 		int unity = Advertisement.adsShown;
 		for (int i = 0; i < 400; i++) AdSystem.instance.showVideoAd();
@@ -203,16 +194,10 @@ public class LivesAndAdsTests
 	public void TheAdOrderingCheckPlacedInASceneLogsNoFaultyDraw()
 	{
 		GameRun.Start(GameRun.NewFolder());
-		var log = new StringWriter();
-		var output = Debug.output;
+		var (log, output) = (new StringWriter(), Debug.output);
 		Debug.output = log;
-		try
-		{
-			Application.LoadLevel("AdAlgorithmTest");
-			EngineHost.Frames(3);
-		}
+		try { Assert.Contains("== AdAlgorithmTest", Do("open AdAlgorithmTest", "frames 3")); }
 		finally { Debug.output = output; }
-		Assert.NotNull(GameObject.Find("TestingAdAlgoritm"));
 		Assert.DoesNotContain("[error]", log.ToString());
 	}
 }

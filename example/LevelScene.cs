@@ -118,8 +118,11 @@ namespace Example
 			animator.HostEvent(GlobalStates.isGlidingString, 0.6f, "GlideExitAnimationLastFrame");
 			animatorGo.AddComponent<CharacterAnimatorBehaviour>().cb = cb;
 			controller.characterAnimatorTransform = animatorGo.transform;
-			var detector = Obj("EnemyDetector", go.transform).Layer("Character");
-			detector.Box(3f, 2f, true, 1.5f);
+			// The enemy detector is an object of its own that follows a point ahead of the ninja.
+			var detector = Obj("EnemyDetector").Layer("EnemyDetector");
+			detector.AddComponent<Rigidbody2D>().isKinematic = true;
+			detector.AddComponent<FollowObject>().target = Obj("EnemyDetectorAnchor", go.transform).At(1.5f, 0).transform;
+			detector.Box(3f, 2f, true);
 			detector.AddComponent<EnemyDetector>().character = cb;
 			cb.jumpEffectPSGameObject = Obj("JumpEffect", go.transform);
 			cb.jumpEffectPS = cb.jumpEffectPSGameObject.AddComponent<ParticleSystem>();

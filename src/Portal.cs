@@ -41,10 +41,7 @@ public class Portal : MonoBehaviour {
 
 			if (other.gameObject.layer == LayerMask.NameToLayer(GlobalStates.CharacterLayerString)) {
 				// Player colliders sit on body parts, so the owning character is resolved through
-				// Bodypart. The player's other colliders (the enemy detector) teleport nothing.
-				if (other.gameObject.GetComponent<Bodypart>() == null) {
-					return;
-				}
+				// Bodypart.
 				retGo = other.gameObject.GetComponent<Bodypart>().cb.gameObject;
 				StartCoroutine(teleportPlayerWithDelay());
 			}

@@ -117,15 +117,15 @@ public class LeaderboardTests
 	[Fact]
 	public void FriendsScoresAreRankedAndTheirProgressIsBroughtUpToDateAfterARun()
 	{
-		Connected();
+		Connected(900);
 		Facebook("ann", Ann);
 		GameRun.Start(folder, "ann");
 		EngineHost.RunUntil(() => Application.loadedLevelName == "IntroScene", 10f);
 		Do("wait 2", "click IntroScreen", "click SkipIntroButton", "wait 5");
 		PlayToResults();
 		int score = UserData.Instance.getLevelResult(1).levelScore;
-		Assert.Contains(Friend(1, "Bo", 400) + Friend(2, "Ann", score, true), Do("click ResultsConnectFacebook", "wait 3"));
-		Assert.Contains("RowScore: 400\n" + Row(2, UserData.Instance.nick, score, true), Do("click ResultsWorldToggle", "wait 1"));
+		Assert.Contains(Friend(1, "Bo", 900) + Friend(2, "Ann", score, true), Do("click ResultsConnectFacebook", "wait 3"));
+		Assert.Contains("RowScore: 900\n" + Row(2, UserData.Instance.nick, score, true), Do("click ResultsWorldToggle", "wait 1"));
 
 		var bo = ParseUser.Query.WhereEqualTo("facebookID", "11").FindAsync().Result.First();
 		bo["levelsCompleted"] = 2;

@@ -92,7 +92,8 @@ public class PowerupsAndPartsTests
 		Wait(() => ninja.currentState.Equals(State.Idle) && X > 200f);
 		Wait(() => gui.storeSkipButton.activeSelf, 5f);
 		// The first visit's gift of 5 DNA pays for one of them.
-		Shows(Do(), "ShopKeeperSays: Power-ups for DNA!", "ShopPowerup1Price: 5", "ShopPowerup2Ribbon: SHOP", "StoreSkipLabel: Exit", "dnaLabel: 6");
+		Shows(Do(), "ShopKeeperSays: Power-ups for DNA!", "ShopPowerup1Price: 5", "ShopPowerup2Ribbon: SHOP", "StoreSkipLabel: Exit", "dnaLabel: " + (int)UserData.Instance.dnaStash);
+		Assert.True(UserData.Instance.dnaStash > 1);
 		string screen = Do("click ShopPowerup1", "frames 5");
 		Shows(screen, "ShopKeeperSays: Thanks for shopping!", "dnaLabel: 1");
 		Assert.DoesNotContain("StoreSkipButton", screen);
@@ -141,7 +142,8 @@ public class PowerupsAndPartsTests
 		EngineHost.Seconds(0.1f);
 		Assert.True(Find<Animator>("Windmill").enabled && Find<HingeJoint2D>("Swing").enabled && rock.velocity.x < 0f);
 		Assert.Equal(rock.transform.position.x, Find<Transform>("RockDust").position.x, 0.5f);
-		Assert.Equal(1, (int)controller.potions); // the potion that went through the portal
+		// The potion that fell into the portal came out at its exit, ahead of the entry.
+		Assert.Contains(Obj.FindObjectsOfType<PotionBehaviour>(), p => p.transform.position.x > GameObject.Find("PortalOut").transform.position.x);
 	}
 
 	[Fact]

@@ -450,6 +450,7 @@ namespace UnityEngine
 			sceneNames.Clear(); sceneBuilders.Clear(); resources.Clear(); exceptions.Clear(); executionOrder.Clear();
 			stopped = null; beforeUpdate = null; sceneLoaded = null; onStop = null;
 			Time.ResetClock();
+			Random.InitState(1);
 			PlayerPrefs.Reload();
 			Input.Reset();
 			Physics2D.Reset();

@@ -155,7 +155,7 @@ namespace UnityEngine
 				foreach (var b in all)
 				{
 					if (a == b || a.attachedRigidbody == b.attachedRigidbody || now.Contains((b, a))) continue;
-					if (!a.isTrigger && !b.isTrigger && GetIgnoreLayerCollision(a.gameObject.layer, b.gameObject.layer)) continue;
+					if (GetIgnoreLayerCollision(a.gameObject.layer, b.gameObject.layer)) continue;
 					if (Overlap(a.bounds, b.bounds, a.isTrigger || b.isTrigger ? 0f : 0.01f)) now.Add((a, b));
 				}
 			foreach (var p in now.Where(p => !touching.Contains(p) && !touching.Contains((p.Item2, p.Item1))).ToList()) Contact(p.Item1, p.Item2, "Enter");

@@ -70,6 +70,7 @@ namespace Example
 					if (a.Length == 2) { Hold(a[0], F(a[1])); break; }
 					var hp = new Vector2(F(a[0]), F(a[1]));
 					Gesture.HostTouchDown(hp);
+					Gesture.HostChargeStart(new ChargedInfo { pos = hp });
 					for (float t = 0; t < F(a[2]); t += EngineHost.frameTime) { Gesture.HostTouch(hp); Gesture.HostCharging(new ChargedInfo { pos = hp, percent = Mathf.Clamp01(t / F(a[2])) }); EngineHost.Step(); }
 					Gesture.HostTouchUp(hp); Gesture.HostChargeEnd(new ChargedInfo { pos = hp, percent = 1f }); EngineHost.Step();
 					break;

@@ -42,9 +42,18 @@ public class LevelSceneTests
 	}
 
 	[Fact]
-	public void TapsJumpAndDoubleJumpOnlyWithTheAbilityAndTheButtonsAttackAndGlide()
+	public void TapsJumpHoldingJumpsHigherADoubleJumpNeedsItsAbilityAndTheButtonsAttackAndGlide()
 	{
 		StartLevel(1);
+		float Peak(string command)
+		{
+			float peak = 0f;
+			EngineHost.beforeUpdate = () => peak = Math.Max(peak, ninja.transform.position.y);
+			Example.Commands.Run(command);
+			EngineHost.Seconds(1.2f);
+			return peak;
+		}
+		Assert.True(Peak("hold 1000 400 0.5") > Peak("tap 1000 400") + 2f);
 		Example.Commands.Run("tap 1000 400");
 		Example.Commands.Run("tap 1000 400");
 		Assert.Equal((CharacterBehaviour.PlayerState.Jumping, 1), (ninja.currentState, ninja.jumpCount));

@@ -493,6 +493,7 @@ public class LevelController : MonoBehaviour {
 		MasterAudio.FadeAllPlaylistsToVolume (1f, 1f);
 		yield return new WaitForSeconds (0.5f);
 		obstacleSpawner.disableLevelPartsBehindPlayer(10f);
+		yield return StartCoroutine(gui.showAndCompletePowerupsGUI(true));
 		if (gui.justDroppedPowerup) {
 			yield return new WaitForSeconds(2f);
 		}

@@ -18,8 +18,9 @@ namespace Example
 			EngineHost.RegisterScene("LevelPartTools", DesignerScenes.LevelPartToolsScene);
 			foreach (var (layer, name) in new[] { (8, "Character"), (9, "SprintChar"), (10, "Ground"), (11, "SuperGround"), (12, "SuperUnderGround"), (13, "Enemy"), (14, "Obstacle"), (15, "CollectableFloating"), (16, "CollectableRigid"), (17, "Acid"), (18, "Checkpoint"), (19, "EnemyPassing"), (20, "EnemyDetector") })
 				LayerMask.Define(layer, name);
-			// The layer collision matrix: the ninja's enemy detector touches enemies only.
+			// The layer collision matrix: the ninja's enemy detector touches enemies only, and rigid pickups pass through each other.
 			for (int layer = 0; layer < 32; layer++) if (layer != 13) Physics2D.IgnoreLayerCollision(20, layer);
+			Physics2D.IgnoreLayerCollision(16, 16);
 			LevelScene.RegisterPrefabs();
 			PowerupsAndParts.RegisterPrefabs();
 			EngineHost.executionOrder[typeof(LevelController)] = 100;

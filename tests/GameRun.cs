@@ -20,6 +20,7 @@ static class GameRun
 		Environment.SetEnvironmentVariable("GAME_DEVICE_DIR", Path.Combine(folder, device));
 		Environment.SetEnvironmentVariable("GAME_SERVER_DIR", Path.Combine(folder, "server"));
 		EngineHost.Reset();
+		UnityEngine.Random.InitState(1); // the tests' fixed course, as GAME_SEED fixes a run
 		Gesture.HostReset();
 		MasterAudio.HostReset();
 		ResetStatics(typeof(Tools).Assembly);

@@ -113,10 +113,16 @@ public class LevelSceneTests
 		Assert.True(RunJumpingEnemies(() => controller.hasChestKey));
 		Assert.Contains("GoldenKeyIcon: (gold key)", Example.Commands.Screen());
 		Assert.Contains(": " + GlobalStates.ChestKeyFoundString, Example.Commands.Screen());
+		Assert.True(RunJumpingEnemies(() => ninja.isAbleToTakeCollectablesEvenIfIdle, 60f));
+		int stash = UserData.Instance.dnaStash;
 		Assert.True(RunJumpingEnemies(() => GameObject.Find("ResultsWindow") != null, 60f));
 		EngineHost.Seconds(12f);
 		string screen = Example.Commands.Screen();
 
+		// Each pickup counts once: four of the level's five potions and four coins; every DNA of the chest reaches the ninja.
+		Assert.Contains("PotionsCollected: 4 x 50", screen);
+		Assert.Contains("NinjaBonus: +40", screen);
+		Assert.Equal(stash + MapBridge.get().getCurrentLevel().dnaInChest, (int)UserData.Instance.dnaStash);
 		// Four potions save the fluffies needing 1 and 3 potions but not the one needing 5: two stars.
 		Assert.Equal(2, (int)controller.starsEarnedThisLevel);
 		Assert.Contains("FluffiesNotSaved: 1", screen);

@@ -104,7 +104,8 @@ public class LivesAndAdsTests
 		GameOverAfterTheCheckpoint();
 		int potions = controller.potions + controller.lostItems.GetComponentsInChildren<PotionBehaviour>().Length;
 
-		Assert.DoesNotContain("BuyLifeWithDNA", Do("click ContinueYes"));
+		// The knocked-back ninja comes to rest while the window waits, and runs on from there.
+		Assert.DoesNotContain("BuyLifeWithDNA", Do("wait 20", "click ContinueYes"));
 		Assert.True(RunsAgain(1));
 		Assert.Equal(potions, (int)controller.potions);
 		Assert.True(controller.hasChestKey);

@@ -127,7 +127,10 @@ public class PowerupsAndPartsTests
 		Assert.True(cart.rigidbody2D.velocity.x <= cart.maxSpeedStrict);
 
 		var speed = Find<SpeedArea>().collider2D.bounds;
-		Assert.True(Until(() => X > speed.min.x + 1f) && ninja.rigidbody2D.velocity.x == 8f);
+		Assert.True(Until(() => X > speed.min.x + 1f));
+		float before = X;
+		Do("frames 1");
+		Assert.Equal(8f * 0.02f, X - before, 3);
 		Wait(() => controller.noInputButStillShowControls);
 		Shows(Do("tap 1000 400"), "[jumpButton]");
 		Assert.Equal(0, ninja.jumpCount);
@@ -142,8 +145,8 @@ public class PowerupsAndPartsTests
 		EngineHost.Seconds(0.1f);
 		Assert.True(Find<Animator>("Windmill").enabled && Find<HingeJoint2D>("Swing").enabled && rock.velocity.x < 0f);
 		Assert.Equal(rock.transform.position.x, Find<Transform>("RockDust").position.x, 0.5f);
-		// The potion that fell into the portal came out at its exit, ahead of the entry.
-		Assert.Contains(Obj.FindObjectsOfType<PotionBehaviour>(), p => p.transform.position.x > GameObject.Find("PortalOut").transform.position.x);
+		// The potion that fell into the portal came out at its exit, ahead of the entry, and the ninja took it.
+		Shows(Do(), "potionsLabel: 1");
 	}
 
 	[Fact]

@@ -450,7 +450,7 @@ namespace UnityEngine
 			sceneNames.Clear(); sceneBuilders.Clear(); resources.Clear(); exceptions.Clear(); executionOrder.Clear();
 			stopped = null; beforeUpdate = null; sceneLoaded = null; onStop = null;
 			Time.ResetClock();
-			Random.InitState(1);
+			Random.InitState(Environment.TickCount);
 			PlayerPrefs.Reload();
 			Input.Reset();
 			Physics2D.Reset();

@@ -204,10 +204,10 @@ namespace UnityEngine
 		}
 	}
 
-	/// <summary>Seedable by the host through InitState.</summary>
+	/// <summary>Seeded anew on each start, as the engine does; InitState fixes the course.</summary>
 	public static class Random
 	{
-		static System.Random rng = new System.Random(1);
+		static System.Random rng = new System.Random();
 		public static void InitState(int seed) { rng = new System.Random(seed); }
 		public static float value => (float)rng.NextDouble();
 		public static float Range(float min, float max) => min + (float)rng.NextDouble() * (max - min);

@@ -105,7 +105,7 @@ namespace UnityEngine
 		public const int AllLayers = ~0;
 		public static bool queriesHitTriggers = true;
 		static readonly HashSet<(int, int)> ignored = new HashSet<(int, int)>();
-		static readonly HashSet<(Collider2D, Collider2D)> touching = new HashSet<(Collider2D, Collider2D)>();
+		static readonly HashSet<(Collider2D, Collider2D)> touching = new HashSet<(Collider2D, Collider2D)>(), met = new HashSet<(Collider2D, Collider2D)>();
 
 		public static void IgnoreLayerCollision(int a, int b, bool ignore = true) { if (ignore) { ignored.Add((a, b)); ignored.Add((b, a)); } else { ignored.Remove((a, b)); ignored.Remove((b, a)); } }
 		public static bool GetIgnoreLayerCollision(int a, int b) => ignored.Contains((a, b));
@@ -127,29 +127,44 @@ namespace UnityEngine
 				var own = body.GetComponentsInChildren<Collider2D>().Where(c => c.Live && !c.isTrigger).ToList();
 				var solids = all.Where(c => !c.isTrigger && c.attachedRigidbody != body && own.All(o => !GetIgnoreLayerCollision(o.gameObject.layer, c.gameObject.layer))).ToList();
 				MoveAxis(body, own, solids, new Vector2(body.velocity.x * dt, 0));
-				MoveAxis(body, own, solids, new Vector2(0, body.velocity.y * dt));
+				var ground = MoveAxis(body, own, solids, new Vector2(0, body.velocity.y * dt));
+				// Friction with what the body rests on slows it along that surface (materials' frictions combined as the engine does).
+				if (ground.Item1 != null)
+				{
+					float slow = Mathf.Sqrt(Friction(ground.Item1) * Friction(ground.Item2)) * -gravity.y * body.gravityScale * dt;
+					float surface = ground.Item2.attachedRigidbody != null ? ground.Item2.attachedRigidbody.velocity.x : 0f, along = body.velocity.x - surface;
+					body.velocity.x = surface + Math.Sign(along) * Math.Max(0f, Math.Abs(along) - slow);
+				}
 				if (!body.fixedAngle && body.angularVelocity != 0) body.transform.Rotate(0, 0, body.angularVelocity * dt);
 			}
 			SendContacts(all);
 		}
-		static void MoveAxis(Rigidbody2D body, List<Collider2D> own, List<Collider2D> solids, Vector2 delta)
+		static float Friction(Collider2D c) => c.sharedMaterial != null ? c.sharedMaterial.friction : 0.4f;
+		/// <summary>Moves the body and stops it on the solids it meets; each stop is a contact of this step. Returns the pair it landed on, if any.</summary>
+		static (Collider2D, Collider2D) MoveAxis(Rigidbody2D body, List<Collider2D> own, List<Collider2D> solids, Vector2 delta)
 		{
-			if (delta.x == 0 && delta.y == 0) return;
+			(Collider2D, Collider2D) landed = default;
+			if (delta.x == 0 && delta.y == 0) return landed;
 			body.transform.position += (Vector3)delta;
 			foreach (var mine in own)
 				foreach (var s in solids)
 				{
 					Bounds a = mine.bounds, b = s.bounds;
 					if (!Overlap(a, b)) continue;
-					if (delta.y < 0 && a.min.y - delta.y >= b.max.y - 1e-4f) { body.transform.position += new Vector3(0, b.max.y - a.min.y, 0); body.velocity.y = 0; }
+					if (delta.y < 0 && a.min.y - delta.y >= b.max.y - 1e-4f) { body.transform.position += new Vector3(0, b.max.y - a.min.y, 0); body.velocity.y = 0; landed = (mine, s); }
 					else if (delta.y > 0 && a.max.y - delta.y <= b.min.y + 1e-4f) { body.transform.position += new Vector3(0, b.min.y - a.max.y, 0); body.velocity.y = 0; }
 					else if (delta.x > 0 && a.max.x - delta.x <= b.min.x + 1e-4f) { body.transform.position += new Vector3(b.min.x - a.max.x, 0, 0); body.velocity.x = 0; }
 					else if (delta.x < 0 && a.min.x - delta.x >= b.max.x - 1e-4f) { body.transform.position += new Vector3(b.max.x - a.min.x, 0, 0); body.velocity.x = 0; }
+					else continue;
+					met.Add((mine, s));
 				}
+			return landed;
 		}
 		static void SendContacts(List<Collider2D> all)
 		{
-			var now = new HashSet<(Collider2D, Collider2D)>();
+			// Contacts of the bodies' moves count even where a later move parted them again.
+			var now = new HashSet<(Collider2D, Collider2D)>(met.Where(p => p.Item1.Live && p.Item2.Live));
+			met.Clear();
 			var moving = all.Where(c => c.attachedRigidbody != null).ToList();
 			foreach (var a in moving)
 				foreach (var b in all)
@@ -174,9 +189,10 @@ namespace UnityEngine
 		static void Send(Collider2D self, Collider2D other, bool trigger, string phase)
 		{
 			if (self.destroyed || other.destroyed) return;
-			var targets = new List<GameObject> { self.gameObject };
 			var rb = self.attachedRigidbody;
-			if (rb != null && rb.gameObject != self.gameObject) targets.Add(rb.gameObject);
+			// A trigger message goes to the trigger's object and its body; the side that touches it hears it once, on its body where it has one.
+			var targets = new List<GameObject> { trigger && !self.isTrigger && rb != null ? rb.gameObject : self.gameObject };
+			if (rb != null && !targets.Contains(rb.gameObject)) targets.Add(rb.gameObject);
 			object arg = trigger ? other : (object)new Collision2D { collider = other, relativeVelocity = (other.attachedRigidbody?.velocity ?? Vector2.zero) - (rb?.velocity ?? Vector2.zero), contacts = new[] { new ContactPoint2D { point = other.bounds.center, collider = other, otherCollider = self } } };
 			string message = (trigger ? "OnTrigger" : "OnCollision") + phase + "2D";
 			foreach (var go in targets)
@@ -215,6 +231,6 @@ namespace UnityEngine
 		public static Collider2D[] OverlapAreaAll(Vector2 a, Vector2 b, int layerMask = DefaultRaycastLayers)
 			=> Colliders().Where(c => InMask(c, layerMask) && Overlap(c.bounds, new Bounds((a + b) / 2, new Vector3(Math.Abs(a.x - b.x), Math.Abs(a.y - b.y), 0)))).ToArray();
 		public static Collider2D OverlapPoint(Vector2 p, int layerMask = DefaultRaycastLayers) => Colliders().FirstOrDefault(c => InMask(c, layerMask) && c.bounds.Contains(p));
-		internal static void Reset() { touching.Clear(); ignored.Clear(); gravity = new Vector2(0, -9.81f); }
+		internal static void Reset() { touching.Clear(); met.Clear(); ignored.Clear(); gravity = new Vector2(0, -9.81f); }
 	}
 }

@@ -215,7 +215,7 @@ namespace Example
 			foreach (var data in gui.powerupsData.powerups) typeof(Spawner).GetField(data.type + "Prefab").SetValue(controller.obstacleSpawner, data.prefab);
 			controller.characterBehaviour.throwingStarPrefab = Resources.Load<GameObject>("ThrowingStar");
 			gui.activePowerupSprite = Add<UI2DSprite>("ActivePowerup", gui.transform);
-			gui.shopController = Shop(gui.transform);
+			gui.shopController = Shop(gui.transform, gui.simpleDialogsController = Dialog("Dialog", gui.transform));
 
 			controller.goldKeyTutorial = Resources.Load<Sprite>("Tutorials/FirstGoldKey");
 			controller.silverKeyTutorial = Resources.Load<Sprite>("Tutorials/FirstSilverKey");
@@ -225,8 +225,8 @@ namespace Example
 			controller.abilityLevelBehaviour.whatLayersToCollideWith = Mask("Character");
 		}
 
-		/// <summary>The DNA power shop's window, hidden until it is opened.</summary>
-		static ShopController Shop(Transform parent, ShopController shop = null)
+		/// <summary>The DNA power shop's window, hidden until it is opened, with two DNA packs the store sells; the store's refusals show in the scene's dialog.</summary>
+		static ShopController Shop(Transform parent, SimpleDialogsController dialog, ShopController shop = null)
 		{
 			shop ??= Add<ShopController>("DNAShop", parent);
 			var window = shop.window ??= Obj("DNAShopWindow", shop.transform);
@@ -235,6 +235,12 @@ namespace Example
 			shop.dnaStashLabel ??= Label("DNAShopStash", window.transform);
 			shop.dnaStashLabel.name = "DNAShopStash";
 			shop.dnaStashLabel.transform.SetParent(window.transform, false);
+			shop.packs = new[] { ("DNAPack1", "dna_pack_100", 100, "$0.99"), ("DNAPack2", "dna_pack_500", 500, "$3.99") }.Select(p => new ShopController.DNAPack
+			{
+				productId = p.Item2, dna = p.Item3, price = p.Item4, dnaLabel = Label(p.Item1 + "DNA", window.transform),
+				priceLabel = Label(p.Item1 + "Price", window.transform), buyButton = Button(p.Item1 + "BuyButton", window.transform, null, null),
+			}).ToArray();
+			shop.dialogController = dialog;
 			Button("DNAShopExitButton", window.transform, shop, "exitButtonClicked");
 			window.SetActive(false);
 			return shop;
@@ -243,7 +249,7 @@ namespace Example
 		/// <summary>The map's part: the button that opens the DNA power shop, and the shop's window.</summary>
 		public static void Map(LevelMapGUI gui)
 		{
-			Shop(gui.transform, gui.shopController);
+			Shop(gui.transform, gui.dialogController, gui.shopController);
 			Button("DNAShopButton", gui.transform.parent, gui, "dnaPowerShopButtonClicked");
 		}
 	}

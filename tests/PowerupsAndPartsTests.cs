@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
 using Xunit;
 using State = CharacterBehaviour.PlayerState;
@@ -56,6 +57,21 @@ public class PowerupsAndPartsTests
 		EngineHost.Seconds(3.1f);
 		Assert.DoesNotContain("ShowPowerupsButton", Do());
 		Assert.True(ninja.currentState.Equals(State.Running) && ninja.activePowerup == bought && ninja.fastRunOn && bought.timePassed < 1f);
+	}
+
+	[Fact]
+	public void TheShopAddsADNAPackAndSavesTheStashOnlyWhenTheStoreAnswersPaid()
+	{
+		StartLevel(2);
+		Shows(Do("click PowerupSlot2Buy", "click DNAPack1BuyButton"), "DialogMessage: The purchase was not completed. No DNA was added.", "DNAShopStash: 0", "[DNAPack1BuyButton]");
+		Assert.Equal(0, (int)UserData.Instance.dnaStash);
+
+		StoreBilling.answersPaid = true;
+		string screen = Do("click DialogOk", "click DNAPack1BuyButton");
+		StoreBilling.answersPaid = false;
+		Shows(screen, "DNAShopStash: 100");
+		Assert.DoesNotContain("DialogMessage", screen);
+		Wait(() => ObscuredPrefs.GetString("uds").Contains("\"dnaStash\":100"), 10f);
 	}
 
 	[Fact]

@@ -208,7 +208,7 @@ namespace Example
 			var gui = controller.gui;
 			gui.powerupsData.powerups = Powerups.Select(p => new PowerupsData.PowerupData
 			{
-				id = (int)p.type, name = p.type.ToString(), type = p.type, costInDNA = p.cost, duration = p.duration,
+				id = (int)p.type, type = p.type, costInDNA = p.cost, duration = p.duration,
 				prefab = Resources.Load<GameObject>("Powerups/" + p.type), sprite = Resources.Load<Sprite>("Powerup" + p.type),
 			}).ToArray();
 			// The spawner's fields for the collectables "PU1".."PU10" are named after the types.

@@ -9,11 +9,7 @@ public class ChestBehaviour : MonoBehaviour {
 	public GameObject closedObject;
 	public GameObject openObject;
 
-	[HideInInspector]
-	public bool isOpen = false;
-
 	public void open() {
-		isOpen = true;
 		if (closedObject != null) {
 			closedObject.SetActive(false);
 		}

@@ -55,7 +55,10 @@ public class MapController : MonoBehaviour {
 
 		// The character and the camera start at the last level played.
 		int lastPlayed = lastLevelAttempted > 0 ? lastLevelAttempted : (int)UserData.Instance.lastCompletedLevel;
-		Level at = loadedGUILevels.Concat(loadedSpecialLevels).FirstOrDefault(l => l.mnrLevel.levelNumber == lastPlayed) ?? loadedGUILevels[0];
+		Level at = loadedGUILevels.Concat(loadedSpecialLevels).FirstOrDefault(l => l.mnrLevel.levelNumber == lastPlayed);
+		if (at == null) {
+			at = loadedGUILevels[0];
+		}
 		mapCharacter.moveToLevel(at);
 		camera2d.transform.position = new Vector3(at.transform.position.x, at.transform.position.y, camera2d.transform.position.z);
 

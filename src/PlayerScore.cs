@@ -8,9 +8,7 @@ public class PlayerScore {
 	public Parse.ParseObject parseObject;
 	public string nick;
 	public string firstName;
-	public string lastName;
 	public int score;
-	public int levelNumber;
 	public int playerPosition;
 	public bool isPlayer;
 	public Texture profileTexture;
@@ -18,7 +16,6 @@ public class PlayerScore {
 	public PlayerScore(Parse.ParseObject levelResultObject) {
 		parseObject = levelResultObject;
 		score = H.getParseObjectValue<int>(levelResultObject, "levelScore");
-		levelNumber = H.getParseObjectValue<int>(levelResultObject, "levelNumber");
 	}
 
 	public PlayerScore(string playerNick, int playerScore, int level, int position, bool isThePlayer) {
@@ -28,7 +25,6 @@ public class PlayerScore {
 	public void setDataForWorldList(string playerNick, int playerScore, int level, int position, bool isThePlayer) {
 		nick = playerNick;
 		score = playerScore;
-		levelNumber = level;
 		playerPosition = position;
 		isPlayer = isThePlayer;
 	}
@@ -36,10 +32,8 @@ public class PlayerScore {
 	public void setDataForFacebookList(Texture texture, string friendFirstName, string friendLastName, int playerScore, int level, int position, bool isThePlayer) {
 		profileTexture = texture;
 		firstName = friendFirstName;
-		lastName = friendLastName;
 		nick = friendFirstName;
 		score = playerScore;
-		levelNumber = level;
 		playerPosition = position;
 		isPlayer = isThePlayer;
 	}

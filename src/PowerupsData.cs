@@ -9,7 +9,6 @@ public class PowerupsData : MonoBehaviour {
 	[System.Serializable]
 	public class PowerupData {
 		public int id;
-		public string name;
 		public Powerup.PowerupType type;
 		public int costInDNA;
 		public float duration;

@@ -9,11 +9,7 @@ public class StarToSkyBehaviour : MonoBehaviour {
 	public float flyHeight = 10f;
 	public float flyTime = 1f;
 
-	[HideInInspector]
-	public bool hasPlayed = false;
-
 	public void play() {
-		hasPlayed = true;
 		StartCoroutine(H.SmoothMoveToVectorRoutine(transform, transform.position + new Vector3(0f, flyHeight, 0f), flyTime));
 	}
 }

@@ -222,7 +222,7 @@ public class Tools : MonoBehaviour {
 		bool answered = false;
 		FB.API(query, HttpMethod.GET, result => {
 			answered = true;
-			H.print(query + ": " + (result.Error ?? result.Text));
+			H.print(query + ": " + (result.Error != null ? result.Error : result.Text));
 		});
 		while (!answered) {
 			yield return null;

@@ -10,23 +10,26 @@ public class TutorialScript : MonoBehaviour {
 
 	public GameObject window;
 
-	private bool? targetWasClicked;
+	private bool answered;
+	private bool targetWasClicked;
 
 	public IEnumerator showTutorial(Action<bool> done) {
-		targetWasClicked = null;
+		answered = false;
 		window.SetActive(true);
-		while (targetWasClicked == null) {
+		while (!answered) {
 			yield return null;
 		}
 		window.SetActive(false);
-		done(targetWasClicked.Value);
+		done(targetWasClicked);
 	}
 
 	public void targetClicked() {
 		targetWasClicked = true;
+		answered = true;
 	}
 
 	public void closeClicked() {
 		targetWasClicked = false;
+		answered = true;
 	}
 }

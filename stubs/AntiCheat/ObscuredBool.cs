@@ -3,7 +3,7 @@ using System;
 
 namespace CodeStage.AntiCheat.ObscuredTypes {
 	[Serializable]
-	public struct ObscuredBool : IEquatable<ObscuredBool> {
+	public struct ObscuredBool {
 		readonly bool value;
 
 		ObscuredBool(bool value) {
@@ -13,13 +13,5 @@ namespace CodeStage.AntiCheat.ObscuredTypes {
 		public static implicit operator ObscuredBool(bool value) => new ObscuredBool(value);
 
 		public static implicit operator bool(ObscuredBool value) => value.value;
-
-		public bool Equals(ObscuredBool other) => value == other.value;
-
-		public override bool Equals(object obj) => obj is ObscuredBool other && Equals(other);
-
-		public override int GetHashCode() => value.GetHashCode();
-
-		public override string ToString() => value.ToString();
 	}
 }

@@ -3,7 +3,7 @@ using System;
 
 namespace CodeStage.AntiCheat.ObscuredTypes {
 	[Serializable]
-	public struct ObscuredInt : IEquatable<ObscuredInt> {
+	public struct ObscuredInt {
 		readonly int value;
 
 		ObscuredInt(int value) {
@@ -22,9 +22,7 @@ namespace CodeStage.AntiCheat.ObscuredTypes {
 
 		public static bool operator !=(ObscuredInt a, ObscuredInt b) => a.value != b.value;
 
-		public bool Equals(ObscuredInt other) => value == other.value;
-
-		public override bool Equals(object obj) => obj is ObscuredInt other && Equals(other);
+		public override bool Equals(object obj) => obj is ObscuredInt other && value == other.value;
 
 		public override int GetHashCode() => value.GetHashCode();
 

@@ -7,10 +7,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes {
 
 		public static void SetInt(string key, int value) => PlayerPrefs.SetInt(key, value);
 
-		public static float GetFloat(string key, float defaultValue = 0f) => PlayerPrefs.GetFloat(key, defaultValue);
-
-		public static void SetFloat(string key, float value) => PlayerPrefs.SetFloat(key, value);
-
 		public static string GetString(string key, string defaultValue = "") => PlayerPrefs.GetString(key, defaultValue);
 
 		public static void SetString(string key, string value) => PlayerPrefs.SetString(key, value);
@@ -19,8 +15,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes {
 		public static bool GetBool(string key, bool defaultValue = false) => PlayerPrefs.GetInt(key, defaultValue ? 1 : 0) != 0;
 
 		public static void SetBool(string key, bool value) => PlayerPrefs.SetInt(key, value ? 1 : 0);
-
-		public static bool HasKey(string key) => PlayerPrefs.HasKey(key);
 
 		public static void DeleteKey(string key) => PlayerPrefs.DeleteKey(key);
 

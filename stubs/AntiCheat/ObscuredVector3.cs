@@ -11,8 +11,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes {
 			this.value = value;
 		}
 
-		public float x => value.x;
-
 		public float y => value.y;
 
 		public float z => value.z;
@@ -20,7 +18,5 @@ namespace CodeStage.AntiCheat.ObscuredTypes {
 		public static implicit operator ObscuredVector3(Vector3 value) => new ObscuredVector3(value);
 
 		public static implicit operator Vector3(ObscuredVector3 value) => value.value;
-
-		public override string ToString() => value.ToString();
 	}
 }

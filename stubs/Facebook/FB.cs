@@ -14,8 +14,7 @@ public delegate void HideUnityDelegate(bool isGameShown);
 public delegate void FacebookDelegate(FBResult result);
 
 public enum HttpMethod {
-	GET,
-	POST
+	GET
 }
 
 /// <summary>

@@ -22,8 +22,6 @@ namespace Facebook.MiniJSON {
 			}
 		}
 
-		public static string Serialize(object obj) => JsonConvert.SerializeObject(obj, Formatting.None);
-
 		static object Plain(JToken token) {
 			switch (token.Type) {
 				case JTokenType.Object:

@@ -17,10 +17,6 @@ public class GA_API {
 }
 
 public class GA_Design {
-	public void NewEvent(string eventName) {
-		GA_Queue.Add("design " + eventName);
-	}
-
 	public void NewEvent(string eventName, float eventValue) {
 		GA_Queue.Add("design " + eventName + " " + eventValue.ToString(CultureInfo.InvariantCulture));
 	}

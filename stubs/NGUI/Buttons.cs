@@ -12,7 +12,6 @@ public class UIButtonColor : MonoBehaviour
 	public Color hover = new Color(0.9f, 0.9f, 0.9f);
 	public Color pressed = new Color(0.7f, 0.7f, 0.7f);
 	public Color disabledColor = new Color(0.5f, 0.5f, 0.5f);
-	public float duration = 0.2f;
 	bool colorRead;
 
 	public State state { get; private set; }
@@ -47,7 +46,6 @@ public class UIButtonColor : MonoBehaviour
 /// <summary>Runs onClick on the OnClick message while it is enabled and its collider is enabled.</summary>
 public class UIButton : UIButtonColor
 {
-	public static UIButton current;
 	public List<EventDelegate> onClick = new List<EventDelegate>();
 
 	/// <summary>The component is enabled and its collider (if any) too. Setting it switches the collider, adding a BoxCollider if there is none.</summary>
@@ -66,14 +64,7 @@ public class UIButton : UIButtonColor
 
 	void OnEnable() => SetState(isEnabled ? State.Normal : State.Disabled, true);
 
-	void OnClick()
-	{
-		if (!isEnabled) return;
-		var before = current;
-		current = this;
-		try { EventDelegate.Execute(onClick); }
-		finally { current = before; }
-	}
+	void OnClick() { if (isEnabled) EventDelegate.Execute(onClick); }
 
 	/// <summary>Host side: clicks this button as a tap on it would (see UICamera.HostClick).</summary>
 	public bool HostClick() => UICamera.HostClick(gameObject);
@@ -121,20 +112,14 @@ public class UIToggle : MonoBehaviour
 	void OnClick() { if (enabled) value = !value; }
 }
 
-/// <summary>Runs its lists on the press, release and click messages that the host sends.</summary>
+/// <summary>Runs its lists on the press and release messages that the host sends.</summary>
 public class UIEventTrigger : MonoBehaviour
 {
 	public List<EventDelegate> onPress = new List<EventDelegate>();
 	public List<EventDelegate> onRelease = new List<EventDelegate>();
-	public List<EventDelegate> onClick = new List<EventDelegate>();
 
 	void OnPress(bool pressed)
 	{
 		if (enabled) EventDelegate.Execute(pressed ? onPress : onRelease);
-	}
-
-	void OnClick()
-	{
-		if (enabled) EventDelegate.Execute(onClick);
 	}
 }

@@ -14,11 +14,8 @@ public class EventDelegate
 	public bool oneShot;
 	Callback callback;
 
-	public EventDelegate() { }
 	public EventDelegate(Callback call) { callback = call; }
 	public EventDelegate(MonoBehaviour target, string methodName) { this.target = target; this.methodName = methodName; }
-
-	public bool isValid => callback != null || (target != null && !string.IsNullOrEmpty(methodName));
 
 	/// <summary>Calls the callback, or the target's method by name; an exception is printed and the caller goes on, as in the engine.</summary>
 	public bool Execute()
@@ -55,7 +52,6 @@ public class EventDelegate
 			if (ed.oneShot) list.Remove(ed);
 		}
 	}
-	public static bool IsValid(List<EventDelegate> list) => list != null && list.Exists(ed => ed != null && ed.isValid);
 
 	public static EventDelegate Add(List<EventDelegate> list, Callback call, bool oneShot = false) => Add(list, new EventDelegate(call), oneShot);
 	public static EventDelegate Add(List<EventDelegate> list, EventDelegate ed, bool oneShot = false)
@@ -67,7 +63,4 @@ public class EventDelegate
 		return ed;
 	}
 	public static void Set(List<EventDelegate> list, Callback call) { list.Clear(); Add(list, call); }
-	public static void Set(List<EventDelegate> list, EventDelegate ed) { list.Clear(); if (ed != null) list.Add(ed); }
-	public static bool Remove(List<EventDelegate> list, Callback call) => Remove(list, new EventDelegate(call));
-	public static bool Remove(List<EventDelegate> list, EventDelegate ed) => list != null && list.RemoveAll(e => e != null && e.Matches(ed)) > 0;
 }

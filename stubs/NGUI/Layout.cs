@@ -14,10 +14,8 @@ public class UIGrid : MonoBehaviour
 	/// <summary>Kept; children are placed at once either way.</summary>
 	public bool animateSmoothly;
 	public bool hideInactive = true;
-	public bool repositionNow;
 
 	void Start() => Reposition();
-	void Update() { if (repositionNow) { repositionNow = false; Reposition(); } }
 
 	/// <summary>The children in order, leaving out inactive ones when hideInactive is set.</summary>
 	public BetterList<Transform> GetChildList()
@@ -48,7 +46,7 @@ public class UIGrid : MonoBehaviour
 /// <summary>Scrolls by moving its panel (on the same object) and moving the clip offset the other way.</summary>
 public class UIScrollView : MonoBehaviour
 {
-	public enum Movement { Horizontal, Vertical, Unrestricted, Custom }
+	public enum Movement { Horizontal, Vertical, Unrestricted }
 
 	public Movement movement = Movement.Horizontal;
 	Vector3 startPosition;
@@ -64,13 +62,6 @@ public class UIScrollView : MonoBehaviour
 		startPosition = transform.localPosition;
 		startOffset = panel != null ? panel.clipOffset : Vector2.zero;
 		startKept = true;
-	}
-
-	public void MoveRelative(Vector3 relative)
-	{
-		transform.localPosition += relative;
-		var p = panel;
-		if (p != null) p.clipOffset -= new Vector2(relative.x, relative.y);
 	}
 
 	/// <summary>Stops any spring and goes back to where the view started (the top of its list).</summary>

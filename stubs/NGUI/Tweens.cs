@@ -1,47 +1,33 @@
 // Stand-in for NGUI's tweens: UITweener, TweenAlpha, TweenScale, TweenPosition. They run in Update over time and call onFinished.
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// An enabled tween moves its factor from 0 to 1 (forward) or 1 to 0 (reverse) over duration seconds after delay,
-/// applying the eased value each frame. Style Once then disables itself and runs onFinished; Loop starts over; PingPong turns around.
+/// An enabled tween moves its factor from 0 to 1 (forward) or 1 to 0 (reverse) over duration seconds of unscaled time,
+/// applying the eased value each frame; at the end it disables itself and runs onFinished.
 /// </summary>
 public abstract class UITweener : MonoBehaviour
 {
 	public enum Method { Linear, EaseIn, EaseOut, EaseInOut }
-	public enum Style { Once, Loop, PingPong }
-
-	public static UITweener current;
 
 	public Method method = Method.Linear;
-	public Style style = Style.Once;
-	public float delay;
 	public float duration = 1f;
-	public bool ignoreTimeScale = true;
-	public int tweenGroup;
 	public List<EventDelegate> onFinished = new List<EventDelegate>();
 
 	float factor;
 	int direction = 1;
-	bool waiting = true;
-	float startAt;
-
-	public float tweenFactor { get => factor; set { factor = Mathf.Clamp01(value); Sample(factor, false); } }
 
 	public void PlayForward() => Play(true);
 	public void PlayReverse() => Play(false);
 	public void Play(bool forward)
 	{
 		direction = forward ? 1 : -1;
-		waiting = true;
 		enabled = true;
 	}
 
-	/// <summary>Back to the start of the current direction, applied at once; the delay counts again.</summary>
+	/// <summary>Back to the start of the current direction, applied at once.</summary>
 	public void ResetToBeginning()
 	{
-		waiting = true;
 		factor = direction < 0 ? 1f : 0f;
 		Sample(factor, false);
 	}
@@ -55,31 +41,16 @@ public abstract class UITweener : MonoBehaviour
 	}
 
 	public void SetOnFinished(EventDelegate.Callback del) => EventDelegate.Set(onFinished, del);
-	public void SetOnFinished(EventDelegate del) => EventDelegate.Set(onFinished, del);
-	public void AddOnFinished(EventDelegate.Callback del) => EventDelegate.Add(onFinished, del);
-	public void AddOnFinished(EventDelegate del) => EventDelegate.Add(onFinished, del);
 
 	void Update()
 	{
-		float now = ignoreTimeScale ? Time.unscaledTime : Time.time;
-		float dt = ignoreTimeScale ? Time.unscaledDeltaTime : Time.deltaTime;
-		if (waiting) { waiting = false; startAt = now + delay; }
-		if (now < startAt) return;
-
-		factor += duration > 0f ? direction * dt / duration : direction;
-		if (style == Style.Loop && (factor > 1f || factor < 0f)) factor -= Mathf.Floor(factor);
-		else if (style == Style.PingPong && factor > 1f) { factor = 2f - factor; direction = -1; }
-		else if (style == Style.PingPong && factor < 0f) { factor = -factor; direction = 1; }
-
-		if (style == Style.Once && (factor >= 1f && direction > 0 || factor <= 0f && direction < 0))
+		factor += duration > 0f ? direction * Time.unscaledDeltaTime / duration : direction;
+		if (factor >= 1f && direction > 0 || factor <= 0f && direction < 0)
 		{
 			factor = Mathf.Clamp01(factor);
 			Sample(factor, true);
 			enabled = false;
-			var before = current;
-			current = this;
-			try { EventDelegate.Execute(onFinished); }
-			finally { current = before; }
+			EventDelegate.Execute(onFinished);
 		}
 		else Sample(factor, false);
 	}

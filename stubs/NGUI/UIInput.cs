@@ -61,14 +61,4 @@ public class UIInput : MonoBehaviour
 		input.value = text;
 		return true;
 	}
-
-	/// <summary>Host side: submits the active input (the Enter key), running its onSubmit. False when no input is on screen.</summary>
-	public static bool HostSubmit()
-	{
-		var input = Active;
-		if (input == null) return false;
-		input.isSelected = true;
-		input.Fire(input.onSubmit);
-		return true;
-	}
 }

@@ -4,21 +4,6 @@ using UnityEngine;
 public abstract class UIRect : MonoBehaviour
 {
 	public abstract float alpha { get; set; }
-	/// <summary>Own alpha times the alpha of the panels above; 0 under a disabled panel.</summary>
-	public float finalAlpha
-	{
-		get
-		{
-			float a = alpha;
-			for (var t = transform.parent; t != null; t = t.parent)
-			{
-				var p = t.gameObject.GetComponent<UIPanel>();
-				if (p == null) continue;
-				return p.enabled ? a * p.finalAlpha : 0f;
-			}
-			return a;
-		}
-	}
 	public GameObject cachedGameObject => gameObject;
 	public Transform cachedTransform => transform;
 }
@@ -26,12 +11,7 @@ public abstract class UIRect : MonoBehaviour
 public class UIWidget : UIRect
 {
 	public Color color = Color.white;
-	public int width = 100;
-	public int height = 100;
-	public int depth;
 	public override float alpha { get => color.a; set => color.a = Mathf.Clamp01(value); }
-	/// <summary>Active, enabled and not faded out (by itself or a panel above).</summary>
-	public bool isVisible => isActiveAndEnabled && finalAlpha > 0.001f;
 }
 
 public class UILabel : UIWidget
@@ -54,13 +34,8 @@ public class UITexture : UIWidget
 	public Texture mainTexture;
 }
 
-/// <summary>Keeps its frames; the stand-in does not flip them.</summary>
-public class UI2DSpriteAnimation : MonoBehaviour
-{
-	public int framesPerSecond = 30;
-	public bool loop = true;
-	public Sprite[] frames;
-}
+/// <summary>Flips no frames.</summary>
+public class UI2DSpriteAnimation : MonoBehaviour { }
 
 /// <summary>
 /// The clip region is baseClipRegion (centre x, y and size z, w in the panel's local space; zero size means the screen)
@@ -69,7 +44,6 @@ public class UI2DSpriteAnimation : MonoBehaviour
 public class UIPanel : UIRect
 {
 	float panelAlpha = 1f;
-	public int depth;
 	public Vector2 clipOffset;
 	public Vector4 baseClipRegion;
 	public override float alpha { get => panelAlpha; set => panelAlpha = Mathf.Clamp01(value); }

@@ -17,17 +17,6 @@ public class SmartPool : MonoBehaviour
 	void OnEnable() { if (!pools.Contains(this)) pools.Add(this); }
 	void OnDisable() => pools.Remove(this);
 
-	/// <summary>Host: places a pool for a prefab in the current scene.</summary>
-	public static SmartPool HostCreate(string poolName, GameObject prefab)
-	{
-		var go = new GameObject("SmartPool " + poolName);
-		var pool = go.AddComponent<SmartPool>();
-		pool.poolName = poolName;
-		pool.prefab = prefab;
-		if (!pools.Contains(pool)) pools.Add(pool);
-		return pool;
-	}
-
 	static SmartPool Find(string name)
 	{
 		pools.RemoveAll(p => p == null);

@@ -4,24 +4,16 @@ using UnityEngine;
 
 public static class Gesture
 {
-	public delegate void TouchHandler(Vector2 pos);
-	public delegate void DraggingHandler(DragInfo dragInfo);
-	public delegate void PinchHandler(PinchInfo pinchInfo);
-	public delegate void ChargeHandler(ChargedInfo chargedInfo);
-
-	public static event TouchHandler onTouchDownE, onTouchE, onTouchUpE;
-	public static event TouchHandler onMouse1DownE, onMouse1E, onMouse1UpE;
-	public static event DraggingHandler onDraggingE;
-	public static event PinchHandler onPinchE;
-	public static event ChargeHandler onChargeStartE, onChargingE, onChargeEndE;
+	public static event Action<Vector2> onTouchDownE, onTouchE, onTouchUpE;
+	public static event Action<Vector2> onMouse1DownE, onMouse1E, onMouse1UpE;
+	public static event Action<DragInfo> onDraggingE;
+	public static event Action<PinchInfo> onPinchE;
+	public static event Action<ChargedInfo> onChargeStartE, onChargingE, onChargeEndE;
 
 	// Host side: each fires one event; a subscriber's exception is reported as the engine does and the rest still run.
 	public static void HostTouchDown(Vector2 pos) => Fire(onTouchDownE, pos);
 	public static void HostTouch(Vector2 pos) => Fire(onTouchE, pos);
 	public static void HostTouchUp(Vector2 pos) => Fire(onTouchUpE, pos);
-	public static void HostMouse1Down(Vector2 pos) => Fire(onMouse1DownE, pos);
-	public static void HostMouse1(Vector2 pos) => Fire(onMouse1E, pos);
-	public static void HostMouse1Up(Vector2 pos) => Fire(onMouse1UpE, pos);
 	public static void HostDragging(DragInfo info) => Fire(onDraggingE, info);
 	public static void HostPinch(PinchInfo info) => Fire(onPinchE, info);
 	public static void HostChargeStart(ChargedInfo info) => Fire(onChargeStartE, info);
@@ -53,7 +45,6 @@ public class DragInfo : ICloneable
 	public Vector2 pos, delta;
 	public int fingerCount = 1;
 	public bool isMouse;
-	public DragInfo() { }
 	public DragInfo(Vector2 pos, Vector2 delta, int fingerCount = 1, bool isMouse = false) { this.pos = pos; this.delta = delta; this.fingerCount = fingerCount; this.isMouse = isMouse; }
 	public object Clone() => MemberwiseClone();
 }
@@ -62,7 +53,6 @@ public class PinchInfo : ICloneable
 {
 	public float magnitude;
 	public Vector2 pos;
-	public PinchInfo() { }
 	public PinchInfo(float magnitude, Vector2 pos) { this.magnitude = magnitude; this.pos = pos; }
 	public object Clone() => MemberwiseClone();
 }
@@ -71,9 +61,5 @@ public class ChargedInfo : ICloneable
 {
 	public Vector2 pos;
 	public float percent;
-	public int fingerCount = 1;
-	public bool isMouse;
-	public ChargedInfo() { }
-	public ChargedInfo(Vector2 pos, float percent, int fingerCount = 1, bool isMouse = false) { this.pos = pos; this.percent = percent; this.fingerCount = fingerCount; this.isMouse = isMouse; }
 	public object Clone() => MemberwiseClone();
 }

@@ -15,9 +15,6 @@ namespace UnityEngine
 	{
 		public static Camera main => Object.FindObjectsOfType<Camera>().FirstOrDefaultTagged();
 		public float orthographicSize = 5f;
-		public bool orthographic = true;
-		public float depth;
-		public int cullingMask = -1;
 		public Color backgroundColor;
 		public float aspect => (float)pixelWidth / pixelHeight;
 		public int pixelWidth => Screen.width;
@@ -36,7 +33,6 @@ namespace UnityEngine
 		}
 		public Vector3 ViewportToWorldPoint(Vector3 p) => ScreenToWorldPoint(new Vector3(p.x * pixelWidth, p.y * pixelHeight, p.z));
 		public Vector3 WorldToViewportPoint(Vector3 p) { var s = WorldToScreenPoint(p); return new Vector3(s.x / pixelWidth, s.y / pixelHeight, s.z); }
-		public Vector3 ScreenToViewportPoint(Vector3 p) => new Vector3(p.x / pixelWidth, p.y / pixelHeight, p.z);
 	}
 
 	static class CameraPick
@@ -48,42 +44,25 @@ namespace UnityEngine
 	{
 		public Color color = Color.white;
 		public Texture mainTexture;
-		readonly Dictionary<string, object> props = new Dictionary<string, object>();
 		public Material() { }
 		public Material(Material m) { color = m.color; }
-		public void SetFloat(string n, float v) => props[n] = v;
-		public float GetFloat(string n) => props.TryGetValue(n, out var v) ? (float)v : 0f;
-		public void SetColor(string n, Color c) => props[n] = c;
-		public Color GetColor(string n) => props.TryGetValue(n, out var v) ? (Color)v : Color.white;
 	}
 
 	public class Renderer : Component
 	{
 		public bool enabled = true;
 		public Material material = new Material();
-		public Material sharedMaterial { get => material; set => material = value; }
 		public int sortingOrder;
-		public string sortingLayerName = "Default";
-		public bool isVisible => enabled && gameObject.activeInHierarchy;
 		internal override Component CloneFor(GameObject owner) { var r = (Renderer)base.CloneFor(owner); r.material = new Material(material); return r; }
 	}
-	public class SpriteRenderer : Renderer { public Sprite sprite; public Color color = Color.white; public bool flipX; }
+	public class SpriteRenderer : Renderer { public Color color = Color.white; }
 	public class MeshRenderer : Renderer { }
-	public class LineRenderer : Renderer { }
-	public class TrailRenderer : Renderer { public float time; }
-	public class ParticleSystemRenderer : Renderer { }
 
-	public class Texture : Object { public int width, height; public FilterMode filterMode; public TextureWrapMode wrapMode; }
-	public enum FilterMode { Point, Bilinear, Trilinear }
-	public enum TextureWrapMode { Repeat, Clamp }
-	public enum TextureFormat { RGB24, RGBA32, ARGB32 }
+	public class Texture : Object { public int width, height; }
 	/// <summary>A blank placeholder: no pixels are kept.</summary>
 	public class Texture2D : Texture
 	{
 		public Texture2D(int width, int height) { this.width = width; this.height = height; }
-		public Texture2D(int width, int height, TextureFormat format, bool mipmap) : this(width, height) { }
-		public bool LoadImage(byte[] data) => true;
-		public void Apply() { }
 	}
 	public struct Bounds
 	{
@@ -93,16 +72,13 @@ namespace UnityEngine
 		public Vector3 min => center - extents;
 		public Vector3 max => center + extents;
 		public bool Contains(Vector3 p) => p.x >= min.x && p.x <= max.x && p.y >= min.y && p.y <= max.y;
-		public bool Intersects(Bounds b) => min.x <= b.max.x && max.x >= b.min.x && min.y <= b.max.y && max.y >= b.min.y;
 	}
-	public class Sprite : Object { public Bounds bounds = new Bounds(Vector3.zero, Vector3.one); public Rect rect = new Rect(0, 0, 1, 1); public Texture2D texture; }
+	public class Sprite : Object { public Bounds bounds = new Bounds(Vector3.zero, Vector3.one); }
 
 	public struct AnimatorStateInfo
 	{
 		internal string state;
-		public float normalizedTime;
 		public float length;
-		public bool IsName(string name) => state == name;
 		public int nameHash => state?.GetHashCode() ?? 0;
 	}
 
@@ -132,15 +108,12 @@ namespace UnityEngine
 		public void SetBool(string n, bool v) { bool was = GetBool(n); parameters[n] = v; if (v && !was) Raise(n); }
 		public bool GetBool(string n) => parameters.TryGetValue(n, out var v) && v is bool b && b;
 		public void SetFloat(string n, float v) => parameters[n] = v;
-		public float GetFloat(string n) => parameters.TryGetValue(n, out var v) && v is float f ? f : 0f;
 		public void SetInteger(string n, int v) => parameters[n] = v;
 		public int GetInteger(string n) => parameters.TryGetValue(n, out var v) && v is int i ? i : 0;
 		public void SetTrigger(string n) { triggers.Add(n); Raise(n); }
-		public void ResetTrigger(string n) => triggers.Remove(n);
 		public static int StringToHash(string name) => name.GetHashCode();
 		public void Play(string state, int layer = -1, float normalizedTime = 0f) => currentState = state;
 		public void Play(int stateNameHash, int layer = -1, float normalizedTime = 0f) { }
-		public void CrossFade(string state, float t, int layer = -1) => currentState = state;
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) => new AnimatorStateInfo { state = currentState, length = 1f };
 		internal override Component CloneFor(GameObject owner) { var a = new Animator { speed = speed, currentState = currentState, applyRootMotion = applyRootMotion }; a.events.AddRange(events); a.gameObject = owner; return a; }
 	}
@@ -149,19 +122,14 @@ namespace UnityEngine
 	/// <summary>Its events call their function on the playing Animation's object when the clip reaches their time.</summary>
 	public class AnimationClip : Object
 	{
-		public float length = 1f;
 		internal readonly List<AnimationEvent> events = new List<AnimationEvent>();
 		public void AddEvent(AnimationEvent e) { events.Add(e); events.Sort((a, b) => a.time.CompareTo(b.time)); }
 	}
-	public class AnimationState { public float speed = 1f, time, normalizedTime, length = 1f; public string name; }
-	public enum WrapMode { Default, Once, Loop, PingPong, ClampForever }
 	/// <summary>Legacy animation: remembers the clip asked to play, which plays for one second (the stand-in's clip length).</summary>
 	public class Animation : Behaviour
 	{
 		public AnimationClip clip;
 		public string playing;
-		public bool playAutomatically = true;
-		public WrapMode wrapMode;
 		float endsAt, startedAt;
 		int eventsSent;
 		public bool isPlaying => playing != null && Time.time < endsAt;
@@ -173,11 +141,7 @@ namespace UnityEngine
 			while (eventsSent < clip.events.Count && Time.time >= startedAt + clip.events[eventsSent].time)
 				gameObject.SendMessage(clip.events[eventsSent++].functionName, SendMessageOptions.DontRequireReceiver);
 		}
-		public void CrossFade(string name) => playing = name;
 		public void Stop() => playing = null;
-		public void Stop(string name) => playing = null;
-		public bool IsPlaying(string name) => playing == name;
-		public AnimationState this[string name] => new AnimationState { name = name };
 	}
 
 	/// <summary>Emits nothing; keeps what scripts set.</summary>
@@ -185,31 +149,15 @@ namespace UnityEngine
 	{
 		public bool enableEmission = true;
 		public float emissionRate = 10f;
-		public bool loop = true;
-		public float startSpeed, startSize = 1f, startLifetime = 1f, duration = 1f, playbackSpeed = 1f;
-		public Color startColor = Color.white;
-		public bool playOnAwake = true;
-		public bool isPlaying { get; private set; }
-		public bool isStopped => !isPlaying;
-		public int particleCount => 0;
-		public void Play(bool withChildren = true) => isPlaying = true;
-		public void Stop(bool withChildren = true) => isPlaying = false;
-		public void Pause(bool withChildren = true) => isPlaying = false;
-		public void Clear(bool withChildren = true) { }
-		public void Emit(int count) { }
-		public void Simulate(float t) { }
 	}
 
-	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-	public class TextMesh : Component { public string text = ""; public Color color = Color.white; public float characterSize = 1f; public int fontSize; public TextAnchor anchor; }
-	public class Light : Behaviour { public Color color = Color.white; public float intensity = 1f; public float range = 10f; }
-	public class AudioSource : Behaviour { public bool mute, loop; public float volume = 1f, pitch = 1f; public void Play() { } public void Stop() { } }
+	public class TextMesh : Component { public string text = ""; public Color color = Color.white; }
+	public class Light : Behaviour { public Color color = Color.white; public float intensity = 1f; }
 
 	/// <summary>3D collider: only its enabled state matters here (NGUI's input blockers).</summary>
 	public class Collider : Component
 	{
 		public bool enabled = true;
-		public bool isTrigger;
 		public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
 	}
 	public class BoxCollider : Collider
@@ -220,5 +168,4 @@ namespace UnityEngine
 	public static class Shader { public static void WarmupAllShaders() { } }
 	/// <summary>Counts the vibrations asked for.</summary>
 	public static class Handheld { public static int vibrations; public static void Vibrate() => vibrations++; }
-	public class Rigidbody : Component { public bool isKinematic; public Vector3 velocity; }
 }

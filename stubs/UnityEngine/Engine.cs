@@ -9,14 +9,11 @@ namespace UnityEngine
 {
 	public class YieldInstruction { }
 	public class WaitForSeconds : YieldInstruction { internal float seconds; public WaitForSeconds(float seconds) { this.seconds = seconds; } }
-	public class WaitForEndOfFrame : YieldInstruction { }
-	public class WaitForFixedUpdate : YieldInstruction { }
-	public class AsyncOperation : YieldInstruction { public bool isDone { get; internal set; } public float progress => isDone ? 1f : 0f; public bool allowSceneActivation = true; }
+	public class AsyncOperation : YieldInstruction { public bool isDone { get; internal set; } }
 
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal MonoBehaviour owner;
-		internal IEnumerator root;
 		internal string methodName;
 		internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
 		internal bool done;
@@ -103,7 +100,7 @@ namespace UnityEngine
 		// ---- coroutines
 		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string name)
 		{
-			var c = new Coroutine { owner = owner, root = routine, methodName = name };
+			var c = new Coroutine { owner = owner, methodName = name };
 			if (routine == null) { c.done = true; return c; }
 			if (!owner.gameObject.activeInHierarchy) { Debug.LogWarning("Coroutine couldn't be started because the game object '" + owner.name + "' is inactive!"); c.done = true; return c; }
 			c.stack.Push(routine);
@@ -411,8 +408,6 @@ namespace UnityEngine
 
 		/// <summary>Registers a scene; its build index is the order of registration.</summary>
 		public static void RegisterScene(string name, Action build) { sceneNames.Add(name); sceneBuilders.Add(build); }
-		/// <summary>Registers an object that Resources.Load finds under this path.</summary>
-		public static void RegisterResource(string path, Object asset) => resources[path] = asset;
 		/// <summary>Builds a prefab: objects made inside are templates, outside every scene, and get no messages.</summary>
 		public static GameObject Prefab(string resourcePath, Action<GameObject> build)
 		{
@@ -428,7 +423,6 @@ namespace UnityEngine
 			finally { Engine.makingTemplate = was; }
 		}
 		public static IEnumerable<GameObject> SceneObjects => Engine.objects.Where(g => !g.destroyed);
-		public static int frame => Engine.frame;
 
 		/// <summary>Starts the game at a build index, as the player does with scene 0.</summary>
 		public static void Start(int index = 0) { stopped = null; Engine.LoadNow(sceneNames[index]); }

@@ -13,7 +13,6 @@ namespace UnityEngine
 		public static implicit operator int(LayerMask m) => m.value;
 		public static implicit operator LayerMask(int v) => new LayerMask { value = v };
 		public static int NameToLayer(string name) => Array.IndexOf(names, name);
-		public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? names[layer] ?? "" : "";
 		public static int GetMask(params string[] layerNames) => layerNames.Select(NameToLayer).Where(l => l >= 0).Aggregate(0, (m, l) => m | 1 << l);
 		/// <summary>Host side: names a layer, as the project's settings do.</summary>
 		public static void Define(int layer, string name) => names[layer] = name;
@@ -43,8 +42,6 @@ namespace UnityEngine
 	}
 	public class BoxCollider2D : Collider2D { public Vector2 size = Vector2.one; internal override Vector2 LocalSize => size; }
 	public class CircleCollider2D : Collider2D { public float radius = 0.5f; internal override Vector2 LocalSize => new Vector2(radius * 2, radius * 2); }
-	public class PolygonCollider2D : Collider2D { }
-	public class EdgeCollider2D : Collider2D { }
 
 	public enum ForceMode2D { Force, Impulse }
 	public enum RigidbodyInterpolation2D { None, Interpolate, Extrapolate }
@@ -68,13 +65,11 @@ namespace UnityEngine
 		public bool IsAwake() => !sleeping;
 	}
 
-	public struct ContactPoint2D { public Vector2 point, normal; public Collider2D collider, otherCollider; }
+	public struct ContactPoint2D { public Vector2 point; public Collider2D collider, otherCollider; }
 	public class Collision2D
 	{
 		public Collider2D collider;
-		public Rigidbody2D rigidbody => collider?.attachedRigidbody;
 		public GameObject gameObject => collider?.gameObject;
-		public Transform transform => collider?.transform;
 		public Vector2 relativeVelocity;
 		public ContactPoint2D[] contacts = new ContactPoint2D[0];
 	}
@@ -84,25 +79,17 @@ namespace UnityEngine
 		public Collider2D collider;
 		public Vector2 point, normal;
 		public float distance, fraction;
-		public Transform transform => collider?.transform;
-		public Rigidbody2D rigidbody => collider?.attachedRigidbody;
 		public static implicit operator bool(RaycastHit2D h) => h.collider != null;
 	}
 
-	public struct JointMotor2D { public float motorSpeed, maxMotorTorque; }
-	public class Joint2D : Behaviour { public Rigidbody2D connectedBody; public bool enableCollision; }
-	public class AnchoredJoint2D : Joint2D { public Vector2 anchor, connectedAnchor; }
-	public class HingeJoint2D : AnchoredJoint2D { public bool useMotor, useLimits; public JointMotor2D motor; }
-	public class WheelJoint2D : AnchoredJoint2D { public bool useMotor; public JointMotor2D motor; }
-	public class SpringJoint2D : AnchoredJoint2D { public float distance, frequency; }
-	public class DistanceJoint2D : AnchoredJoint2D { public float distance; }
-	public class SliderJoint2D : AnchoredJoint2D { public bool useMotor; public JointMotor2D motor; }
+	public class Joint2D : Behaviour { }
+	public class HingeJoint2D : Joint2D { }
+	public class WheelJoint2D : Joint2D { }
 
 	public static class Physics2D
 	{
 		public static Vector2 gravity = new Vector2(0, -9.81f);
 		public const int DefaultRaycastLayers = ~(1 << 2);
-		public const int AllLayers = ~0;
 		public static bool queriesHitTriggers = true;
 		static readonly HashSet<(int, int)> ignored = new HashSet<(int, int)>();
 		static readonly HashSet<(Collider2D, Collider2D)> touching = new HashSet<(Collider2D, Collider2D)>();
@@ -211,10 +198,8 @@ namespace UnityEngine
 		public static RaycastHit2D Linecast(Vector2 start, Vector2 end, int layerMask = DefaultRaycastLayers) => Raycast(start, end - start, (end - start).magnitude, layerMask);
 		public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask = DefaultRaycastLayers)
 			=> Colliders().Where(c => InMask(c, layerMask) && Overlap(c.bounds, new Bounds(point, new Vector3(radius * 2, radius * 2, 0)))).ToArray();
-		public static Collider2D OverlapCircle(Vector2 point, float radius, int layerMask = DefaultRaycastLayers) => OverlapCircleAll(point, radius, layerMask).FirstOrDefault();
 		public static Collider2D[] OverlapAreaAll(Vector2 a, Vector2 b, int layerMask = DefaultRaycastLayers)
 			=> Colliders().Where(c => InMask(c, layerMask) && Overlap(c.bounds, new Bounds((a + b) / 2, new Vector3(Math.Abs(a.x - b.x), Math.Abs(a.y - b.y), 0)))).ToArray();
-		public static Collider2D OverlapPoint(Vector2 p, int layerMask = DefaultRaycastLayers) => Colliders().FirstOrDefault(c => InMask(c, layerMask) && c.bounds.Contains(p));
 		internal static void Reset() { touching.Clear(); ignored.Clear(); gravity = new Vector2(0, -9.81f); }
 	}
 }

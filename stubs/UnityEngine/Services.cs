@@ -13,7 +13,6 @@ namespace UnityEngine
 		public static float smoothDeltaTime => deltaTime;
 		public static float unscaledDeltaTime { get; internal set; }
 		public static float fixedDeltaTime = 0.02f;
-		public static float maximumDeltaTime = 0.3333f;
 		public static float timeScale = 1f;
 		public static float time { get; internal set; }
 		public static float unscaledTime { get; internal set; }
@@ -24,38 +23,28 @@ namespace UnityEngine
 		internal static void ResetClock() { deltaTime = unscaledDeltaTime = time = unscaledTime = realtimeSinceStartup = levelLoadedAt = 0; timeScale = 1f; fixedDeltaTime = 0.02f; frameCount = 0; }
 	}
 
-	public enum RuntimePlatform { Android, IPhonePlayer, LinuxPlayer }
-
 	public static class Application
 	{
 		public static bool isEditor => false;
-		public static bool isPlaying => true;
 		public static int targetFrameRate = -1;
 		public static int loadedLevel { get; internal set; }
 		public static string loadedLevelName { get; internal set; }
-		public static RuntimePlatform platform => RuntimePlatform.Android;
-		public static string persistentDataPath => PlayerPrefs.Folder;
-		public static int levelCount => EngineHost.sceneNames.Count;
 		public static void LoadLevel(int index) => LoadLevel(index >= 0 && index < EngineHost.sceneNames.Count ? EngineHost.sceneNames[index] : "#" + index);
 		/// <summary>The load happens at the end of the frame.</summary>
 		public static void LoadLevel(string name) => Engine.pendingScene = name;
-		public static AsyncOperation LoadLevelAsync(int index) => LoadLevelAsync(index >= 0 && index < EngineHost.sceneNames.Count ? EngineHost.sceneNames[index] : "#" + index);
 		public static AsyncOperation LoadLevelAsync(string name) { Engine.pendingScene = name; return Engine.pendingOperation = new AsyncOperation(); }
-		public static void OpenURL(string url) => Debug.Log("open url: " + url);
 		public static void Quit() { Engine.Broadcast("OnApplicationQuit", null); EngineHost.Stop("Application.Quit"); }
 	}
 
 	public class TextAsset : Object
 	{
 		public string text { get; }
-		public byte[] bytes => System.Text.Encoding.UTF8.GetBytes(text);
 		public TextAsset(string text) { this.text = text; }
 	}
 
 	/// <summary>TextAssets are the files of src/Resources copied beside the build; objects are what the host registered; sprites and textures are blank.</summary>
 	public static class Resources
 	{
-		public static Object Load(string path) => Load(path, typeof(Object));
 		public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
 		public static Object Load(string path, Type type)
 		{
@@ -71,8 +60,6 @@ namespace UnityEngine
 			return null;
 		}
 		public static T[] LoadAll<T>(string path) where T : Object => EngineHost.resources.Where(r => (r.Key == path || r.Key.StartsWith(path + "/")) && r.Value is T).Select(r => (T)r.Value).ToArray();
-		public static Object[] LoadAll(string path) => LoadAll<Object>(path);
-		public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation { isDone = true };
 	}
 
 	/// <summary>Kept in a file in the device folder (GAME_DEVICE_DIR, default ".device").</summary>
@@ -93,12 +80,9 @@ namespace UnityEngine
 		internal static void Reload() => values = null;
 		static void Set(string key, object v) { Values[key] = v; Save(); }
 		public static void SetInt(string key, int v) => Set(key, v);
-		public static void SetFloat(string key, float v) => Set(key, v);
 		public static void SetString(string key, string v) => Set(key, v);
 		public static int GetInt(string key, int d = 0) => Values.TryGetValue(key, out var v) && (v is long || v is int) ? Convert.ToInt32(v) : d;
-		public static float GetFloat(string key, float d = 0f) => Values.TryGetValue(key, out var v) && (v is double || v is float || v is long) ? Convert.ToSingle(v) : d;
 		public static string GetString(string key, string d = "") => Values.TryGetValue(key, out var v) && v is string s ? s : d;
-		public static bool HasKey(string key) => Values.ContainsKey(key);
 		public static void DeleteKey(string key) { Values.Remove(key); Save(); }
 		public static void DeleteAll() { Values.Clear(); Save(); }
 		public static void Save() => File.WriteAllText(FilePath, JsonConvert.SerializeObject(Values));
@@ -106,59 +90,37 @@ namespace UnityEngine
 
 	public static class Debug
 	{
-		public static bool isDebugBuild => true;
 		public static TextWriter output = Console.Error;
 		public static void Log(object message) => output.WriteLine("[log] " + message);
-		public static void Log(object message, Object context) => Log(message);
 		public static void LogWarning(object message) => output.WriteLine("[warning] " + message);
-		public static void LogWarning(object message, Object context) => LogWarning(message);
 		public static void LogError(object message) => output.WriteLine("[error] " + message);
-		public static void LogError(object message, Object context) => LogError(message);
-		public static void LogException(Exception e) => LogError(e);
 		public static void DrawLine(Vector3 a, Vector3 b, Color c = default, float duration = 0f) { }
-		public static void DrawRay(Vector3 a, Vector3 d, Color c = default, float duration = 0f) { }
-		public static void Break() { }
 	}
 
 	public static class Screen
 	{
 		public static int width = 1280;
 		public static int height = 720;
-		public static float dpi = 320f;
 		public static bool showCursor = true;
-		public static int sleepTimeout;
 	}
-
-	public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
 
 	public static class SystemInfo
 	{
 		public static string deviceModel => "Stand-in device";
-		public static string deviceUniqueIdentifier => "stand-in-device";
 		public static string operatingSystem => "Stand-in OS 1.0";
 		public static int graphicsMemorySize => 512;
 		public static int systemMemorySize => 2048;
-		public static int processorCount => 2;
 	}
 
-	public enum KeyCode { None, Escape, Space, Return, Backspace, LeftArrow, RightArrow, UpArrow, DownArrow, A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z, Menu }
+	public enum KeyCode { Escape, Space }
 
 	/// <summary>Keys and the pointer are set by the host; a key pressed by the host is "down" for one frame.</summary>
 	public static class Input
 	{
-		static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
 		static readonly Dictionary<KeyCode, int> downAt = new Dictionary<KeyCode, int>();
 		public static Vector3 mousePosition;
-		public static bool multiTouchEnabled = true;
-		public static int touchCount => 0;
 		public static void HostPress(KeyCode k) { downAt[k] = Engine.frame + 1; }
-		public static void HostHold(KeyCode k, bool down) { if (down) { held.Add(k); HostPress(k); } else held.Remove(k); }
 		public static bool GetKeyDown(KeyCode k) => downAt.TryGetValue(k, out var f) && f == Engine.frame;
-		public static bool GetKey(KeyCode k) => held.Contains(k) || GetKeyDown(k);
-		public static bool GetKeyUp(KeyCode k) => false;
-		public static bool GetMouseButton(int b) => false;
-		public static bool GetMouseButtonDown(int b) => false;
-		public static bool GetMouseButtonUp(int b) => false;
-		internal static void Reset() { held.Clear(); downAt.Clear(); mousePosition = Vector3.zero; }
+		internal static void Reset() { downAt.Clear(); mousePosition = Vector3.zero; }
 	}
 }

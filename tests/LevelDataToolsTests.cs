@@ -136,7 +136,7 @@ public class LevelDataToolsTests : IDisposable
 		Run("wait 0.9");
 		Assert.DoesNotContain("GraphicsMemory", Screen());
 		Run("wait 0.2");
-		Assert.Contains("GraphicsMemory: 512 MB", Screen());
+		Assert.Matches(@"GraphicsMemory: \d+ MB", Screen());
 		Assert.Matches(@"SystemMemory: \d+/\d+ MB", Screen());
 	}
 

@@ -88,10 +88,8 @@ public class LevelSceneTests
 		}, 10f));
 		EngineHost.Seconds(3f);
 
-		Assert.True(controller.potions >= 1);
-		Assert.True(ninja.ninjaBonusTotal > 0);
-		Assert.True(UserData.Instance.dnaFromEnemies > 0);
-		Assert.True(UserData.Instance.dnaStash > UserData.Instance.dnaFromEnemies);
+		// Potions 3, coins 3 (10 each), the killed enemy's 3 DNA and one more found on the way.
+		Assert.Equal((3, 30, 3, 4), ((int)controller.potions, (int)ninja.ninjaBonusTotal, (int)UserData.Instance.dnaFromEnemies, (int)UserData.Instance.dnaStash));
 		Assert.Equal(UserData.Instance.dnaStash.ToString(), GameObject.Find("dnaLabel").GetComponent<UILabel>().text);
 	}
 
@@ -135,7 +133,7 @@ public class LevelSceneTests
 
 		Example.Commands.Run("click ContinueButton");
 		Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "MapScene", 5f));
-		Assert.True(MapController.completedLastLevel || UserData.Instance.lastCompletedLevel == 1);
+		Assert.Equal((true, 1, 1), (MapController.completedLastLevel, MapController.lastLevelAttempted, (int)UserData.Instance.lastCompletedLevel));
 	}
 
 	[Fact]
@@ -150,7 +148,7 @@ public class LevelSceneTests
 		Assert.Equal(4, lives.getLifesLeft());
 		Assert.True(lives.playerLostALife());
 		lives.refillALife();
-		Assert.False(lives.playerLostALife() && lives.playerLostALife() && lives.playerLostALife() && lives.playerLostALife());
+		Assert.Equal(new[] { true, true, true, false }, Enumerable.Range(0, 4).Select(_ => lives.playerLostALife()));
 		Assert.Equal(0, lives.getLifesLeft());
 		lives.resetAllLives();
 		Assert.Equal("heart,heart,heart,-", Hearts());

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using CodeStage.AntiCheat.ObscuredTypes;
@@ -200,5 +201,11 @@ public class LivesAndAdsTests
 		try { Assert.Contains("== AdAlgorithmTest", Do("open AdAlgorithmTest", "frames 3")); }
 		finally { Debug.output = output; }
 		Assert.DoesNotContain("[error]", log.ToString());
+		// The check's draw: every ordering holds the four networks, and the heaviest comes first nearly always.
+		var check = UnityEngine.Object.FindObjectOfType<TestingAdAlgoritm>();
+		var draw = typeof(TestingAdAlgoritm).GetMethod("getVideoQueue", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+		var orders = Enumerable.Range(0, 1000).Select(_ => ((Queue<AdNetwork>)draw.Invoke(check, null)).Select(n => n.networkName).ToList()).ToList();
+		Assert.All(orders, o => Assert.Equal(new[] { "ADS1", "ADS2", "AdColony", "UnityAds" }, o.OrderBy(n => n, StringComparer.Ordinal)));
+		Assert.InRange(orders.Count(o => o[0] == "UnityAds"), 970, 1000);
 	}
 }

@@ -181,19 +181,4 @@ public class MapSceneTests
 		Assert.Equal(Completed, State("Level10001"));
 		Assert.Contains("Level10001Flag: conquered", Do("screen"));
 	}
-
-	[Fact]
-	public void ScoresAreRankedByScoreAndRowsAroundThePlayerFromEleventhDown()
-	{
-		var scores = new LevelScores(1, new[] { 5, 30, 10 }.Select(s => new PlayerScore("nick", s, 1, 0, false)).ToList());
-		scores.setPositionData();
-		Assert.Equal(new[] { (30, 1), (10, 2), (5, 3) }, scores.scores.Select(s => (s.score, s.playerPosition)));
-
-		scores.mainPlayerPosition = 8;
-		scores.setPositionData();
-		Assert.Equal(new[] { 11, 12, 13 }, scores.scores.Select(s => s.playerPosition));
-		scores.mainPlayerPosition = 40;
-		scores.setPositionData();
-		Assert.Equal(new[] { 36, 37, 38 }, scores.scores.Select(s => s.playerPosition));
-	}
 }

@@ -59,7 +59,7 @@ public class LeaderboardTests
 			user["nick"] = "P" + i;
 			user.SignUpAsync(default).Wait();
 			var result = new ParseObject("LevelResult") { ["user"] = user, ["levelNumber"] = 1, ["levelScore"] = scores[i] };
-			result.SaveAsync().Wait();
+			result.SaveAsync(System.Threading.CancellationToken.None).Wait();
 		}
 	}
 
@@ -129,7 +129,7 @@ public class LeaderboardTests
 
 		var bo = ParseUser.Query.WhereEqualTo("facebookID", "11").FindAsync().Result.First();
 		bo["levelsCompleted"] = 2;
-		bo.SaveAsync().Wait();
+		bo.SaveAsync(System.Threading.CancellationToken.None).Wait();
 		Do("click RestartButton", "wait 2");
 		PlayToResults();
 		Assert.Contains("Level2Friend1Picture: friend's picture", Do("click ContinueButton", "wait 6"));
@@ -202,7 +202,7 @@ public class LeaderboardTests
 
 		var improved = ParseObject.GetQuery("LevelResult").WhereEqualTo("levelScore", 100).FindAsync().Result.First();
 		improved["levelScore"] = 700;
-		improved.SaveAsync().Wait();
+		improved.SaveAsync(System.Threading.CancellationToken.None).Wait();
 		Assert.False(World());
 		Assert.Equal(new[] { 900, -500, 100 }, Scores());
 		EngineHost.Seconds(UserData.Instance.reloadScoresTimelimit + 1);

@@ -101,7 +101,7 @@ public class LevelDataToolsTests : IDisposable
 		// The level reloads its row on restart: the fluffies ask what the row now says.
 		var row = Rows().Single(r => r.Get<int>("levelNumber") == 1);
 		row["fluffiesToSavePotionsReq"] = new[] { 2, 4, 7 };
-		row.SaveAsync().Wait();
+		row.SaveAsync(System.Threading.CancellationToken.None).Wait();
 		controller.restartLevel();
 		EngineHost.Seconds(5f);
 		Assert.Contains("Label: x 7", Screen());
@@ -146,7 +146,7 @@ public class LevelDataToolsTests : IDisposable
 		StartWith(GameRun.NewFolder());
 		var row = new ParseObject("Level");
 		LevelsManager.levels[0].fillNewParseLevel(row);
-		row.SaveAsync().Wait();
+		row.SaveAsync(System.Threading.CancellationToken.None).Wait();
 		string cache = ObscuredPrefs.GetString("levelsData").Replace("First Steps", "From Cache");
 
 		string Source(int saved, int remote, bool internet, string cached = null, bool force = false)
@@ -181,7 +181,7 @@ public class LevelDataToolsTests : IDisposable
 		var level = data.levels[1];
 		var row = new ParseObject("Level");
 		level.fillNewParseLevel(row);
-		row.SaveAsync().Wait();
+		row.SaveAsync(System.Threading.CancellationToken.None).Wait();
 
 		var back = DRANERIXLevel.initFromParseLevel(Rows().Single());
 		// The parts come back without the checkpoint mark, which only the bundled strings carry.

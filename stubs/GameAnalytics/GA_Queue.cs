@@ -7,14 +7,11 @@ public static class GA_Queue {
 	/// <summary>Every event recorded, in order, as "category name [value]".</summary>
 	public static IReadOnlyList<string> Events => events;
 
-	/// <summary>How many of Events a submit has taken; the real SDK sends them to its server, this one sends nothing.</summary>
-	public static int Submitted { get; private set; }
-
 	internal static void Add(string gameEvent) {
 		events.Add(gameEvent);
 	}
 
+	/// <summary>The real SDK sends the events to its server; this one sends nothing.</summary>
 	public static void ForceSubmit() {
-		Submitted = events.Count;
 	}
 }

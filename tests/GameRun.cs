@@ -36,6 +36,36 @@ static class GameRun
 		EngineHost.Start(0);
 	}
 
+	/// <summary>A new player's game, with what `before` leaves of earlier play, opens a level as the map's start button does.</summary>
+	public static void OpenLevel(int level, Action before = null)
+	{
+		Start(NewFolder());
+		EngineHost.RunUntil(() => Application.loadedLevelName == "IntroScene", 10f);
+		before?.Invoke();
+		MapBridge.get().currentLevelNumber = level;
+		H.loadLevel("LevelScene");
+	}
+
+	/// <summary>The abilities learnt on the map before this level; the others come later.</summary>
+	public static void Learnt(params Ability.AbilityType[] abilities)
+		=> AbilityData.abilities = Enum.GetValues<Ability.AbilityType>().Select(t => new Ability { type = t, atLevel = abilities.Contains(t) ? 0 : 99 }).ToArray();
+
+	/// <summary>Whether the ninja is on the ground with a live enemy this far ahead.</summary>
+	public static bool EnemyAhead(float from, float to)
+	{
+		var ninja = CharacterBehaviour.instance;
+		return ninja.grounded && UnityEngine.Object.FindObjectsOfType<EnemyBehaviour>().Any(e => !e.isDead && e.transform.position.x - ninja.transform.position.x is var d && d > from && d < to);
+	}
+
+	/// <summary>Runs on as a player would, closing tutorials and tapping the right half to jump each enemy ahead, until the condition holds.</summary>
+	public static bool RunJumpingEnemies(Func<bool> until, float seconds = 40f) => EngineHost.RunUntil(() =>
+	{
+		if (until()) return true;
+		if (GameObject.Find("TutorialOk") != null) Example.Commands.Run("click TutorialOk");
+		if (EnemyAhead(4.5f, 7f)) Example.Commands.Run("tap 1000 400");
+		return false;
+	}, seconds);
+
 	static readonly List<(FieldInfo field, object value)> initial = new List<(FieldInfo, object)>();
 
 	/// <summary>Notes every static field of the game as the program's start leaves it, before any test runs.</summary>

@@ -69,13 +69,7 @@ public class LeaderboardTests
 	/// <summary>Plays level 1 to its results as a player would: closes tutorials, jumps the enemies ahead.</summary>
 	static void PlayToResults()
 	{
-		var ninja = CharacterBehaviour.instance;
-		EngineHost.RunUntil(() =>
-		{
-			if (GameObject.Find("TutorialOk") != null) Do("click TutorialOk");
-			if (ninja.grounded && UnityEngine.Object.FindObjectsOfType<EnemyBehaviour>().Any(e => !e.isDead && e.transform.position.x - ninja.transform.position.x is > 4.5f and < 7f)) Do("tap 1000 400");
-			return GameObject.Find("ContinueButton") != null;
-		}, 60f);
+		GameRun.RunJumpingEnemies(() => GameObject.Find("ContinueButton") != null, 60f);
 		Do("wait 20");
 	}
 

@@ -76,14 +76,7 @@ public class LevelDataToolsTests : IDisposable
 		EngineHost.Seconds(1f);
 		StartWith(folder, debug);
 		PlayLevel1();
-		var ninja = CharacterBehaviour.instance;
-		Assert.True(EngineHost.RunUntil(() =>
-		{
-			if (ninja.grounded && Object.FindObjectsOfType<EnemyBehaviour>().Any(e => !e.isDead && e.transform.position.x - ninja.transform.position.x is > 4.5f and < 7f))
-				Run("tap 1000 400");
-			if (GameObject.Find("TutorialOk") != null) Run("click TutorialOk");
-			return GameObject.Find("ResultsWindow") != null;
-		}, 60f));
+		Assert.True(GameRun.RunJumpingEnemies(() => GameObject.Find("ResultsWindow") != null, 60f));
 		EngineHost.Seconds(12f);
 		return string.Join("\n", Screen().Split('\n').Where(l => l.Contains("Star") || l.Contains("Collected") || l.Contains("NotSaved")));
 	}

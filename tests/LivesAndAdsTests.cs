@@ -18,12 +18,7 @@ public class LivesAndAdsTests
 	/// <summary>A new player's game, with what earlier play left, opens a level as the map does.</summary>
 	static void StartLevel(int level, Action before = null, params Ability.AbilityType[] abilities)
 	{
-		GameRun.Start(GameRun.NewFolder());
-		EngineHost.RunUntil(() => Application.loadedLevelName == "IntroScene", 10f);
-		before?.Invoke();
-		AbilityData.abilities = Enum.GetValues<Ability.AbilityType>().Select(t => new Ability { type = t, atLevel = abilities.Contains(t) ? 0 : 99 }).ToArray();
-		MapBridge.get().currentLevelNumber = level;
-		H.loadLevel("LevelScene");
+		GameRun.OpenLevel(level, () => { before?.Invoke(); GameRun.Learnt(abilities); });
 		Assert.True(Play(() => controller.hasStartedGameSequence));
 	}
 
@@ -35,14 +30,12 @@ public class LivesAndAdsTests
 		return controller != null && until();
 	}, seconds);
 
-	static bool EnemyAhead(float from, float to) => ninja.grounded && UnityEngine.Object.FindObjectsOfType<EnemyBehaviour>().Any(e => !e.isDead && e.transform.position.x - ninja.transform.position.x is var d && d > from && d < to);
-
 	/// <summary>Jumps the enemies up to the checkpoint, then runs into the next enemy until the game is over.</summary>
 	static void GameOverAfterTheCheckpoint()
 	{
 		Assert.True(Play(() =>
 		{
-			if (controller.obstacleSpawner.lastCheckpoint == null && EnemyAhead(4.5f, 7f)) Example.Commands.Run("tap 1000 400");
+			if (controller.obstacleSpawner.lastCheckpoint == null && GameRun.EnemyAhead(4.5f, 7f)) Example.Commands.Run("tap 1000 400");
 			return WindowOpen;
 		}, 60f));
 		EngineHost.Seconds(1f);
@@ -55,7 +48,7 @@ public class LivesAndAdsTests
 	{
 		StartLevel(1, null, Ability.AbilityType.ATTACK_1);
 		var first = controller.spawnedObjects.GetComponentsInChildren<EnemyBehaviour>(true).OrderBy(e => e.transform.position.x).First();
-		Assert.True(Play(() => { if (EnemyAhead(1.5f, 3.5f)) Example.Commands.Run("click hitButton"); return first.isDead; }, 10f));
+		Assert.True(Play(() => { if (GameRun.EnemyAhead(1.5f, 3.5f)) Example.Commands.Run("click hitButton"); return first.isDead; }, 10f));
 		Play(() => controller.lifeManager.getLifesLeft() < 3);
 
 		Assert.Contains("Life2: (heart)\n  Life3: (heart_empty)", Do().Replace("\r", ""));

@@ -186,7 +186,7 @@ namespace Example
 
 			var distance = Obj("DistanceLeft", root.transform).AddComponent<DistanceLeftController>();
 			distance.levelController = controller;
-			distance.moveInTime = 0.3f; distance.moveInTimeLower = 0.3f; distance.metersInterval = 50; distance.secondsBetweenMin = 5f;
+			distance.moveInTime = 0.3f; distance.moveInTimeLower = 0.3f; distance.metersInterval = 5; distance.secondsBetweenMin = 5f;
 			controller.distanceLeftController = distance;
 
 			var messages = gui.messageManager = Add<FloatingMessageManager>("FloatingMessages", root.transform);
@@ -259,6 +259,9 @@ namespace Example
 		static void Windows(Transform root, LevelSceneGUI gui)
 		{
 			Button("PauseButton", root, gui, "PauseButtonPressed");
+			// The FPS window and the dev tools pause the run themselves: their buttons are on the running level's HUD.
+			Button("FPSButton", root, gui, "FPSButtonPressed");
+			Button("DevToolsButton", root, gui, "devToolsButtonClicked");
 			var paused = gui.pausedWindow = Obj("PausedWindow", root);
 			gui.pauseTweenScale = Tween<TweenScale>(paused.transform);
 			Button("ResumeButton", paused.transform, gui, "ExitSettingsLiteButtonClicked");
@@ -266,8 +269,6 @@ namespace Example
 			Button("BackToMapButton", paused.transform, gui, "BackToMapButtonClicked");
 			gui.soundOnButton = Button("SoundOnButton", paused.transform, gui, "SoundSettingButtonPressed").gameObject;
 			gui.soundOffButton = Button("SoundOffButton", paused.transform, gui, "SoundSettingButtonPressed").gameObject;
-			Button("FPSButton", paused.transform, gui, "FPSButtonPressed");
-			Button("DevToolsButton", paused.transform, gui, "devToolsButtonClicked");
 			gui.fpsSettingsWindow = Obj("FPSSettingsWindow", root, false);
 			Button("FPSWindowOk", gui.fpsSettingsWindow.transform, gui, "hideFPSWindow");
 			paused.SetActive(false);
@@ -339,7 +340,9 @@ namespace Example
 		{
 			EngineHost.Prefab(name, go =>
 			{
-				go.Layer(layer).Box(0.8f, 0.8f, !solid);
+				go.Layer(layer);
+				// A floating one holds its collider on a child, as the ninja's item magnet expects.
+				(solid ? go : Obj("Collider", go.transform).Layer(layer)).Box(0.8f, 0.8f, !solid);
 				if (solid) go.AddComponent<Rigidbody2D>();
 				go.AddComponent<T>();
 			});

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Linq;
 using UnityEngine;
+using static Ability.AbilityType;
 using static Example.Build;
 
 namespace Example
@@ -116,7 +117,7 @@ namespace Example
 			var castleName = Label("CastleLevelName", window.transform);
 			var highScore = Label("HighScore", window.transform);
 			start.distanceNumberLabel = Label("Distance", window.transform);
-			start.levelStars = Enumerable.Range(1, 3).Select(i => Add<UISprite>("LevelStar" + i, window.transform)).ToArray();
+			start.levelStars = Enumerable.Range(1, 3).Select(i => { var star = Add<UISprite>("LevelStar" + i, window.transform); star.spriteName = "star"; return star; }).ToArray();
 			var fluffies = start.fluffyNGUIManager = Add<FluffiesNGUIManager>("Fluffies", window.transform);
 			fluffies.fluffySprites = Enumerable.Range(1, 3).Select(i => Add<UI2DSprite>("Fluffy" + i, fluffies.transform)).ToArray();
 			fluffies.savedLabel = Label("FluffiesSaved", fluffies.transform);
@@ -138,9 +139,13 @@ namespace Example
 			start.isViewingNormalLevelObjects = new[] { number.gameObject, start.distanceNumberLabel.gameObject };
 			start.isViewingSpecialLevelObjects = new[] { castleName.gameObject };
 			Leaderboards.Lists(start, scores);
-			// The abilities, in the order the levels teach them: one a level.
+			// The abilities over the four levels, in the order they teach them; a level's tutorial shows the first of its own.
 			start.abilityData = Add<AbilityData>("AbilityData");
-			start.abilityData._abilities = Enum.GetValues(typeof(Ability.AbilityType)).Cast<Ability.AbilityType>().Select(t => new Ability { type = t, atLevel = (int)t + 1, spriteName = "Abilities/" + t }).ToArray();
+			start.abilityData._abilities = new (Ability.AbilityType type, int level)[]
+			{
+				(ATTACK_1, 1), (SINGLE_JUMP, 1), (SINGLE_JUMP_HOLD, 1), (NINJA_BONUS, 1), (DOUBLE_JUMP_HOLD, 2), (DOUBLE_JUMP, 2), (ATTACK_2, 2),
+				(QUICK_JUMP, 3), (ATTACK_3, 3), (JUMP_ATTACK, 3), (GLIDE, 4),
+			}.Select(a => new Ability { type = a.type, atLevel = a.level, spriteName = "Abilities/" + a.type }).ToArray();
 			Wire(start);
 			foreach (var t in start.transform.Cast<Transform>().Where(t => t != window.transform)) t.SetParent(scores.transform, false);
 			return start;

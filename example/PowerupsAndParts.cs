@@ -119,6 +119,8 @@ namespace Example
 		{
 			var shopGo = Obj("Shop", c.transform);
 			shopGo.Box(30f, 8f, true, 15f, 4f);
+			// The spawner switches the shop on only once the camera's right edge is 5 units past its left end, ahead of its stand.
+			shopGo.AddComponent<SpawnMetersFromCamera>().unityUnitsFromCamera = 5f;
 			var shop = shopGo.AddComponent<ShopInLevel>();
 			shop.whatLayersToCollideWith = Mask("Character");
 			shop.shopID = 1;

@@ -108,6 +108,11 @@ namespace Example
 		{
 			var sb = new System.Text.StringBuilder();
 			sb.AppendLine("== " + Application.loadedLevelName);
+			// Where the main camera looks and its size, and where the player's character stands (the map character or the ninja).
+			string At(Component c) => FormattableString.Invariant($"({c.transform.position.x:0.0}, {c.transform.position.y:0.0})");
+			var player = (Component)UnityEngine.Object.FindObjectOfType<CharacterBehaviour>() ?? UnityEngine.Object.FindObjectOfType<MapCharacaterController>();
+			if (Camera.main is Camera camera)
+				sb.AppendLine(FormattableString.Invariant($"  camera: {At(camera)} size {camera.orthographicSize:0.##}") + (player != null ? "; " + player.name + ": " + At(player) : ""));
 			foreach (var go in EngineHost.SceneObjects.Where(g => g.activeInHierarchy && !Unseen(g)).ToList())
 			{
 				var label = go.GetComponent<UILabel>();

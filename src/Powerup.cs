@@ -85,6 +85,10 @@ public class Powerup : MonoBehaviour {
 		showActiveSprite(myData != null ? myData.sprite : null);
 		timePassed = 0f;
 		while (isActive && timePassed < duration) {
+			// Leaving a pause, a tutorial or a window sets time back to 1; the slow-down lasts the power-up's whole time.
+			if (type == PowerupType.SlowTime && Time.timeScale == 1f) {
+				Time.timeScale = slowTimeScale;
+			}
 			if (dontCountDown && seeIfShouldStartCouting && characterBehaviour.transform.position.x > killedAtX) {
 				dontCountDown = false;
 			}
@@ -95,6 +99,13 @@ public class Powerup : MonoBehaviour {
 		}
 		if (isActive) {
 			yield return StartCoroutine(cancelActions(true, true));
+		}
+	}
+
+	void OnDestroy() {
+		// Gone with the level while slowing time: the next scene runs at normal speed.
+		if (isActive && type == PowerupType.SlowTime) {
+			Time.timeScale = 1f;
 		}
 	}
 

@@ -85,6 +85,31 @@ public class PowerupsAndPartsTests
 	}
 
 	[Fact]
+	public void TheItemMagnetPullsFloatingPickupsToTheNinja()
+	{
+		StartLevel(2, dna: 10);
+		Do("click PowerupSlot2Buy");
+		PotionBehaviour pulled = null;
+		Wait(() => (pulled = Obj.FindObjectsOfType<PotionBehaviour>().FirstOrDefault(p => p.isGettingSuckedByPlayer && p.gameObject.layer == LayerMask.NameToLayer("CollectableFloating"))) != null);
+		Wait(() => !pulled.isGettingSuckedByPlayer && controller.potions > 0, 2f);
+		Assert.True(ninja.itemMagnetOn);
+		Assert.Empty(EngineHost.exceptions);
+	}
+
+	[Fact]
+	public void SlowTimeStaysSlowAfterAPauseAndEndsWithTheLevel()
+	{
+		StartLevel(4, dna: 15);
+		Do("click PowerupSlot1Buy");
+		Wait(() => Time.timeScale == 0.7f, 5f);
+		Do("click PauseButton", "click ResumeButton", "frames 20");
+		Assert.True(ninja.activePowerup.type == Powerup.PowerupType.SlowTime && Time.timeScale == 0.7f);
+		// Left with the level, it leaves the map at normal speed.
+		Do("click PauseButton", "click BackToMapButton");
+		Wait(() => Application.loadedLevelName == "MapScene" && Time.timeScale == 1f, 10f);
+	}
+
+	[Fact]
 	public void TheShopInTheLevelStopsTheRunSellsAPowerUpAndLetsTheRunGoOnOrIsSkipped()
 	{
 		StartLevel(4, dna: 1);

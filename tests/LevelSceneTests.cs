@@ -11,22 +11,9 @@ public class LevelSceneTests
 	/// <summary>A new player's game opens a level as the map's start button does, with abilities the map hands on (learnt earlier).</summary>
 	static void StartLevel(int level, params Ability.AbilityType[] abilities)
 	{
-		GameRun.Start(GameRun.NewFolder());
-		EngineHost.RunUntil(() => Application.loadedLevelName == "IntroScene", 10f);
-		AbilityData.abilities = Enum.GetValues<Ability.AbilityType>().Select(t => new Ability { type = t, atLevel = abilities.Contains(t) ? 0 : 99 }).ToArray();
-		MapBridge.get().currentLevelNumber = level;
-		H.loadLevel("LevelScene");
+		GameRun.OpenLevel(level, () => GameRun.Learnt(abilities));
 		Assert.True(EngineHost.RunUntil(() => controller != null && controller.hasStartedGameSequence, 10f));
 	}
-
-	/// <summary>Runs on, tapping the right half of the screen to jump each enemy and closing tutorials, until the condition holds.</summary>
-	static bool RunJumpingEnemies(Func<bool> until, float seconds = 40f) => EngineHost.RunUntil(() =>
-	{
-		if (GameObject.Find("TutorialOk") != null) Example.Commands.Run("click TutorialOk");
-		if (ninja.grounded && UnityEngine.Object.FindObjectsOfType<EnemyBehaviour>().Any(e => !e.isDead && e.transform.position.x - ninja.transform.position.x is > 4.5f and < 7f))
-			Example.Commands.Run("tap 1000 400");
-		return until();
-	}, seconds);
 
 	[Fact]
 	public void TheNinjaRunsAlongTheLevelAndTheDistanceLeftCountsDown()
@@ -82,8 +69,7 @@ public class LevelSceneTests
 		Assert.True(EngineHost.RunUntil(() =>
 		{
 			if (GameObject.Find("TutorialOk") != null) Example.Commands.Run("click TutorialOk");
-			if (ninja.grounded && UnityEngine.Object.FindObjectsOfType<EnemyBehaviour>().Any(e => !e.isDead && e.transform.position.x - ninja.transform.position.x is > 1.5f and < 3.5f))
-				Example.Commands.Run("click hitButton");
+			if (GameRun.EnemyAhead(1.5f, 3.5f)) Example.Commands.Run("click hitButton");
 			return controller.killedEnemies > 0;
 		}, 10f));
 		EngineHost.Seconds(3f);
@@ -97,7 +83,7 @@ public class LevelSceneTests
 	public void PassingACheckpointShowsItAndTheSpawnerRemembersIt()
 	{
 		StartLevel(1);
-		Assert.True(RunJumpingEnemies(() => controller.obstacleSpawner.lastCheckpoint != null));
+		Assert.True(GameRun.RunJumpingEnemies(() => controller.obstacleSpawner.lastCheckpoint != null));
 		EngineHost.Seconds(0.5f);
 
 		Assert.Contains("CHECKPOINT!", Example.Commands.Screen());
@@ -108,12 +94,12 @@ public class LevelSceneTests
 	public void AtTheGoalTheFluffiesGetThePotionsAndTheResultIsSavedAndShown()
 	{
 		StartLevel(1);
-		Assert.True(RunJumpingEnemies(() => controller.hasChestKey));
+		Assert.True(GameRun.RunJumpingEnemies(() => controller.hasChestKey));
 		Assert.Contains("GoldenKeyIcon: (gold key)", Example.Commands.Screen());
 		Assert.Contains(": " + GlobalStates.ChestKeyFoundString, Example.Commands.Screen());
-		Assert.True(RunJumpingEnemies(() => ninja.isAbleToTakeCollectablesEvenIfIdle, 60f));
+		Assert.True(GameRun.RunJumpingEnemies(() => ninja.isAbleToTakeCollectablesEvenIfIdle, 60f));
 		int stash = UserData.Instance.dnaStash;
-		Assert.True(RunJumpingEnemies(() => GameObject.Find("ResultsWindow") != null, 60f));
+		Assert.True(GameRun.RunJumpingEnemies(() => GameObject.Find("ResultsWindow") != null, 60f));
 		EngineHost.Seconds(12f);
 		string screen = Example.Commands.Screen();
 

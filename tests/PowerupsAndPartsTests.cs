@@ -27,12 +27,11 @@ public class PowerupsAndPartsTests
 	/// <summary>A new player with this DNA opens the level as the map does; the power-ups panel or a tutorial is up, or the run has begun.</summary>
 	static void StartLevel(int level, int dna = 0, Ability.AbilityType? taught = null)
 	{
-		GameRun.Start(GameRun.NewFolder());
-		Until(() => Application.loadedLevelName == "IntroScene", 10f);
-		UserData.Instance.dnaStash = dna;
-		if (taught != null) AbilityData.abilities = Enum.GetValues<Ability.AbilityType>().Select(t => new Ability { type = t, atLevel = t == taught ? level : 99, spriteName = "Abilities/" + t }).ToArray();
-		MapBridge.get().currentLevelNumber = level;
-		H.loadLevel("LevelScene");
+		GameRun.OpenLevel(level, () =>
+		{
+			UserData.Instance.dnaStash = dna;
+			if (taught != null) AbilityData.abilities = Enum.GetValues<Ability.AbilityType>().Select(t => new Ability { type = t, atLevel = t == taught ? level : 99, spriteName = "Abilities/" + t }).ToArray();
+		});
 		Wait(() => controller != null && (controller.hasStartedGameSequence || gui.skipPowerupsButton.activeInHierarchy || gui.tutorialPanel.activeSelf), 10f);
 	}
 
@@ -213,11 +212,7 @@ public class PowerupsAndPartsTests
 		Assert.True(!tutorial.activeSelf && Time.timeScale == 1f);
 
 		// Runs on, jumping the enemy, to the gold key.
-		Assert.True(Until(() =>
-		{
-			if (ninja.grounded && Obj.FindObjectsOfType<EnemyBehaviour>().Any(e => e.transform.position.x - X is > 4.5f and < 7f)) Do("tap 1000 400");
-			return tutorial.activeSelf;
-		}));
+		Assert.True(GameRun.RunJumpingEnemies(() => tutorial.activeSelf, 30f));
 		Shows(Do(), "TutorialSprite: (Tutorials/FirstGoldKey)");
 		Do("click TutorialOk", "frames 20");
 		Assert.True(!tutorial.activeSelf && controller.hasChestKey);

@@ -112,7 +112,7 @@ namespace UnityEngine
 		public static int systemMemorySize => 2048;
 	}
 
-	public enum KeyCode { Escape, Space }
+	public enum KeyCode { Escape }
 
 	/// <summary>Keys and the pointer are set by the host; a key pressed by the host is "down" for one frame.</summary>
 	public static class Input

@@ -129,6 +129,7 @@ namespace Example
 			cb.runEffectPS = Obj("RunEffect", go.transform).AddComponent<ParticleSystem>();
 			cb.glideEffectPS = Obj("GlideEffect", go.transform).AddComponent<ParticleSystem>();
 			cb.fastJumpEffectGameObject = Obj("FastJumpEffect", go.transform, false);
+			cb.fastJumpEffectGameObject.AddComponent<ParticleSystem>();
 			cb.quickDoubleJumpEffect = Obj("QuickDoubleJumpEffect", go.transform, false);
 			cb.whatIsGround = Mask("Ground", "SuperGround", "SuperUnderGround");
 			cb.whatIsSimpleGround = Mask("Ground");

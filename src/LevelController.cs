@@ -493,10 +493,6 @@ public class LevelController : MonoBehaviour {
 		MasterAudio.FadeAllPlaylistsToVolume (1f, 1f);
 		yield return new WaitForSeconds (0.5f);
 		obstacleSpawner.disableLevelPartsBehindPlayer(10f);
-		yield return StartCoroutine(gui.showAndCompletePowerupsGUI(true));
-		if (gui.justDroppedPowerup) {
-			yield return new WaitForSeconds(2f);
-		}
 		yield return null;
 		characterBehaviour.transform.position = playerStartPosition;
 		transform.position = new Vector3(0f, 0f, 0f);
@@ -523,6 +519,12 @@ public class LevelController : MonoBehaviour {
 		obstacleSpawner.disableLevelParts();
 		obstacleSpawner.restartLevel();
 		yield return new WaitForSeconds(0.3f);
+		// The panel shows once the ninja stands at the start again, so a bought powerup drops ahead
+		// of him there.
+		yield return StartCoroutine(gui.showAndCompletePowerupsGUI(true));
+		if (gui.justDroppedPowerup) {
+			yield return new WaitForSeconds(2f);
+		}
 		
 		// Counters are reset a second time because pickups and the time bonus may have changed
 		// during the waits above.

@@ -63,6 +63,21 @@ public class LevelSceneTests
 	}
 
 	[Fact]
+	public void AQuickDoubleJumpShowsItsEffectFor065Seconds()
+	{
+		StartLevel(1, Ability.AbilityType.DOUBLE_JUMP, Ability.AbilityType.QUICK_JUMP);
+		var emission = ninja.fastJumpEffectGameObject.GetComponent<ParticleSystem>();
+		emission.enableEmission = false;
+		foreach (var command in new[] { "tap 1000 400", "frames 3", "tap 1000 400", "frames 1" }) Example.Commands.Run(command);
+		Assert.True(ninja.jumpCount == 2 && emission.enableEmission);
+		Assert.Empty(EngineHost.exceptions);
+		EngineHost.Seconds(0.55f);
+		Assert.True(emission.enableEmission);
+		EngineHost.Seconds(0.1f);
+		Assert.False(emission.enableEmission);
+	}
+
+	[Fact]
 	public void PickupsCountAndAnAttackKillsAnEnemyThatDropsItsDNA()
 	{
 		StartLevel(1, Ability.AbilityType.ATTACK_1);

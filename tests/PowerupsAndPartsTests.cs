@@ -100,6 +100,20 @@ public class PowerupsAndPartsTests
 	}
 
 	[Fact]
+	public void APowerUpBoughtAtTheRestartsPanelComesDownAtTheStartAndIsOnFromTheStart()
+	{
+		StartLevel(2, dna: 5);
+		Do("click SkipPowerupsButton");
+		Wait(() => X > 30f);
+		Do("click PauseButton", "click PauseRestartButton");
+		Wait(() => gui.skipPowerupsButton.activeSelf);
+		Assert.True(X < 1f);
+		Do("click PowerupSlot1Buy");
+		Wait(() => ninja.activePowerup != null, 5f);
+		Assert.True(X < 8f && ninja.fastRunOn);
+	}
+
+	[Fact]
 	public void TheItemMagnetPullsFloatingPickupsToTheNinja()
 	{
 		StartLevel(2, dna: 10);
@@ -140,7 +154,8 @@ public class PowerupsAndPartsTests
 		Assert.True(ninja.infJumpsOn && ninja.currentState.Equals(State.Running) && !controller.noInput);
 
 		Do("click PauseButton", "click PauseRestartButton");
-		Wait(() => X < 5f);
+		Wait(() => X < 5f && gui.skipPowerupsButton.activeSelf);
+		Do("click SkipPowerupsButton");
 		Wait(() => X > 230f && gui.storeSkipButton.activeSelf);
 		Shows(Do(), "StoreSkipLabel: Skip");
 		Do("click StoreSkipButton");

@@ -217,7 +217,7 @@ public class LevelController : MonoBehaviour {
 			characterBehaviour.abilityAttackBackflipKick = AbilityData.abilities.FirstOrDefault (x => x.type.Equals (Ability.AbilityType.ATTACK_1));
 			characterBehaviour.abilityAttackSword = AbilityData.abilities.FirstOrDefault (x => x.type.Equals (Ability.AbilityType.ATTACK_2));
 			characterBehaviour.abilityAttackHairWhip = AbilityData.abilities.FirstOrDefault (x => x.type.Equals (Ability.AbilityType.ATTACK_3));
-			characterBehaviour.abilityDoubleJump = AbilityData.abilities.FirstOrDefault (x => x.type.Equals (Ability.AbilityType.DOUBLE_JUMP_HOLD));
+			characterBehaviour.abilityDoubleJump = AbilityData.abilities.FirstOrDefault (x => x.type.Equals (Ability.AbilityType.DOUBLE_JUMP));
 			characterBehaviour.abilityDoubleJumpHold = AbilityData.abilities.FirstOrDefault (x => x.type.Equals (Ability.AbilityType.DOUBLE_JUMP_HOLD));
 			characterBehaviour.abilityQuickJump = AbilityData.abilities.FirstOrDefault (x => x.type.Equals (Ability.AbilityType.QUICK_JUMP));
 		}

@@ -48,7 +48,7 @@ public class TriggerAnimationOrJoint : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Undoes OnTriggerEnter2D. Null entries in jointsToEnable are not skipped here, unlike in
+	/// Undoes OnTriggerEnter2D. Null entries in jointsToEnable are skipped here, as in
 	/// OnTriggerEnter2D.
 	/// </summary>
 	public void reset(){
@@ -59,6 +59,8 @@ public class TriggerAnimationOrJoint : MonoBehaviour {
 		}
 		if (jointsToEnable != null) {
 			for (int i = 0; i < jointsToEnable.Length; ++i) {
+				if (jointsToEnable[i] == null)
+					continue;
 				jointsToEnable[i].enabled = false;
 			}
 		}

@@ -28,7 +28,8 @@ public class HoleBehaviour : MonoBehaviour {
 
 			if(withRespectToScale)
 			{
-				// Example: size 2 with localScale.x 0.5 gives a width of 1.
+				// Example: size 2 with localScale.x 0.5 gives a width of 1; the centre offset is scaled too.
+				bottomLeftRelativeToRotationCenter = new Vector2(boxTransform.position.x+myBox.center.x*boxTransform.localScale.x,boxTransform.position.y+myBox.center.y*boxTransform.localScale.y);
 				offsetForCoordinates = new Vector2(myBox.size.x*boxTransform.localScale.x,myBox.size.y*boxTransform.localScale.y);
 			}
 			else
@@ -59,9 +60,11 @@ public class HoleBehaviour : MonoBehaviour {
 			boxParams.size.x = Mathf.Abs(rightTop.x - leftTop.x);
 			boxParams.size.y = Mathf.Abs(leftTop.y - leftBottom.y);
 			// The centre is turned back into an offset relative to the destination transform's
-			// position, ignoring scale.
-			boxParams.center.x = leftTop.x+boxParams.size.x/2 - boxTransformDest.position.x;
-			boxParams.center.y = leftBottom.y+boxParams.size.y/2 - boxTransformDest.position.y;
+			// position, and centre and size into its local units by dividing by its scale.
+			boxParams.center.x = (leftTop.x+boxParams.size.x/2 - boxTransformDest.position.x)/boxTransformDest.localScale.x;
+			boxParams.center.y = (leftBottom.y+boxParams.size.y/2 - boxTransformDest.position.y)/boxTransformDest.localScale.y;
+			boxParams.size.x /= Mathf.Abs(boxTransformDest.localScale.x);
+			boxParams.size.y /= Mathf.Abs(boxTransformDest.localScale.y);
 			return boxParams;
 		}
 	}
@@ -106,7 +109,7 @@ public class HoleBehaviour : MonoBehaviour {
 		if(GetComponent<BoxCollider2D>() == null)
 			return;
 
-		BoxCoords thisCoordsLocal = new BoxCoords(transform,GetComponent<BoxCollider2D>());
+		BoxCoords thisCoordsLocal = new BoxCoords(transform,GetComponent<BoxCollider2D>(),true);
 		BoxCollider2DParams boxParams;
 		Collider2D[] intersects = Physics2D.OverlapAreaAll(thisCoordsLocal.leftTop, thisCoordsLocal.rightBottom, superGroundLayerMask);
 		for (int i = 0; i < intersects.Length; i++) {
@@ -124,7 +127,7 @@ public class HoleBehaviour : MonoBehaviour {
 			if(colBox2 == null)
 				continue;
 			
-			BoxCoords someCoordsLocal = new BoxCoords(colBox2.transform,colBox2);
+			BoxCoords someCoordsLocal = new BoxCoords(colBox2.transform,colBox2,true);
 			drawDiagonal(thisCoordsLocal,Color.yellow);drawDiagonal(someCoordsLocal,Color.blue);
 			// The hole lies inside the ground box, so the ground is split into a left piece and a
 			// right piece.

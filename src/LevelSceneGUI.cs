@@ -254,9 +254,8 @@ public class LevelSceneGUI:MonoBehaviour{
 		
 		powerupBehaviour.isPurchased = true;
 		
-		// The stash is reduced here by the powerup's cost, on top of the deduction made when the
-		// slot was clicked. For a cost of 50 taken from a stash of 200, the stash is 150 after the
-		// click and goes through addToDNAFromEnemies(-50) here.
+		// The stash was charged when the slot was clicked. Here the cost only lowers the DNA from
+		// enemies that a restart or exit takes back off the stash, as that DNA has been spent.
 		UserData.Instance.addToDNAFromEnemies(-powerupBehaviour.myData.costInDNA);
 		
 		H.trackDNASpent(powerupBehaviour.type.ToString(), powerupBehaviour.myData.costInDNA);

@@ -630,8 +630,8 @@ public class Spawner : MonoBehaviour {
 	public void restartLevel(){
 		lastCheckpoint = null;
 		levelPartsSpawned.Clear();
-		// Reuses the instances built the first time, then builds a new set from the stored layout
-		// on top of them.
+		// The caller has destroyed the parts and goal built before; spawnAllObjects builds a new
+		// set from the stored layout and refills levelPartsInScene.
 		levelPartsInScene = new Queue<LevelPartAndGameObject>(levelPartsInSceneOriginal);
 		hasSpawnedAllObjects = false;
 		dontSpawnHere = new List<float>();

@@ -45,7 +45,7 @@ public class LevelSceneTests
 		Example.Commands.Run("tap 1000 400");
 		Assert.Equal((CharacterBehaviour.PlayerState.Jumping, 1), (ninja.currentState, ninja.jumpCount));
 
-		StartLevel(1, Ability.AbilityType.DOUBLE_JUMP_HOLD, Ability.AbilityType.ATTACK_1, Ability.AbilityType.GLIDE);
+		StartLevel(1, Ability.AbilityType.DOUBLE_JUMP, Ability.AbilityType.ATTACK_1, Ability.AbilityType.GLIDE);
 		Assert.Contains("[hitButton]", Example.Commands.Screen());
 		Example.Commands.Run("tap 1000 400");
 		Example.Commands.Run("frames 5");

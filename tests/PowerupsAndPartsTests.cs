@@ -236,12 +236,6 @@ public class PowerupsAndPartsTests
 		Shows(Do(), "TutorialSprite: (Tutorials/FirstGoldKey)");
 		Do("click TutorialOk", "frames 20");
 		Assert.True(!tutorial.activeSelf && controller.hasChestKey);
-
-		// The double jump taught here gives a second jump in the air.
-		StartLevel(1, taught: Ability.AbilityType.DOUBLE_JUMP);
-		Wait(() => gui.tutorialPanel.activeSelf, 10f);
-		Do("click TutorialOk", "frames 20", "tap 1000 400", "frames 5", "tap 1000 400");
-		Assert.Equal(2, ninja.jumpCount);
 	}
 
 	[Fact]

@@ -39,10 +39,12 @@ public class InputControls : MonoBehaviour {
 	}
 
 	public void hideControls() {
-		StartCoroutine(hideControlsRoutine());
+		StartCoroutine("hideControlsRoutine");
 	}
 
 	public void showControls() {
+		// A hide still fading would disable the panel after it is shown again.
+		StopCoroutine("hideControlsRoutine");
 		// With three or more lives the controls return at once; otherwise they fade in.
 		if (levelController.lifeManager.getLifesLeft() >= 3) {
 			showControlsInstant();

@@ -45,7 +45,9 @@ public class LifeManager : MonoBehaviour {
 		// With 3 or more lives left, the extra slot is shown and every life is refilled; otherwise
 		// a single life is restored.
 		if (getLifesLeft() >= 3) {
-			lives.Insert(0, extraLife);
+			if (!H.lifeListContains(lives, extraLife)) {
+				lives.Insert(0, extraLife);
+			}
 			extraLife.gameObject.SetActive(true);
 			activeLives.Clear();
 			for (int i = 0; i < lives.Count; ++i) {

@@ -71,8 +71,25 @@ public class LivesAndAdsTests
 		Assert.Contains("Life3: (heart_empty)", Do());
 		Assert.True(RunsAgain(2));
 		Assert.True(ninja.transform.position.x < hole.position.x);
+		// Input blocked and given back within the controls' fade leaves the controls shown.
+		EngineHost.Seconds(0.5f);
+		controller.setNoInput(true);
+		EngineHost.Frames(5);
+		controller.setNoInput(false);
 		EngineHost.Seconds(3f);
 		Assert.True(hole.gameObject.activeSelf);
+		Assert.True(controller.inputControls.panel.enabled && controller.inputControls.panel.alpha == 1f);
+	}
+
+	[Fact]
+	public void ASecondExtraHeartKeepsFourLives()
+	{
+		StartLevel(1);
+		var lives = controller.lifeManager;
+		lives.addExtraLife();
+		lives.addExtraLife();
+		Assert.Equal(4, lives.getLifesLeft());
+		Assert.Equal(new[] { true, true, true, false }, Enumerable.Range(0, 4).Select(_ => lives.playerLostALife()));
 	}
 
 	[Fact]

@@ -12,9 +12,13 @@ public class Life : MonoBehaviour {
 
 
 	private bool isAlive = false;
+	// The sprite is looked up in Awake, as LifeManager may call setAlive before this Start runs.
+	void Awake () {
+		activeSprite = GetComponent<UISprite>();
+	}
+
 	void Start () {
 		isAlive = true;
-		activeSprite = GetComponent<UISprite>();
 	}
 
 	public void setAlive(bool alive) {

@@ -19,9 +19,9 @@ public class DebugMemoryOnGUI : MonoBehaviour
       }
       timePassed = 0f;
       
-      // GetTotalMemory(true) waits for a garbage collection first and returns bytes. The
-      // SystemInfo sizes are in megabytes.
-      sysmemLabel.text = System.GC.GetTotalMemory(true) + "/" + SystemInfo.systemMemorySize + " MB";
+      // GetTotalMemory(true) waits for a garbage collection first and returns bytes, shown here in
+      // megabytes as the SystemInfo sizes are.
+      sysmemLabel.text = System.GC.GetTotalMemory(true) / (1024 * 1024) + "/" + SystemInfo.systemMemorySize + " MB";
       graphicsLabel.text = SystemInfo.graphicsMemorySize + " MB";
    }
 }

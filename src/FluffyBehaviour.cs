@@ -269,8 +269,8 @@ public class FluffyBehaviour : MonoBehaviour
 	void updatePotionsReqLeftLabel()
 	{
 		// Also returns early while the label is still being spawned, because the flag is set
-		// before the text mesh exists.
-		if(!isShowingPotionsLeft)
+		// before the text mesh is looked up; spawnPotionsLeft updates the label once it is.
+		if(!isShowingPotionsLeft || potionsReqLeftTextMesh == null)
 			return;
 		
 		int potionsReqLeft = potionsReq - potionsTaken;

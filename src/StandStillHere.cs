@@ -65,8 +65,8 @@ public class StandStillHere : MonoBehaviour
 				countCollisionExit(other.GetInstanceID());
 				
 				// Exit fires once the last tracked collider leaves; untracked exits are ignored by
-				// countCollisionExit.
-				if(collisionsInside == 0)
+				// countCollisionExit and, while nothing was counted in, here.
+				if(inCart && collisionsInside == 0)
 				{
 					characterBehaviour.exitedCart();
 					exitCart();

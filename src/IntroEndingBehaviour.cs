@@ -10,6 +10,7 @@ public class IntroEndingBehaviour : MonoBehaviour {
 
 
 	private bool skipped= false;
+	private bool hasEnded = false;
 
 	// Use this for initialization
 	void Start () {
@@ -26,7 +27,12 @@ public class IntroEndingBehaviour : MonoBehaviour {
 
 	public void introAnimationEnded()
 	{
-
+		// The skip button and the animation's end event both come here; the sequence runs once.
+		if(hasEnded)
+		{
+			return;
+		}
+		hasEnded = true;
 		StartCoroutine (introEndedSequence ());
 	}
 

@@ -447,7 +447,7 @@ public class LevelStartUI : MonoBehaviour {
 		
 		// A level counts as completed when it is at or below levelsCompleted, or when it is a
 		// special level marked completed.
-		if(UserData.Instance.levelsCompleted >= level || (dranerixLevel.isSpecialLevel && UserData.Instance.getLevelResult(dranerixLevel.levelNumber).completed))
+		if(UserData.Instance.levelsCompleted >= level || (dranerixLevel.isSpecialLevel && UserData.Instance.getLevelResult(dranerixLevel.levelNumber) != null && UserData.Instance.getLevelResult(dranerixLevel.levelNumber).completed))
 		{
 			string highScore = string.Empty;
 			int stars = 0;

@@ -150,6 +150,12 @@ public class MapSceneTests
 		Assert.Equal("IntroScene", Application.loadedLevelName);
 		Do("wait 17");
 		Assert.Equal("MapScene", Application.loadedLevelName);
+
+		// Skipped just before the intro's end: the end sequence runs once.
+		FirstStart();
+		int events = GA_Queue.Events.Count;
+		Do("click IntroScreen", "wait 14.5", "click SkipIntroButton", "wait 3");
+		Assert.Single(GA_Queue.Events.Skip(events), e => e.Contains("Startup:006"));
 	}
 
 	[Fact]
@@ -173,6 +179,9 @@ public class MapSceneTests
 		Won(2);
 		Reload();
 		Assert.Equal(Unlocked, State("Level10001"));
+		// Its start window, before any result of it, fills as an unplayed castle's.
+		GameObject.Find("LevelStartUI").GetComponent<LevelStartUI>().showLevelStartWindowForLevel(10001, Vector3.zero);
+		Assert.Contains("NewLevel: new level", Do("wait 1"));
 		UserData.Instance.levelResults.Add(LevelResult.createNew(10001, 0, 0, 0, false));
 		Reload();
 		Assert.Equal(Playable, State("Level10001"));

@@ -143,5 +143,9 @@ public class HideShowPartsMap : MonoBehaviour {
 			timePassed += Time.deltaTime;
 			yield return null;
 		}
+
+        for (int i = 0; i < prettyRenderers.Count; i++) {
+            prettyRenderers[i].color = new Color(prettyRenderers[i].color.r, prettyRenderers[i].color.g, prettyRenderers[i].color.b, 1);
+        }
 	}
 }

@@ -244,6 +244,7 @@ public class Level : MonoBehaviour {
 		yield return StartCoroutine(WaitForAnimation( anim ));
 		levelNumberObject.SetActive(!isSpecialLevel);
 		levelLock.SetActive(false);
+		setParticleVisible(true);
 
 		button.isEnabled = true;
 	}

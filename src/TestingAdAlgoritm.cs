@@ -76,6 +76,7 @@ public class TestingAdAlgoritm : MonoBehaviour {
 				Debug.LogError("adnetworkCount is less than 2!");
 			}
 		}
+		Debug.Log("First of " + sampleSize + ": UnityAds " + timesUnityIsFirst + ", AdColony " + timesAdColonyIsFirst + ", ADS1 " + timesads1 + ", ADS2 " + timesads2);
 	}
 	
 	/// <summary>

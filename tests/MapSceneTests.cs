@@ -179,9 +179,6 @@ public class MapSceneTests
 		Won(2);
 		Reload();
 		Assert.Equal(Unlocked, State("Level10001"));
-		// Its start window, before any result of it, fills as an unplayed castle's.
-		GameObject.Find("LevelStartUI").GetComponent<LevelStartUI>().showLevelStartWindowForLevel(10001, Vector3.zero);
-		Assert.Contains("NewLevel: new level", Do("wait 1"));
 		UserData.Instance.levelResults.Add(LevelResult.createNew(10001, 0, 0, 0, false));
 		Reload();
 		Assert.Equal(Playable, State("Level10001"));

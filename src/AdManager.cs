@@ -21,6 +21,7 @@ public class AdManager : MonoBehaviour {
 	}
 	
 	void OnDestroy() {
+		Prime31.AdMob.interstitialReceivedAdEvent -= interstitialReceivedAdEvent;
 	}
 	
 	public void requestInterstitialAd(){

@@ -94,6 +94,7 @@ public class InputDialogController : MonoBehaviour {
         if(!loadLevelsTask.IsCanceled && !loadLevelsTask.IsFaulted && loadLevelsTask.IsCompleted) {
             if(loadLevelsTask.Result == null) {
                 //Name not in use
+                string oldNick = UserData.Instance.nick;
                 Parse.ParseUser.CurrentUser["nick"] = input;
                 UserData.Instance.nick = input;
                 inTask = null;
@@ -105,6 +106,8 @@ public class InputDialogController : MonoBehaviour {
                 // reports true.
                 nameChangeSuccess = !saveFailed;
                 if(saveFailed) {
+                    Parse.ParseUser.CurrentUser["nick"] = oldNick;
+                    UserData.Instance.nick = oldNick;
                     messageLabel.text = "Network error. Please try again later.";
                     StartCoroutine(animateInputShake());
                     enableInput(true);

@@ -148,16 +148,16 @@ public class UserData {
 
         if (forceReload)
         {
-            timeSinceLastScoreReload = Time.timeSinceLevelLoad;
+            timeSinceLastScoreReload = Time.time;
             setLastTimetampForLevel(lastTimeForLevels, levelNumber, timeSinceLastScoreReload);
 
             return false;
         }
 
 
-        if (timeSinceLastScoreReload == 0 || Time.timeSinceLevelLoad - timeSinceLastScoreReload > reloadScoresTimelimit)
+        if (timeSinceLastScoreReload == 0 || Time.time - timeSinceLastScoreReload > reloadScoresTimelimit)
         {//reload
-            timeSinceLastScoreReload = Time.timeSinceLevelLoad;
+            timeSinceLastScoreReload = Time.time;
             setLastTimetampForLevel(lastTimeForLevels, levelNumber, timeSinceLastScoreReload);
 
             return false;
@@ -325,7 +325,7 @@ public class UserData {
 
         var tWorld = (Task<IEnumerable<Parse.ParseObject>>)returnedTasks[0];
 
-        if (!tWorld.IsFaulted && !tWorld.IsCanceled && tWorld.Exception == null)
+        if (H.isTaskCompleted(tWorld))
         {
             //Process highsore - find players position
             List<Parse.ParseObject> topTen = tWorld.Result.ToList();
@@ -370,7 +370,7 @@ public class UserData {
 
                 var tWorldCountTotal = (Task<int>)returnedTasks[1];
 
-                if (!tWorldCountTotal.IsFaulted && !tWorldCountTotal.IsCanceled && tWorldCountTotal.Exception == null)
+                if (H.isTaskCompleted(tWorldCountTotal))
                 {                    
                     totalNumberOfPlayerOnThisLevel = tWorldCountTotal.Result;
                 }
@@ -384,14 +384,14 @@ public class UserData {
 
                 var tWorldBefore = (Task<IEnumerable<Parse.ParseObject>>)returnedTasks[3];
 
-                if (!tWorldBefore.IsFaulted && !tWorldBefore.IsCanceled && tWorldBefore.Exception == null)
+                if (H.isTaskCompleted(tWorldBefore))
                 {
                     parseScoresBefore = tWorldBefore.Result.ToList();
                 }
 
                 var tWorldAfter = (Task<IEnumerable<Parse.ParseObject>>)returnedTasks[4];
 
-                if (!tWorldAfter.IsFaulted && !tWorldAfter.IsCanceled && tWorldAfter.Exception == null)
+                if (H.isTaskCompleted(tWorldAfter))
                 {                    
                     parseScoresAfter = tWorldAfter.Result.ToList();
                 }
@@ -462,9 +462,12 @@ public class UserData {
             worldLevelScoresAroundPlayer.Remove(levelNumber);
         }
 
+        if (topTenScores == null)
+            clearLastTimetampForWorldLevel(levelNumber);
+
         if (callback != null) {
             //Set we are done
-            callback(true);
+            callback(topTenScores != null);
         }
     }    
 
@@ -617,7 +620,7 @@ public class UserData {
         Task <IEnumerable<Parse.ParseUser>> loadFBFriendsTask = (Task<IEnumerable<Parse.ParseUser>>)inTask;
 
 
-        if (loadFBFriendsTask.IsFaulted || loadFBFriendsTask.Result == null)
+        if (!H.isTaskCompleted(loadFBFriendsTask) || loadFBFriendsTask.Result == null)
         {
         }
         else
@@ -669,9 +672,9 @@ public class UserData {
         Parse.ParseUser pu = new Parse.ParseUser();
 
         //Create username and password fields (required fields in parse backend)
-        String generatedUsernameAndPW = H.GetCurrentMillis().ToString() + UnityEngine.Random.Range(0, 1000);
-        pu.Username = generatedUsernameAndPW;
-        pu.Password = generatedUsernameAndPW;
+        String generatedUsername = H.GetCurrentMillis().ToString() + UnityEngine.Random.Range(0, 1000);
+        pu.Username = generatedUsername;
+        pu.Password = Convert.ToBase64String(System.Security.Cryptography.RandomNumberGenerator.GetBytes(24));
 
         //now any custom fields 
         pu["hideAds"] = false;
@@ -763,14 +766,14 @@ public class UserData {
 
     /// <summary>
     /// Fills in property values from PF User. 
-    /// If Parse.User is null it will try to fill inn properties from cache (local prefs)
+    /// If Parse.User could not be fetched, or the last save to the server failed, it will fill inn properties from cache (local prefs)
     /// If cache is also null it will fill inn some default properties, and create API inn cache file
     /// 
     /// </summary>
     public void loadAllDataFromCachedPFUser()
     {
         UserDataSlim uds = getUDSFromCache();
-        if (uds != null) {
+        if (uds != null && (!userFetchAsyncSuccess || ObscuredPrefs.GetBool("lastServerSaveFailed"))) {
             uds.insertIntoUserData(this);
         }
         else if (Parse.ParseUser.CurrentUser != null && levelResultsArray != null)
@@ -988,7 +991,7 @@ public class UserData {
 
             Task linkTask = inTask;
 
-			if(linkTask.IsFaulted) {
+			if(!H.isTaskCompleted(linkTask)) {
 				linkFBAccountSuccess = false;
 			} else {
 				linkFBAccountSuccess = true;
@@ -1131,9 +1134,9 @@ public class UserData {
                 Parse.ParseUser pu = new Parse.ParseUser();
 
                 //Create username and password fields (required fields in parse backend)
-                String generatedUsernameAndPW = H.GetCurrentMillis().ToString() + UnityEngine.Random.Range(0, 1000);
-                pu.Username = generatedUsernameAndPW;
-                pu.Password = generatedUsernameAndPW;
+                String generatedUsername = H.GetCurrentMillis().ToString() + UnityEngine.Random.Range(0, 1000);
+                pu.Username = generatedUsername;
+                pu.Password = Convert.ToBase64String(System.Security.Cryptography.RandomNumberGenerator.GetBytes(24));
 
                 //now any custom fields 
                 pu["silverKeysAmount"] = (int)silverKeysAmount;

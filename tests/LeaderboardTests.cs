@@ -106,6 +106,37 @@ public class LeaderboardTests
 		Do("click Level1", "wait 1", "click ConnectFacebook", "wait 6");
 		Assert.Equal(ann, ParseUser.CurrentUser.ObjectId);
 		Assert.Contains("Level1Star2: star", Do("wait 1"));
+
+		// Ann's better run here is what her first device loads on its next start, not its older cache.
+		Save(600);
+		GameRun.Start(folder, "ann");
+		EngineHost.RunUntil(() => Tools.hasLoadedDataFromParseFirstTime, 10f);
+		Assert.Equal(600, UserData.Instance.getLevelResult(1).levelScore);
+	}
+
+	[Fact]
+	public void ALinkOrAFriendsQueryThatTimesOutIsTakenAsFailed()
+	{
+		folder = GameRun.NewFolder();
+		Player("ann", 315, Ann);
+		Tools.instance.StartCoroutine(Tools.instance.loginWithFacebook());
+		ParseServer.unreachable = true;
+		try
+		{
+			Tools.instance.StartCoroutine(UserData.Instance.syncFBAccountToParse());
+			EngineHost.Seconds(25f);
+			Assert.False(UserData.Instance.isParseAccountConnectedToFacebook());
+
+			ParseServer.unreachable = false;
+			Tools.instance.StartCoroutine(UserData.Instance.syncFBAccountToParse());
+			EngineHost.Frames(5);
+			Assert.True(UserData.Instance.isParseAccountConnectedToFacebook());
+			ParseServer.unreachable = true;
+			Tools.instance.StartCoroutine(Tools.instance.loadFacebookFriends());
+			EngineHost.Seconds(25f);
+		}
+		finally { ParseServer.unreachable = false; }
+		Assert.Empty(EngineHost.exceptions);
 	}
 
 	[Fact]

@@ -20,6 +20,8 @@ public class LoadingSceneTests
 		Assert.Equal(bundled.levels.Length, LevelsManager.levels.Length);
 		Assert.Equal(bundled.specialLevels.Length, LevelsManager.specialLevels.Length);
 		string userId = Parse.ParseUser.CurrentUser.ObjectId;
+		string username = Parse.ParseUser.CurrentUser.Username;
+		Assert.True(Parse.ParseUser.LogInAsync(username, username, default).IsFaulted);
 
 		// The cached levels, not the bundled ones, are read on the next start.
 		string cached = ObscuredPrefs.GetString("levelsData").Replace("First Steps", "From Cache");

@@ -16,6 +16,9 @@ namespace Parse {
 
 		/// <summary>Links the Facebook id to the user, replacing any id the user had; fails if another user holds it.</summary>
 		public static Task LinkAsync(ParseUser user, string facebookId, string accessToken, DateTime expiration, CancellationToken cancellationToken) {
+			if (ParseServer.unreachable) {
+				return ParseServer.NoAnswer<object>(cancellationToken);
+			}
 			try {
 				if (user == null || user.ObjectId == null) {
 					throw new InvalidOperationException("Only a saved user can be linked.");

@@ -72,6 +72,9 @@ namespace Parse {
 		public Task<IEnumerable<T>> FindAsync() => FindAsync(CancellationToken.None);
 
 		public Task<IEnumerable<T>> FindAsync(CancellationToken cancellationToken) {
+			if (ParseServer.unreachable) {
+				return ParseServer.NoAnswer<IEnumerable<T>>(cancellationToken);
+			}
 			try {
 				IEnumerable<T> found = Sorted(Matching()).Take(limit ?? DefaultLimit).ToList();
 				return Task.FromResult(found);

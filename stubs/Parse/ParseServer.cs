@@ -3,6 +3,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -19,6 +20,16 @@ namespace Parse {
 		internal const string UserClass = "_User";
 		const string ServerFile = "parse_server.json";
 		const string SessionFile = "parse_current_user.json";
+
+		/// <summary>Set only by a test: queries' finds and Facebook links then get no answer, as when the
+		/// network is down, and end cancelled when their token is cancelled.</summary>
+		internal static bool unreachable;
+
+		internal static Task<T> NoAnswer<T>(CancellationToken cancellationToken) {
+			var answer = new TaskCompletionSource<T>();
+			cancellationToken.Register(() => answer.TrySetCanceled(cancellationToken));
+			return answer.Task;
+		}
 
 		static string Folder(string variable, string fallback) {
 			string dir = Environment.GetEnvironmentVariable(variable);

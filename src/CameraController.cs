@@ -169,7 +169,8 @@ public class CameraController : MonoBehaviour {
         	( (percentFromBottomUpperLimit - percentFromBottomLowerLimit)
         	* relativeTime );
 
-		float destYcam = player.position.y;
+		// Frames the player as the follow does, so the follow takes over without another jump.
+		float destYcam = player.position.y + playerCenterYOffset + halfCamHeight - cameraHeight * desiredPercentFromBottom;
 
         // Keeps the view from dropping below the floor, but only while the player is above y 0 and
         // no downward offset is active.
@@ -430,9 +431,13 @@ public class CameraController : MonoBehaviour {
 		if(isAtLevelEnding) {
 			return;
 		}
-		Vector3 fluffyPoint = camera.WorldToViewportPoint(player.position);
-        Vector3 delta = player.position - camera.ViewportToWorldPoint(new Vector3(0.5f, 0.5f, fluffyPoint.z));
-        Vector3 destination = transform.position + delta;
+		Vector3 destination = transform.position;
+		// Without a player (e.g. destroyed) only the height below is kept.
+		if(player != null) {
+			Vector3 fluffyPoint = camera.WorldToViewportPoint(player.position);
+			Vector3 delta = player.position - camera.ViewportToWorldPoint(new Vector3(0.5f, 0.5f, fluffyPoint.z));
+			destination += delta;
+		}
         // Only height is adjusted; x stays where it is.
         destination.x = transform.position.x; 
 		destination.y = camBottomLimit.position.y + halfCamHeight;

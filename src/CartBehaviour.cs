@@ -50,7 +50,7 @@ public class CartBehaviour : StandStillHere
 		if(Mathf.DeltaAngle(transform.eulerAngles.z,minAngle)>1){
 			transform.eulerAngles = new Vector3(transform.rotation.eulerAngles.x,transform.rotation.eulerAngles.y,minAngle+2f);
 		}
-		if(Mathf.DeltaAngle(transform.eulerAngles.z,maxAngle)<1){
+		if(Mathf.DeltaAngle(transform.eulerAngles.z,maxAngle)<-1){
 			transform.eulerAngles = new Vector3(transform.rotation.eulerAngles.x,transform.rotation.eulerAngles.y,maxAngle-2f);
 		}
 		if(characterBehaviour.isDeadOrLostLife() && go){

@@ -837,6 +837,7 @@ public class CharacterBehaviour : StateMachineBehaviourEx {
         {
             backflipKickInAir = false;
             currentState = PlayerState.Attacking;
+            currentAttackType = AttackType.AirKick;
         }
         else if (grounded && abilityGlide.isActive)
         {
@@ -1511,8 +1512,8 @@ public class CharacterBehaviour : StateMachineBehaviourEx {
                 CollectableBehaviour cb = collectableTrans.GetComponent<CollectableBehaviour>();
 
                 // Keys are never pulled in by the magnet, and items already moving to the player
-                // aren't started again.
-                if (!cb.isGettingSuckedByPlayer && cb.GetType() != typeof(SilverKeyBehaviour) && cb.GetType() != typeof(ChestKeyBehaviour))
+                // aren't started again. A collider whose object has no collectable behaviour is skipped.
+                if (cb != null && !cb.isGettingSuckedByPlayer && cb.GetType() != typeof(SilverKeyBehaviour) && cb.GetType() != typeof(ChestKeyBehaviour))
                 {
                     cb.suckToPlayer(playerCenterTransform, 0f);
                 }
@@ -1636,7 +1637,7 @@ public class CharacterBehaviour : StateMachineBehaviourEx {
 
     public void changeLayerToNormalCharIfNeeded()
     {
-        if (levelController.gameObject.layer == SprintCharacterLayer)
+        if (gameObject.layer == SprintCharacterLayer)
         {
             changeLayerToNormalChar();
         }

@@ -102,8 +102,9 @@ public class DRANERIXLevel
 
 	
 	/// <summary>
-	/// Encodes each part as prefabEnding, then "-distance" when distanceAfter is above zero, then
-	/// "x" and the collectable codes joined by "_". Example: distance 12 with a coin and a floating
+	/// Encodes each part as prefabEnding, then "-distance" when distanceAfter is above zero, "*yOffset"
+	/// when yOffset is not zero, "c1" for a checkpoint, then "x" and the collectable codes joined by
+	/// "_", as setLevelpartsFromParse reads them. Example: distance 12 with a coin and a floating
 	/// potion gives "...-12xNC_PTF".
 	/// </summary>
 	string[] getLevelpartsStringArrayForParse() {
@@ -114,13 +115,21 @@ public class DRANERIXLevel
 
 			LevelPart levelPart = levelParts[i];
 
-			// yOffset and isCheckpoint are not written here, although setLevelpartsFromParse reads
-			// "*" and "c" sections.
 			partString += levelPart.prefabEnding;
 						
 			//distance
 			if (levelPart.distanceAfter > 0) {
 				partString = partString + "-" + levelPart.distanceAfter;
+			}
+
+			//yoffset
+			if (levelPart.yOffset != 0) {
+				partString = partString + "*" + levelPart.yOffset;
+			}
+
+			//checkpoint
+			if (levelPart.isCheckpoint) {
+				partString += "c1";
 			}
 
 			//collectables

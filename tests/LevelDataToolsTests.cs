@@ -172,13 +172,15 @@ public class LevelDataToolsTests : IDisposable
 		var data = JsonConvert.DeserializeObject<LevelsData>(Resources.Load<TextAsset>("levelsdata").text);
 		data.fixAfterLoadedFromCache();
 		var level = data.levels[1];
+		level.levelParts[0].yOffset = -2;
 		var row = new ParseObject("Level");
 		level.fillNewParseLevel(row);
 		row.SaveAsync(System.Threading.CancellationToken.None).Wait();
 
 		var back = DRANERIXLevel.initFromParseLevel(Rows().Single());
-		// The parts come back without the checkpoint mark, which only the bundled strings carry.
-		Assert.Equal(level.levelPartsRaw.Select(p => p.Replace("c1", "")), back.levelPartsRaw);
+		// The parts come back with their offsets and checkpoints.
+		Assert.Equal(level.levelPartsRaw.Skip(1), back.levelPartsRaw.Skip(1));
+		Assert.Equal((-2, true), (back.levelParts[0].yOffset, back.levelParts[3].isCheckpoint));
 		Func<DRANERIXLevel, object> values = l => (l.levelNumber, l.distanceGoal, l.minDistanceBetweenObstacles, l.lightColor, l.dnaMinimum, l.dnaMaximum, l.dnaInChest, l.numberOfPotions, l.hasSilverKey);
 		Assert.Equal(values(level), values(back));
 		Assert.Equal(level.powerUpsStart, back.powerUpsStart);

@@ -186,9 +186,7 @@ public class LevelPartTools : MonoBehaviour
 				return inTask = newParseLevel.SaveAsync(tok);
 			}, 5, 20) );
 			
-			// IsCompleted is also true for faulted or canceled tasks, so "Success: True" only
-			// means the save finished, not that it succeeded.
-			saveToParseStatus = "Saved new level. Success: " + inTask.IsCompleted;
+			saveToParseStatus = "Saved new level. Success: " + H.isTaskCompleted(inTask);
 		} else {
 			saveToParseStatus = "Updating level on server.";
 			// Update level
@@ -202,7 +200,7 @@ public class LevelPartTools : MonoBehaviour
 				return inTask = parseLevel.SaveAsync(tok);
 			}, 5, 20) );
 			
-			saveToParseStatus = "Updated level. Success: " + inTask.IsCompleted;
+			saveToParseStatus = "Updated level. Success: " + H.isTaskCompleted(inTask);
 		}
 	}
 }

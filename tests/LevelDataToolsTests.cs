@@ -36,6 +36,7 @@ public class LevelDataToolsTests : IDisposable
 	{
 		StartWith(GameRun.NewFolder());
 		Run("open LevelPartTools");
+		Assert.Contains("SaveStatus: Saved new level. Success: False", SaveWhileServerBusy());
 		Run("click SaveLevelsToParse");
 		Run("click SaveGeneratedLevelToParse");
 		Run("wait 1");
@@ -49,6 +50,17 @@ public class LevelDataToolsTests : IDisposable
 		Run("wait 1");
 		Assert.Contains("SaveStatus: Updated level. Success: True", Screen());
 		Assert.Equal(numbers.Count(), Rows().Count());
+		Assert.Contains("SaveStatus: Updated level. Success: False", SaveWhileServerBusy());
+	}
+
+	/// <summary>The generated level's save while another process holds the server's file, so the write fails.</summary>
+	static string SaveWhileServerBusy()
+	{
+		using (new System.IO.FileStream(System.IO.Path.Combine(Environment.GetEnvironmentVariable("GAME_SERVER_DIR"), "parse_server.json"), System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read))
+		{
+			Run("click SaveGeneratedLevelToParse");
+			return Run2("wait 1");
+		}
 	}
 
 	[Fact]

@@ -110,6 +110,13 @@ public class LevelDataToolsTests : IDisposable
 		controller.restartLevel();
 		EngineHost.Seconds(5f);
 		Assert.Contains("Label: x 7", Screen());
+
+		// A reload that times out keeps the level, and the restart goes on.
+		ParseQuery<ParseObject>.HostUnanswered = true;
+		controller.restartLevel();
+		EngineHost.Seconds(25f);
+		ParseQuery<ParseObject>.HostUnanswered = false;
+		Assert.Empty(EngineHost.exceptions);
 	}
 
 	[Fact]

@@ -198,15 +198,14 @@ public class LevelsManager : MonoBehaviour {
 				yield return StartCoroutine(loadLevelsFromParseRoutine());
 			}
 		}
-		// Throws if levelsAvailable is greater than the number of loaded levels.
 		checkForLevelsLimit();
 	}
 
 	void checkForLevelsLimit() {
 		bool letPlayerPlayAnyLevel = false;
-		if (!letPlayerPlayAnyLevel && !unlockAllLevels && (int) RemoteSettings.levelsAvailable > 0) {
-			DRANERIXLevel[] newLevels = new DRANERIXLevel[(int) RemoteSettings.levelsAvailable];
-			for (int i = 0; i < (int)RemoteSettings.levelsAvailable; ++i) {
+		if (!letPlayerPlayAnyLevel && !unlockAllLevels && (int) RemoteSettings.levelsAvailable > 0 && levels != null) {
+			DRANERIXLevel[] newLevels = new DRANERIXLevel[System.Math.Min((int) RemoteSettings.levelsAvailable, levels.Length)];
+			for (int i = 0; i < newLevels.Length; ++i) {
 				newLevels[i] = levels[i];
 			}
 			levels = newLevels;

@@ -182,6 +182,12 @@ public class LevelDataToolsTests : IDisposable
 		Assert.Equal(2, ObscuredPrefs.GetInt("levelVersion", 0));
 		Assert.Equal("server", Source(1, 1, true, force: true));
 		Assert.Equal("server", Source(1, 1, true, "not json"));
+
+		// The backend may allow more levels than are loaded: all of them stay.
+		RemoteSettings.levelsAvailable = 99;
+		Assert.Equal("From Cache", Source(1, 1, true));
+		Assert.Equal(JsonConvert.DeserializeObject<LevelsData>(cache).levels.Length, LevelsManager.levels.Length);
+		Assert.Empty(EngineHost.exceptions);
 	}
 
 	[Fact]

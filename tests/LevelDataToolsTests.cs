@@ -36,6 +36,7 @@ public class LevelDataToolsTests : IDisposable
 	{
 		StartWith(GameRun.NewFolder());
 		Run("open LevelPartTools");
+		Assert.Contains("SaveStatus: Saved new level. Success: False", SaveWhileServerBusy());
 		Run("click SaveLevelsToParse");
 		Run("click SaveGeneratedLevelToParse");
 		Run("wait 1");
@@ -49,6 +50,17 @@ public class LevelDataToolsTests : IDisposable
 		Run("wait 1");
 		Assert.Contains("SaveStatus: Updated level. Success: True", Screen());
 		Assert.Equal(numbers.Count(), Rows().Count());
+		Assert.Contains("SaveStatus: Updated level. Success: False", SaveWhileServerBusy());
+	}
+
+	/// <summary>The generated level's save while another process holds the server's file, so the write fails.</summary>
+	static string SaveWhileServerBusy()
+	{
+		using (new System.IO.FileStream(System.IO.Path.Combine(Environment.GetEnvironmentVariable("GAME_SERVER_DIR"), "parse_server.json"), System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read))
+		{
+			Run("click SaveGeneratedLevelToParse");
+			return Run2("wait 1");
+		}
 	}
 
 	[Fact]
@@ -98,6 +110,13 @@ public class LevelDataToolsTests : IDisposable
 		controller.restartLevel();
 		EngineHost.Seconds(5f);
 		Assert.Contains("Label: x 7", Screen());
+
+		// A reload that times out keeps the level, and the restart goes on.
+		ParseQuery<ParseObject>.HostUnanswered = true;
+		controller.restartLevel();
+		EngineHost.Seconds(25f);
+		ParseQuery<ParseObject>.HostUnanswered = false;
+		Assert.Empty(EngineHost.exceptions);
 	}
 
 	[Fact]
@@ -163,6 +182,12 @@ public class LevelDataToolsTests : IDisposable
 		Assert.Equal(2, ObscuredPrefs.GetInt("levelVersion", 0));
 		Assert.Equal("server", Source(1, 1, true, force: true));
 		Assert.Equal("server", Source(1, 1, true, "not json"));
+
+		// The backend may allow more levels than are loaded: all of them stay.
+		RemoteSettings.levelsAvailable = 99;
+		Assert.Equal("From Cache", Source(1, 1, true));
+		Assert.Equal(JsonConvert.DeserializeObject<LevelsData>(cache).levels.Length, LevelsManager.levels.Length);
+		Assert.Empty(EngineHost.exceptions);
 	}
 
 	[Fact]
@@ -172,13 +197,15 @@ public class LevelDataToolsTests : IDisposable
 		var data = JsonConvert.DeserializeObject<LevelsData>(Resources.Load<TextAsset>("levelsdata").text);
 		data.fixAfterLoadedFromCache();
 		var level = data.levels[1];
+		level.levelParts[0].yOffset = -2;
 		var row = new ParseObject("Level");
 		level.fillNewParseLevel(row);
 		row.SaveAsync(System.Threading.CancellationToken.None).Wait();
 
 		var back = DRANERIXLevel.initFromParseLevel(Rows().Single());
-		// The parts come back without the checkpoint mark, which only the bundled strings carry.
-		Assert.Equal(level.levelPartsRaw.Select(p => p.Replace("c1", "")), back.levelPartsRaw);
+		// The parts come back with their offsets and checkpoints.
+		Assert.Equal(level.levelPartsRaw.Skip(1), back.levelPartsRaw.Skip(1));
+		Assert.Equal((-2, true), (back.levelParts[0].yOffset, back.levelParts[3].isCheckpoint));
 		Func<DRANERIXLevel, object> values = l => (l.levelNumber, l.distanceGoal, l.minDistanceBetweenObstacles, l.lightColor, l.dnaMinimum, l.dnaMaximum, l.dnaInChest, l.numberOfPotions, l.hasSilverKey);
 		Assert.Equal(values(level), values(back));
 		Assert.Equal(level.powerUpsStart, back.powerUpsStart);

@@ -348,9 +348,8 @@ public class CameraController : MonoBehaviour {
         	* relativeTime );
         
         
-        // Clamp's bounds are passed as max then min, so the result depends on which of the two is
-        // smaller.
-        desiredPercentFromBottom = Mathf.Clamp(desiredPercentFromBottom, dampYMax, dampYMin);
+        // Kept between the two, whichever of them is smaller.
+        desiredPercentFromBottom = Mathf.Clamp(desiredPercentFromBottom, Mathf.Min(dampYMin, dampYMax), Mathf.Max(dampYMin, dampYMax));
         
         dampTimeY = desiredPercentFromBottom;
         

@@ -186,6 +186,7 @@ public class LevelController : MonoBehaviour {
 		characterBehaviour.abilityDoubleJump = all;
 		characterBehaviour.abilityDoubleJumpHold = all;
 		characterBehaviour.abilityQuickJump = all;
+		characterBehaviour.abilityJumpAttack = all;
 		characterBehaviour.abilitySingleJumpHold = all;
 		characterBehaviour.abilityNinjaBonus = all;
 		inputControls.updateAvaliableButtons();
@@ -220,6 +221,7 @@ public class LevelController : MonoBehaviour {
 			characterBehaviour.abilityDoubleJump = AbilityData.abilities.FirstOrDefault (x => x.type.Equals (Ability.AbilityType.DOUBLE_JUMP));
 			characterBehaviour.abilityDoubleJumpHold = AbilityData.abilities.FirstOrDefault (x => x.type.Equals (Ability.AbilityType.DOUBLE_JUMP_HOLD));
 			characterBehaviour.abilityQuickJump = AbilityData.abilities.FirstOrDefault (x => x.type.Equals (Ability.AbilityType.QUICK_JUMP));
+			characterBehaviour.abilityJumpAttack = AbilityData.abilities.FirstOrDefault (x => x.type.Equals (Ability.AbilityType.JUMP_ATTACK));
 		}
 		inputControls.updateAvaliableButtons();
 	}

@@ -112,10 +112,10 @@ public class LevelDataToolsTests : IDisposable
 		Assert.Contains("Label: x 7", Screen());
 
 		// A reload that times out keeps the level, and the restart goes on.
-		ParseQuery<ParseObject>.HostUnanswered = true;
+		ParseServer.unreachable = true;
 		controller.restartLevel();
 		EngineHost.Seconds(25f);
-		ParseQuery<ParseObject>.HostUnanswered = false;
+		ParseServer.unreachable = false;
 		Assert.Empty(EngineHost.exceptions);
 	}
 

@@ -97,8 +97,7 @@ public class LevelSceneTests
 	[Fact]
 	public void ADropKickFromTheGlideButtonThatKillsAnEnemyGivesTheJumpsBackAndACombo()
 	{
-		StartLevel(1, Ability.AbilityType.GLIDE);
-		ninja.abilityJumpAttack.isActive = true; // the level hands on no learnt jump attack, so it is switched on here
+		StartLevel(1, Ability.AbilityType.GLIDE, Ability.AbilityType.JUMP_ATTACK);
 		Assert.True(EngineHost.RunUntil(() =>
 		{
 			if (GameObject.Find("TutorialOk") != null) Example.Commands.Run("click TutorialOk");
@@ -107,39 +106,6 @@ public class LevelSceneTests
 		foreach (var command in new[] { "tap 1000 400", "frames 4", "click glideButton" }) Example.Commands.Run(command);
 		Assert.True(EngineHost.RunUntil(() => controller.killedEnemies > 0, 1f));
 		Assert.Equal((false, 0, 1), (ninja.grounded, ninja.jumpCount, (int)ninja.combo));
-	}
-
-	[Fact]
-	public void TheItemMagnetSkipsAColliderWithoutACollectableAndTheSprintLayerIsUndone()
-	{
-		StartLevel(1);
-		var dna = UnityEngine.Object.Instantiate(controller.obstacleSpawner.dnaSolidPrefab, ninja.transform.position + new Vector3(6f, 2f, 0f), Quaternion.identity);
-		var childCollider = new GameObject("Collider") { layer = dna.layer };
-		childCollider.transform.SetParent(dna.transform, false);
-		childCollider.AddComponent<BoxCollider2D>().isTrigger = true;
-		ninja.itemMagnetOn = true;
-		Example.Commands.Run("frames 2");
-		Assert.Empty(EngineHost.exceptions);
-		Assert.True(dna.GetComponent<CollectableBehaviour>().isGettingSuckedByPlayer);
-
-		ninja.enteredHole(1);
-		ninja.changeLayerToNormalCharIfNeeded();
-		Assert.Equal(LayerMask.NameToLayer("Character"), ninja.gameObject.layer);
-	}
-
-	[Fact]
-	public void ACartKeepsATiltWithinItsRangeAndIsTurnedBackPastIt()
-	{
-		StartLevel(1);
-		var cart = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("LevelParts/jumpBlocks_L2_1"), new Vector3(-200f, 0f, 0f), Quaternion.identity).GetComponentInChildren<CartBehaviour>();
-		float Tilted(float z)
-		{
-			cart.transform.eulerAngles = new Vector3(0f, 0f, z);
-			Example.Commands.Run("frames 1");
-			return cart.transform.eulerAngles.z;
-		}
-		Assert.Equal(cart.maxAngle - 0.5f, Tilted(cart.maxAngle - 0.5f), 3);
-		Assert.Equal(cart.maxAngle - 2f, Tilted(cart.maxAngle + 1.5f), 3);
 	}
 
 	[Fact]

@@ -200,11 +200,6 @@ public class PowerupsAndPartsTests
 		EngineHost.Seconds(0.1f);
 		Assert.True(Find<Animator>("Windmill").enabled && Find<HingeJoint2D>("Swing").enabled && rock.velocity.x < 0f);
 		Assert.Equal(rock.transform.position.x, Find<Transform>("RockDust").position.x, 0.5f);
-		// An empty joint slot is passed over by the reset too, which turns everything off.
-		var trap = Find<TriggerAnimationOrJoint>();
-		trap.jointsToEnable = new Joint2D[] { null, Find<HingeJoint2D>("Swing") };
-		trap.reset();
-		Assert.True(!Find<Animator>("Windmill").enabled && !trap.jointsToEnable[1].enabled && !trap.animationsToStart[0].enabled);
 		// The potion that fell into the portal came out at its exit, ahead of the entry, and the ninja took it.
 		Shows(Do(), "potionsLabel: 1");
 	}

@@ -91,14 +91,9 @@ namespace Parse {
 			}
 		}
 
-		/// <summary>Host-facing: while set, FirstOrDefaultAsync is not answered until its token is cancelled, as by a server out of reach.</summary>
-		public static bool HostUnanswered;
-
 		public Task<T> FirstOrDefaultAsync(CancellationToken cancellationToken) {
-			if (HostUnanswered) {
-				var unanswered = new TaskCompletionSource<T>();
-				cancellationToken.Register(() => unanswered.TrySetCanceled(cancellationToken));
-				return unanswered.Task;
+			if (ParseServer.unreachable) {
+				return ParseServer.NoAnswer<T>(cancellationToken);
 			}
 			try {
 				return Task.FromResult(Sorted(Matching()).FirstOrDefault());

@@ -21,7 +21,7 @@ namespace Parse {
 		const string ServerFile = "parse_server.json";
 		const string SessionFile = "parse_current_user.json";
 
-		/// <summary>Set only by a test: queries' finds and Facebook links then get no answer, as when the
+		/// <summary>Set only by a test: queries' finds and first rows and Facebook links then get no answer, as when the
 		/// network is down, and end cancelled when their token is cancelled.</summary>
 		internal static bool unreachable;
 

@@ -440,7 +440,7 @@ public class LevelController : MonoBehaviour {
 		}, 5f, 20f));
 		Task<ParseObject> levelObject = (Task<ParseObject>)inTask;
 		// If the query fails, times out or finds no level, the current level is kept as it is.
-		if (levelObject.IsFaulted || levelObject.IsCanceled || !levelObject.IsCompleted || levelObject.Result == null) {
+		if (!H.isTaskCompleted(levelObject) || levelObject.Result == null) {
 			yield break;
 		}
 		currentLevel = DRANERIXLevel.initFromParseLevel (levelObject.Result);

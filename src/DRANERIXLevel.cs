@@ -347,28 +347,27 @@ public class DRANERIXLevel
 		levelParts = null;
 
 		List<LevelPart> partsToRet = new List<LevelPart>();
-		string[] original = stringLevelParts;
 		
-		if (original != null && original.Length > 0) {
+		if (stringLevelParts != null && stringLevelParts.Length > 0) {
 			string[] splitBetweenDistance = new string[]{ "-" };
 			string[] splitBetweenCollectables = new string[]{ "_" };
 			string[] splitBetweenCheckpointAndCollectables = new string[]{ "x" };
 			string[] splitBetweenYOffsetAndCheckpoints = new string[]{ "*" };
 			string[] splitBetweenPrefabEndingAndCheckpoints = new string[]{ "c" };
 
-			for (int i = 0; i < original.Length; i++) {
+			for (int i = 0; i < stringLevelParts.Length; i++) {
 				LevelPart levelPart = new LevelPart();
 				
-				string stringPart = original[i];
+				string stringPart = stringLevelParts[i];
 
 				//distance after and prefabending
-				string[] splitDistanceAndPre = stringPart.Split(splitBetweenCheckpointAndCollectables, System.StringSplitOptions.RemoveEmptyEntries);
+				string[] splitPartAndCollectables = stringPart.Split(splitBetweenCheckpointAndCollectables, System.StringSplitOptions.RemoveEmptyEntries);
 
 				string stringCollectables = null;
 				string stringPrefabAndDistance = null;
 
-				if (splitDistanceAndPre.Length > 1) {
-					stringCollectables = splitDistanceAndPre[1];
+				if (splitPartAndCollectables.Length > 1) {
+					stringCollectables = splitPartAndCollectables[1];
 				}
 
 				if (stringCollectables != null) {
@@ -441,7 +440,7 @@ public class DRANERIXLevel
 					levelPart.collectables = collectablesArray;
 				}
 				
-				stringPrefabAndDistance = splitDistanceAndPre[0];
+				stringPrefabAndDistance = splitPartAndCollectables[0];
 
 				//checkpoint
 				string[] splitCheckpoint = stringPrefabAndDistance.Split(splitBetweenPrefabEndingAndCheckpoints, 2, System.StringSplitOptions.None);
@@ -471,9 +470,9 @@ public class DRANERIXLevel
 				// prefabEnding must hold at least two "_"-separated pieces. The first loses its
 				// leading character before being read as the tier and the second is the part
 				// number; anything else throws.
-				string[] splitti = levelPart.prefabEnding.Split(splitBetweenCollectables, System.StringSplitOptions.RemoveEmptyEntries);
-				levelPart.tier = int.Parse(splitti[0].Substring(1));
-				levelPart.part = int.Parse(splitti[1]);
+				string[] tierAndPart = levelPart.prefabEnding.Split(splitBetweenCollectables, System.StringSplitOptions.RemoveEmptyEntries);
+				levelPart.tier = int.Parse(tierAndPart[0].Substring(1));
+				levelPart.part = int.Parse(tierAndPart[1]);
 
 				partsToRet.Add(levelPart);
 			}

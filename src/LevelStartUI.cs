@@ -127,11 +127,11 @@ public class LevelStartUI : MonoBehaviour {
 		{
 			// The Parse user id is compared after the sync to tell whether the sync switched to
 			// another account.
-			string idBefore = ((Parse.ParseObject)Parse.ParseUser.CurrentUser).ObjectId;
+			string idBefore = Parse.ParseUser.CurrentUser.ObjectId;
 
 			yield return StartCoroutine(Tools.instance.syncWithParseAndHandleConflicts());
 			
-			string idAfter = ((Parse.ParseObject)Parse.ParseUser.CurrentUser).ObjectId;
+			string idAfter = Parse.ParseUser.CurrentUser.ObjectId;
 			
 			//just to be sure.
 			if(!UserData.Instance.isParseAccountConnectedToFacebook())
@@ -318,7 +318,7 @@ public class LevelStartUI : MonoBehaviour {
 	/// Callback after world scores arrive; the rows drawn earlier from cached data are rebuilt from
 	/// fresh data.
 	/// </summary>
-	void levelScoreWorldComplete(bool a)
+	void levelScoreWorldComplete(bool success)
 	{
 
 		cleanUpFriendsListsWorldGUI();
@@ -336,7 +336,7 @@ public class LevelStartUI : MonoBehaviour {
 		}
 	}
 	
-	private void levelScoreFacebookComplete(bool a)
+	private void levelScoreFacebookComplete(bool success)
 	{
 		cleanUpFriendsListsFacebookGUI();
 		scoresGridFacebook.animateSmoothly = false;
@@ -418,17 +418,15 @@ public class LevelStartUI : MonoBehaviour {
 			StartCoroutine(UserData.Instance.getFacebookScoresForLevel(level,levelScoreFacebookComplete,false));
 		}
 		
-		int theLevelNumber = level;
-		string theDistanceGoal = dranerixLevel.distanceGoal.ToString();
 		StartCoroutine(fluffyNGUIManager.loadFluffies(dranerixLevel));
 		
 		for(int i=0;i<levelNumberLabels.Length;i++)
 		{
 			// "D3" pads to three digits, e.g. level 7 shows "007".
-			levelNumberLabels[i].text = theLevelNumber.ToString("D3");
+			levelNumberLabels[i].text = level.ToString("D3");
 		}
 		
-		distanceNumberLabel.text = theDistanceGoal;
+		distanceNumberLabel.text = dranerixLevel.distanceGoal.ToString();
 		
 		
 		
@@ -449,11 +447,8 @@ public class LevelStartUI : MonoBehaviour {
 		// special level marked completed.
 		if(UserData.Instance.levelsCompleted >= level || (dranerixLevel.isSpecialLevel && UserData.Instance.getLevelResult(dranerixLevel.levelNumber) != null && UserData.Instance.getLevelResult(dranerixLevel.levelNumber).completed))
 		{
-			string highScore = string.Empty;
-			int stars = 0;
-			
-			highScore = UserData.Instance.getLevelResult(level).levelScore.ToString();
-			stars = UserData.Instance.getLevelResult(level).levelStars;
+			string highScore = UserData.Instance.getLevelResult(level).levelScore.ToString();
+			int stars = UserData.Instance.getLevelResult(level).levelStars;
 			for(int i=0;i<highscoreLabels.Length;i++)
 			{
 				highscoreLabels[i].text = highScore;

@@ -21,17 +21,17 @@ public class LevelsManager : MonoBehaviour {
 	/// 0 is treated as level 1. Numbers of 10000 and above are looked up in specialLevels; normal
 	/// levels are indexed by number minus 1, and a level whose distanceGoal is 0 counts as absent.
 	/// </summary>
-	public static DRANERIXLevel getLevelForArgs(int argInt) {
-		if (argInt == 0) {
+	public static DRANERIXLevel getLevelForArgs(int levelNumber) {
+		if (levelNumber == 0) {
 			//for testing purposes only
-			argInt = 1;
+			levelNumber = 1;
 		}
 
-		// Example: with 5 levels, argInt 5 returns levels[4] and argInt 6 returns null.
-		if (levels.Length >= argInt && levels[argInt-1].distanceGoal != 0 && argInt < 10000) {
-			return levels[argInt - 1];
-		} else if (argInt >= 10000) {
-			return specialLevels.FirstOrDefault(x => x.levelNumber == argInt);
+		// Example: with 5 levels, levelNumber 5 returns levels[4] and levelNumber 6 returns null.
+		if (levels.Length >= levelNumber && levels[levelNumber-1].distanceGoal != 0 && levelNumber < 10000) {
+			return levels[levelNumber - 1];
+		} else if (levelNumber >= 10000) {
+			return specialLevels.FirstOrDefault(x => x.levelNumber == levelNumber);
 		} else {
 			return null;
 		}
@@ -40,11 +40,11 @@ public class LevelsManager : MonoBehaviour {
 	/// <summary>
 	/// Does not check bounds, so a normal number greater than levels.Length throws.
 	/// </summary>
-	public static DRANERIXLevel getLevelForLevelNumber(int levelToAdd) {
-		if (levelToAdd < 10000) {
-			return levels[levelToAdd - 1];
+	public static DRANERIXLevel getLevelForLevelNumber(int levelNumber) {
+		if (levelNumber < 10000) {
+			return levels[levelNumber - 1];
 		} else {
-			return specialLevels.FirstOrDefault(x => x.levelNumber == levelToAdd);
+			return specialLevels.FirstOrDefault(x => x.levelNumber == levelNumber);
 		}
 	}
 
@@ -80,13 +80,12 @@ public class LevelsManager : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Returns false and leaves levels and specialLevels unchanged when parsing fails. Despite the
-	/// parameter name, the input is plain JSON.
+	/// Returns false and leaves levels and specialLevels unchanged when parsing fails.
 	/// </summary>
-	public bool loadFromLevelsData(string levelsDataByteArrayCompressed) {
+	public bool loadFromLevelsData(string levelsDataJson) {
 		bool isOK = false;
 		try {
-			LevelsData levelsData = JsonConvert.DeserializeObject<LevelsData>(levelsDataByteArrayCompressed);
+			LevelsData levelsData = JsonConvert.DeserializeObject<LevelsData>(levelsDataJson);
 			levelsData.fixAfterLoadedFromCache();
 			levels = levelsData.levels;
 			specialLevels = levelsData.specialLevels;

@@ -185,7 +185,7 @@ public static class H {
 		Application.targetFrameRate = fps;
 	}
 
-	public static bool enu(System.Enum a, System.Enum b) {
+	public static bool enumEquals(System.Enum a, System.Enum b) {
 		return a.Equals(b);
 	}
 
@@ -233,7 +233,7 @@ public static class H {
 	}
 
 	public static bool oIntListContains(List<ObscuredInt> list, ObscuredInt value) {
-		return list != null && list.Any(x => (int)x == (int)value);
+		return list != null && list.Any(x => x == value);
 	}
 
 	public static bool lifeListContains(List<Life> list, Life life) {

@@ -655,7 +655,7 @@ public class LevelController : MonoBehaviour {
 			return;
 		}
 		
-		if (!characterBehaviour.isInCart && H.enu(characterBehaviour.currentState, CharacterBehaviour.PlayerState.Idle)) {
+		if (!characterBehaviour.isInCart && H.enumEquals(characterBehaviour.currentState, CharacterBehaviour.PlayerState.Idle)) {
 			return;
 		}
 		if (dontCountTimePassed) {

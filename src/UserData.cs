@@ -110,7 +110,7 @@ public class UserData {
         worldLevelScoresAroundPlayer.Clear();
     }
 
-    private void sendUserDataToParse()
+    private void sendDebugInfoOnce()
     {
         bool hasSent = ObscuredPrefs.GetBool("hasSentDebugInfo");
 
@@ -121,7 +121,7 @@ public class UserData {
         }
     }
 
-    private float getLastTimeForLevelWorld(Dictionary<int, float> lastTimeForLevels, int level)
+    private float getLastTimeForLevel(Dictionary<int, float> lastTimeForLevels, int level)
     {
 
 
@@ -144,21 +144,21 @@ public class UserData {
 
     private bool shouldAbortScoresBecauseTimeout(int levelNumber, Dictionary<int, float> lastTimeForLevels, bool forceReload = false)
     {
-        float timeSinceLastScoreReload = getLastTimeForLevelWorld(lastTimeForLevels, levelNumber);
+        float lastReloadTime = getLastTimeForLevel(lastTimeForLevels, levelNumber);
 
         if (forceReload)
         {
-            timeSinceLastScoreReload = Time.time;
-            setLastTimetampForLevel(lastTimeForLevels, levelNumber, timeSinceLastScoreReload);
+            lastReloadTime = Time.time;
+            setLastTimetampForLevel(lastTimeForLevels, levelNumber, lastReloadTime);
 
             return false;
         }
 
 
-        if (timeSinceLastScoreReload == 0 || Time.time - timeSinceLastScoreReload > reloadScoresTimelimit)
+        if (lastReloadTime == 0 || Time.time - lastReloadTime > reloadScoresTimelimit)
         {//reload
-            timeSinceLastScoreReload = Time.time;
-            setLastTimetampForLevel(lastTimeForLevels, levelNumber, timeSinceLastScoreReload);
+            lastReloadTime = Time.time;
+            setLastTimetampForLevel(lastTimeForLevels, levelNumber, lastReloadTime);
 
             return false;
         }
@@ -306,20 +306,20 @@ public class UserData {
         queryWorldBefore = queryWorldBefore.Include("user");
         queryWorldAfter = queryWorldAfter.Include("user");        
 
-        List<Func<Task>> myMethodNames = new List<Func<Task>>();
+        List<Func<Task>> scoreQueries = new List<Func<Task>>();
 
-        myMethodNames.Add(() => queryWorld.FindAsync());
+        scoreQueries.Add(() => queryWorld.FindAsync());
 
         if(playerScoreForThisLevel > 0 && !RemoteSettings.parseEcoMode)
         {
-            myMethodNames.Add(() => queryWorldCountPlayers.CountAsync());
-            myMethodNames.Add(() => queryCountBeforePlayerTotal.CountAsync());
+            scoreQueries.Add(() => queryWorldCountPlayers.CountAsync());
+            scoreQueries.Add(() => queryCountBeforePlayerTotal.CountAsync());
 
-            myMethodNames.Add(() => queryWorldBefore.FindAsync());
-            myMethodNames.Add(() => queryWorldAfter.FindAsync());
+            scoreQueries.Add(() => queryWorldBefore.FindAsync());
+            scoreQueries.Add(() => queryWorldAfter.FindAsync());
         }
 
-        yield return Tools.instance.StartCoroutine(H.callBatchParseFunctions(myMethodNames, 10f));
+        yield return Tools.instance.StartCoroutine(H.callBatchParseFunctions(scoreQueries, 10f));
 
         var returnedTasks = H.handOverBatchTasks;
 
@@ -679,17 +679,17 @@ public class UserData {
         //now any custom fields 
         pu["hideAds"] = false;
 
-        String nString = "Guest" + UnityEngine.Random.Range(100000000,1000000000);
-        pu["nick"] = nString;
-        nick = nString;
+        String guestNick = "Guest" + UnityEngine.Random.Range(100000000,1000000000);
+        pu["nick"] = guestNick;
+        nick = guestNick;
 
         yield return Tools.instance.StartCoroutine(saveNewUserOnServer(pu));
-        sendUserDataToParse();
+        sendDebugInfoOnce();
     }
 
     public IEnumerator testLoadLevel(string id)
     {
-        yield return Tools.instance.StartCoroutine(H.callParseFunction(tok => { var a = Parse.ParseObject.GetQuery("Level"); return a.GetAsync(id, tok); }));
+        yield return Tools.instance.StartCoroutine(H.callParseFunction(tok => Parse.ParseObject.GetQuery("Level").GetAsync(id, tok)));
     }
 
     private IEnumerator saveNewUserOnServer(Parse.ParseUser newParseUserSignup) {
@@ -731,10 +731,8 @@ public class UserData {
         Task inTask = null;
         yield return Tools.instance.StartCoroutine(H.callParseFunction(tok =>{ var c = Parse.ParseUser.LogInAsync(savedPUID, savedPUID, tok); inTask = c; return c; }));
 
-        Task t = inTask;
-
         
-        if(!H.isTaskCompleted(t))
+        if(!H.isTaskCompleted(inTask))
         {
             loadDataSuccess = false;
         }
@@ -778,11 +776,11 @@ public class UserData {
         }
         else if (Parse.ParseUser.CurrentUser != null && levelResultsArray != null)
         {
-			silverKeysAmount		= (ObscuredInt)H.getParseUserValue<	int		>("silverKeysAmount");
-			levelsCompleted		    = (ObscuredInt)H.getParseUserValue<	int		>("levelsCompleted");
-            lastCompletedLevel      = (ObscuredInt)H.getParseUserValue<	int		>("lastCompletedLevel");
-            dnaStash			    = (ObscuredInt)H.getParseUserValue<	int		>("dnaStash");
-            hideAds                 = (ObscuredBool)H.getParseUserValue<    bool    >("hideAds");
+			silverKeysAmount		= H.getParseUserValue<	int		>("silverKeysAmount");
+			levelsCompleted		    = H.getParseUserValue<	int		>("levelsCompleted");
+            lastCompletedLevel      = H.getParseUserValue<	int		>("lastCompletedLevel");
+            dnaStash			    = H.getParseUserValue<	int		>("dnaStash");
+            hideAds                 = H.getParseUserValue<    bool    >("hideAds");
 
             firstName               = H.getParseUserValue<string>("firstName");
             lastName                = H.getParseUserValue<string>("lastName");
@@ -849,7 +847,7 @@ public class UserData {
     }
 
     private void checkForCompleteDataSets() {
-        for (int loadedLevels = (int) levelsCompleted, i = 0; i < loadedLevels; i++) {
+        for (int completedLevels = levelsCompleted, i = 0; i < completedLevels; i++) {
             if (getLevelResult(i + 1) == null) {
                 addOrChangeLevelResult(i + 1, 0, 1, 0);
             }
@@ -1000,7 +998,7 @@ public class UserData {
                 facebookID = FB.UserId;
 
                 yield return Tools.instance.StartCoroutine(Tools.instance.getAndSaveNameOfFBUser());
-				yield return Tools.instance.StartCoroutine(H.callParseFunction(tok =>{ var t = Parse.ParseUser.CurrentUser.SaveAsync(tok); return t; }));
+				yield return Tools.instance.StartCoroutine(H.callParseFunction(tok => Parse.ParseUser.CurrentUser.SaveAsync(tok)));
 
                 cacheSaveDataLocally();
             }
@@ -1015,7 +1013,7 @@ public class UserData {
             yield break;
 
         // Extract LevelResults (in a pretty LINQ statement :) marked dirty to list
-        List<LevelResult> dirtyResults = levelResults.Where(x => (bool)x.isDirty == true).ToList();
+        List<LevelResult> dirtyResults = levelResults.Where(x => x.isDirty).ToList();
 
         // Save each result as new LevelResult ParseObject. Store them all in dirtyLevelResultObjects
         List<Parse.ParseObject> dirtyLevelResultObjects = new List<Parse.ParseObject>();
@@ -1050,9 +1048,7 @@ public class UserData {
             Task inTask = null;
             yield return Tools.instance.StartCoroutine(H.callParseFunction(tok => { var c = Parse.ParseObject.SaveAllAsync(dirtyLevelResultObjects, tok); inTask = c; return c; }, timeout, maxTimeout));
 
-            Task t = inTask;
-
-            saveLevelResultsToServerFailed = !H.isTaskCompleted(t);
+            saveLevelResultsToServerFailed = !H.isTaskCompleted(inTask);
 
             if (!saveLevelResultsToServerFailed)
             {
@@ -1118,9 +1114,7 @@ public class UserData {
             Task inTask = null;
             yield return Tools.instance.StartCoroutine(H.callParseFunction(tok => { var c = Parse.ParseUser.CurrentUser.SaveAsync(tok); inTask = c; return c; }, timeout, maxTimeout));
 
-            Task t = inTask;
-
-            saveFailed = !H.isTaskCompleted(t);
+            saveFailed = !H.isTaskCompleted(inTask);
 
             yield return Tools.instance.StartCoroutine(saveLevelResultsToServer(timeout, maxTimeout));
             saveFailed = saveFailed || saveLevelResultsToServerFailed;
@@ -1170,9 +1164,7 @@ public class UserData {
                 Task inTask = null;
                 yield return Tools.instance.StartCoroutine(H.callParseFunction(tok => { var c = pu.SignUpAsync(tok); inTask = c; return c; }));
 
-                Task t = inTask;
-
-                saveFailed = !H.isTaskCompleted(t);
+                saveFailed = !H.isTaskCompleted(inTask);
 
                 yield return Tools.instance.StartCoroutine(saveLevelResultsToServer());
                 saveFailed = saveFailed || saveLevelResultsToServerFailed;

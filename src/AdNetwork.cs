@@ -43,7 +43,7 @@ public class AdNetwork {
 	// will be called by adsystem after game loads
 	// will use asynchronous mechanism to load ads
 	// network will store it internally and wait till 
-	// hasVedio() is called
+	// hasVideoAd() is called
 	public virtual void loadVideoAd(){
 		//will be overiden
 	}

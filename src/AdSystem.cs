@@ -47,12 +47,12 @@ public class AdSystem : MonoBehaviour
 			unityAds.initNetwork();
 			videoNetworks.Add(unityAds);
 		}
-		AdNetwork ac = new AdNetworkAdColony();
-		ac.probablity = RemoteSettings.AdProbAdColony;
-		ac.networkName = "AdColony";
-		if(ac.probablity > 0){
-			ac.initNetwork();
-			videoNetworks.Add(ac);
+		AdNetwork adColony = new AdNetworkAdColony();
+		adColony.probablity = RemoteSettings.AdProbAdColony;
+		adColony.networkName = "AdColony";
+		if(adColony.probablity > 0){
+			adColony.initNetwork();
+			videoNetworks.Add(adColony);
 		}
 	}
 
@@ -148,10 +148,10 @@ public class AdSystem : MonoBehaviour
 		return queue;
 	}
 
-	float totalWeights(List<AdNetwork> l){
+	float totalWeights(List<AdNetwork> networks){
 		float total = 0;
-		for(int i=0; i<l.Count; i++){
-			total += l[i].probablity;
+		for(int i=0; i<networks.Count; i++){
+			total += networks[i].probablity;
 		}
 		return total;
 	}

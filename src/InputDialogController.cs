@@ -87,12 +87,12 @@ public class InputDialogController : MonoBehaviour {
         // Only the delegate's return value is kept in inTask; the cast on the next line assumes
         // H.callParseFunction invoked it at least once before finishing.
         yield return Tools.instance.StartCoroutine(H.callParseFunction(token => inTask = query.FirstOrDefaultAsync(token), 5f, 10f));
-        var loadLevelsTask = (Task<Parse.ParseUser>)inTask;
+        var nickQueryTask = (Task<Parse.ParseUser>)inTask;
 
         // IsCompleted alone is also true for canceled or faulted tasks, so all three flags are
         // checked before Result is read.
-        if(!loadLevelsTask.IsCanceled && !loadLevelsTask.IsFaulted && loadLevelsTask.IsCompleted) {
-            if(loadLevelsTask.Result == null) {
+        if(!nickQueryTask.IsCanceled && !nickQueryTask.IsFaulted && nickQueryTask.IsCompleted) {
+            if(nickQueryTask.Result == null) {
                 //Name not in use
                 string oldNick = UserData.Instance.nick;
                 Parse.ParseUser.CurrentUser["nick"] = input;
@@ -100,8 +100,7 @@ public class InputDialogController : MonoBehaviour {
                 inTask = null;
 
                 yield return Tools.instance.StartCoroutine(H.callParseFunction(token => inTask = Parse.ParseUser.CurrentUser.SaveAsync(token), 5f, 20f));
-                Task t = inTask;
-                var saveFailed = !H.isTaskCompleted(t);
+                var saveFailed = !H.isTaskCompleted(inTask);
                 // Read by askPlayer's okAction once the window closes; only a confirmed save
                 // reports true.
                 nameChangeSuccess = !saveFailed;

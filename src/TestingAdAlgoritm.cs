@@ -85,17 +85,17 @@ public class TestingAdAlgoritm : MonoBehaviour {
 	/// AdColony.
 	/// </summary>
 	private Queue<AdNetwork> getVideoQueue(){
-		Queue<AdNetwork> q = new Queue<AdNetwork>();		//will hold adnetworks in random order
+		Queue<AdNetwork> queue = new Queue<AdNetwork>();		//will hold adnetworks in random order
 		List<AdNetwork> adnetworksLeft = new List<AdNetwork>(videoNetworks);
 		
 		// An empty network list gives an empty queue. A pass that picks nothing just draws again.
-		while(q.Count < videoNetworks.Count){
+		while(queue.Count < videoNetworks.Count){
 			// The total is taken over the remaining networks only, so the ones already picked
 			// don't skew the draw.
 			float sample = Random.Range(0, totalWeights(adnetworksLeft));
 			for(int iter=0 ; iter < adnetworksLeft.Count; iter++){
 				if(sample < adnetworksLeft[iter].probablity){
-					q.Enqueue(adnetworksLeft[iter]);
+					queue.Enqueue(adnetworksLeft[iter]);
 					// Removing inside the loop is fine because the loop breaks right after.
 					adnetworksLeft.Remove(adnetworksLeft[iter]);
 					break;
@@ -105,13 +105,13 @@ public class TestingAdAlgoritm : MonoBehaviour {
 			}
 		}
 		
-		return q;
+		return queue;
 	}
 	
-	private float totalWeights(List<AdNetwork> l){
+	private float totalWeights(List<AdNetwork> networks){
 		float sum =0;
-		for(int i=0 ; i < l.Count; i++){
-			sum += l[i].probablity;
+		for(int i=0 ; i < networks.Count; i++){
+			sum += networks[i].probablity;
 		}
 		return sum;
 	}

@@ -18,10 +18,10 @@ public class AbilityMapRotation : MonoBehaviour {
 	void Update () {
 		if(playerTransform == null){return;}
 		
-		Vector3 tempPlayerTransform = playerTransform.position;
-		tempPlayerTransform.z = 0;
+		Vector3 flatPlayerPosition = playerTransform.position;
+		flatPlayerPosition.z = 0;
 		// Only the player's z is flattened, so the distance is measured in this object's z plane.
-		float distanceFromPlanet = Vector3.Distance(tempPlayerTransform, transform.position);
+		float distanceFromPlanet = Vector3.Distance(flatPlayerPosition, transform.position);
 		distanceFromPlanet = Mathf.Clamp(distanceFromPlanet, distanceMinClamp, distanceMaxClamp);
 		
 		// Speed grows as the player nears. With speedMin 10, speedMax 90 and a max clamp of 10, a

@@ -161,8 +161,8 @@ public class Camera2DPan : MonoBehaviour {
 	}
 	
 	
-	void zoom(float f) {
-		cam.orthographicSize = Mathf.Clamp(cam.orthographicSize + f * zoomSpeed, minZoom, maxZoom);
+	void zoom(float amount) {
+		cam.orthographicSize = Mathf.Clamp(cam.orthographicSize + amount * zoomSpeed, minZoom, maxZoom);
 	}
 
 	/// <summary>
@@ -179,11 +179,11 @@ public class Camera2DPan : MonoBehaviour {
 		
 		// Converts the drag start and end screen points to world space so the pan follows the
 		// finger regardless of zoom.
-		Vector3 currStartWordPos   =Camera.main.ScreenToWorldPoint(new Vector3(di.pos.x, di.pos.y, 0));
-		Vector3 currEnmdScreenPos  =new Vector3(di.pos.x+di.delta.x, di.pos.y+di.delta.y, 0);
-		Vector3 currEndWordPos     =Camera.main.ScreenToWorldPoint(currEnmdScreenPos);
+		Vector3 currStartWorldPos   =Camera.main.ScreenToWorldPoint(new Vector3(di.pos.x, di.pos.y, 0));
+		Vector3 currEndScreenPos  =new Vector3(di.pos.x+di.delta.x, di.pos.y+di.delta.y, 0);
+		Vector3 currEndWorldPos     =Camera.main.ScreenToWorldPoint(currEndScreenPos);
 		// Stored as the per-frame velocity that inertia keeps applying after release.
-		_velocity = currEndWordPos - currStartWordPos; // world velocity
+		_velocity = currEndWorldPos - currStartWorldPos; // world velocity
 		transform.Translate(_velocity);
 	}
 	

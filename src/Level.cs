@@ -280,8 +280,7 @@ public class Level : MonoBehaviour {
 			yield return StartCoroutine(WaitForAnimation( anim ));
 		}
 		
-		Animation a = transform.GetComponent<Animation>();
-		a.Play("CompletedSpecialAnimation");
+		transform.GetComponent<Animation>().Play("CompletedSpecialAnimation");
 		setParticleVisible(false);
 		yield return null;
 	}

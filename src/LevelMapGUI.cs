@@ -172,14 +172,14 @@ public class LevelMapGUI : MonoBehaviour {
 		// arrives.
 		yield return new WaitForSeconds(1.2f);
 		
-		setSilverKeysWithTween((int)UserData.Instance.silverKeysAmount);
+		setSilverKeysWithTween(UserData.Instance.silverKeysAmount);
 	}
 	
 	IEnumerator unlockAndAnimateSpecialLevel() {
 		// Keys are taken and the level result is added before any animation, so the unlock stands
 		// even if the coroutine stops early; the server save runs in the background and is not
 		// awaited.
-		UserData.Instance.silverKeysAmount = (ObscuredInt)((int)UserData.Instance.silverKeysAmount - tryingToUnlockGUILevel.mnrLevel.silverKeysReq);
+		UserData.Instance.silverKeysAmount = UserData.Instance.silverKeysAmount - tryingToUnlockGUILevel.mnrLevel.silverKeysReq;
 		silverKeysLabel.text = "x" + UserData.Instance.silverKeysAmount;
 		// Adding a result with zero scores is what records the special level as unlocked.
 		UserData.Instance.levelResults.Add(LevelResult.createNew(tryingToUnlockGUILevel.mnrLevel.levelNumber,0,0,0,false));

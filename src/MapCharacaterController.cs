@@ -11,14 +11,14 @@ public class MapCharacaterController : MonoBehaviour {
 		
 	}
 	
-	public void moveToBeforeEndOfLevel(Level l, Level beforeThisLevel) {
+	public void moveToBeforeEndOfLevel(Level level, Level beforeThisLevel) {
 		// Index of the next-to-last path point. With fewer than two points it is negative, and the
 		// character stands by the end of the previous level's path instead.
-		int i = l.mnrLevel.pointsToThisGUILevel.Count - 2; // next to last
+		int i = level.mnrLevel.pointsToThisGUILevel.Count - 2; // next to last
 		
-		if(i >= 0 && i < l.mnrLevel.pointsToThisGUILevel.Count) {
+		if(i >= 0 && i < level.mnrLevel.pointsToThisGUILevel.Count) {
 			// The 0.5 y lift matches the one used while walking the path.
-			transform.position = new Vector3(l.mnrLevel.pointsToThisGUILevel[i].x, l.mnrLevel.pointsToThisGUILevel[i].y + 0.5f, transform.position.z);
+			transform.position = new Vector3(level.mnrLevel.pointsToThisGUILevel[i].x, level.mnrLevel.pointsToThisGUILevel[i].y + 0.5f, transform.position.z);
 		}
 		// Stand on the one before
 		else {
@@ -30,29 +30,29 @@ public class MapCharacaterController : MonoBehaviour {
 		}
 	}
 	
-	public void moveToLevel(Level l) {
-		if(l.mnrLevel.isSpecialLevel) {
+	public void moveToLevel(Level level) {
+		if(level.mnrLevel.isSpecialLevel) {
 			// Special levels use a fixed offset instead of the configurable one.
-			transform.position = new Vector3(l.getXYLocation().x-0.126f, l.getXYLocation().y-0.674f, transform.position.z);
+			transform.position = new Vector3(level.getXYLocation().x-0.126f, level.getXYLocation().y-0.674f, transform.position.z);
 		}
 		else {
-			transform.position = new Vector3(l.getXYLocation().x + xOffsetRelativeToLevel, l.getXYLocation().y + yOffsetRelativeToLevel, transform.position.z);
+			transform.position = new Vector3(level.getXYLocation().x + xOffsetRelativeToLevel, level.getXYLocation().y + yOffsetRelativeToLevel, transform.position.z);
 		}
 	}
 	
-	public IEnumerator animateToNextLevelEnding(Level l) {
-		Vector3 endPos = new Vector3(l.getXYLocation().x + xOffsetRelativeToLevel, l.getXYLocation().y + yOffsetRelativeToLevel, transform.position.z);
-		if(l.mnrLevel.isSpecialLevel) {
-			endPos = new Vector3(l.getXYLocation().x-0.126f, l.getXYLocation().y-0.674f, transform.position.z);
+	public IEnumerator animateToNextLevelEnding(Level level) {
+		Vector3 endPos = new Vector3(level.getXYLocation().x + xOffsetRelativeToLevel, level.getXYLocation().y + yOffsetRelativeToLevel, transform.position.z);
+		if(level.mnrLevel.isSpecialLevel) {
+			endPos = new Vector3(level.getXYLocation().x-0.126f, level.getXYLocation().y-0.674f, transform.position.z);
 		}
 		yield return StartCoroutine(H.SmoothMoveToVectorRoutineNoZ(transform,endPos,1f));
 	}
 	
-	public IEnumerator animateToNextLevel(Level l) {
+	public IEnumerator animateToNextLevel(Level level) {
 		// move the character to every point first
-		for(int i = 0;i<l.mnrLevel.pointsToThisGUILevel.Count;i++) {
+		for(int i = 0;i<level.mnrLevel.pointsToThisGUILevel.Count;i++) {
 			Vector3 startPos = transform.position;
-			Vector3 endPos = new Vector3(l.mnrLevel.pointsToThisGUILevel[i].x, l.mnrLevel.pointsToThisGUILevel[i].y + 0.5f, transform.position.z);
+			Vector3 endPos = new Vector3(level.mnrLevel.pointsToThisGUILevel[i].x, level.mnrLevel.pointsToThisGUILevel[i].y + 0.5f, transform.position.z);
 			float time = 0f;
 			
 			// Each point takes timeToTraverseOnePoint seconds; the final snap removes lerp

@@ -55,12 +55,12 @@ public class MapController : MonoBehaviour {
 
 		// The character and the camera start at the last level played.
 		int lastPlayed = lastLevelAttempted > 0 ? lastLevelAttempted : (int)UserData.Instance.lastCompletedLevel;
-		Level at = loadedGUILevels.Concat(loadedSpecialLevels).FirstOrDefault(l => l.mnrLevel.levelNumber == lastPlayed);
-		if (at == null) {
-			at = loadedGUILevels[0];
+		Level lastPlayedLevel = loadedGUILevels.Concat(loadedSpecialLevels).FirstOrDefault(l => l.mnrLevel.levelNumber == lastPlayed);
+		if (lastPlayedLevel == null) {
+			lastPlayedLevel = loadedGUILevels[0];
 		}
-		mapCharacter.moveToLevel(at);
-		camera2d.transform.position = new Vector3(at.transform.position.x, at.transform.position.y, camera2d.transform.position.z);
+		mapCharacter.moveToLevel(lastPlayedLevel);
+		camera2d.transform.position = new Vector3(lastPlayedLevel.transform.position.x, lastPlayedLevel.transform.position.y, camera2d.transform.position.z);
 
 		LoadingUI.Instance.hideLoadingWindow();
 		LoadingUI.Instance.fadeController.fadeToGameNoCR();
@@ -69,7 +69,7 @@ public class MapController : MonoBehaviour {
 		}
 		StartCoroutine(placeFBFriendsOnMap());
 
-		yield return StartCoroutine(animateLastRun(at));
+		yield return StartCoroutine(animateLastRun(lastPlayedLevel));
 		completedLastLevel = hasJustUnlockedNewLevel = justGainedSilverKey = false;
 		justGainedNumberOfStars = justGainedNumberOfFluffies = 0;
 		completedLevelToAnimate = unlockedLevelToAnimate = null;

@@ -54,11 +54,11 @@ public static class FB {
 			AccessTokenExpiresAt = DateTime.UtcNow.AddDays(60);
 			grantedPermissions = new[] { "public_profile" }
 				.Concat((scope ?? "").Split(',').Select(s => s.Trim()).Where(s => s.Length > 0)).Distinct().ToList();
-			var text = new JObject {
+			var response = new JObject {
 				["is_logged_in"] = true, ["user_id"] = UserId, ["access_token"] = AccessToken,
 				["access_token_expires_at"] = AccessTokenExpiresAt.ToString("o")
 			};
-			callback?.Invoke(new FBResult(text.ToString(Formatting.None)));
+			callback?.Invoke(new FBResult(response.ToString(Formatting.None)));
 			return;
 		}
 		Logout();
@@ -96,8 +96,8 @@ public static class FB {
 			recipients = recipients.Take(maxRecipients.Value).ToList();
 		}
 		Console.WriteLine("invite dialog: " + (string.IsNullOrEmpty(title) ? "" : title + ": ") + message + " -> " + string.Join(", ", recipients));
-		var text = new JObject { ["request"] = random.Next(100000000, 1000000000).ToString(), ["to"] = new JArray(recipients) };
-		callback?.Invoke(new FBResult(text.ToString(Formatting.None)));
+		var response = new JObject { ["request"] = random.Next(100000000, 1000000000).ToString(), ["to"] = new JArray(recipients) };
+		callback?.Invoke(new FBResult(response.ToString(Formatting.None)));
 	}
 
 	static FBResult Answer(string query, HttpMethod method) {

@@ -37,7 +37,7 @@ public class SmartPool : MonoBehaviour
 		while (despawned.Count > 0 && item == null) item = despawned.Pop();
 		if (item == null)
 		{
-			item = (GameObject)Instantiate(prefab);
+			item = Instantiate(prefab);
 			item.name = prefab.name;
 			item.transform.parent = transform;
 		}

@@ -128,7 +128,7 @@ namespace UnityEngine
 				if (y is IEnumerator inner) { c.stack.Push(inner); continue; }
 				if (y is Coroutine other && other.done) continue;
 				if (y is WaitForSeconds w) c.resumeAt = Time.time + w.seconds;
-				c.waitFor = y ?? (object)"frame";
+				c.waitFor = y ?? "frame";
 				break;
 			}
 			if (c.done) coroutines.Remove(c);

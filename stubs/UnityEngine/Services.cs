@@ -81,8 +81,8 @@ namespace UnityEngine
 		static void Set(string key, object v) { Values[key] = v; Save(); }
 		public static void SetInt(string key, int v) => Set(key, v);
 		public static void SetString(string key, string v) => Set(key, v);
-		public static int GetInt(string key, int d = 0) => Values.TryGetValue(key, out var v) && (v is long || v is int) ? Convert.ToInt32(v) : d;
-		public static string GetString(string key, string d = "") => Values.TryGetValue(key, out var v) && v is string s ? s : d;
+		public static int GetInt(string key, int defaultValue = 0) => Values.TryGetValue(key, out var v) && (v is long || v is int) ? Convert.ToInt32(v) : defaultValue;
+		public static string GetString(string key, string defaultValue = "") => Values.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
 		public static void DeleteKey(string key) { Values.Remove(key); Save(); }
 		public static void DeleteAll() { Values.Clear(); Save(); }
 		public static void Save() => File.WriteAllText(FilePath, JsonConvert.SerializeObject(Values));

@@ -128,11 +128,10 @@ public class CameraController : MonoBehaviour {
 
 	void Update() {
 		
-		Transform target = player;
 		// The companion takes priority over the player whenever both are enabled.
 		if( centerOnFluffy && fluffy != null ) {
 			followFluffy();
-		} else if (followPlayer && (bool)target) {
+		} else if (followPlayer && (bool)player) {
 			followPlayerMethod();
 		} else {
 			dontFollowAnything();
@@ -164,10 +163,10 @@ public class CameraController : MonoBehaviour {
 
         // Fraction of the player's height over the summed meter limits; it is not clamped, so
         // heights above the sum push the fraction above 1.
-        float relativeTime = (player.position.y ) /  (percentFromBottomMeterYUpperLimit + percentFromBottomMeterYLowerLimit);
+        float heightFraction = (player.position.y ) /  (percentFromBottomMeterYUpperLimit + percentFromBottomMeterYLowerLimit);
         float desiredPercentFromBottom = percentFromBottomLowerLimit + 
         	( (percentFromBottomUpperLimit - percentFromBottomLowerLimit)
-        	* relativeTime );
+        	* heightFraction );
 
 		// Frames the player as the follow does, so the follow takes over without another jump.
 		float destYcam = player.position.y + playerCenterYOffset + halfCamHeight - cameraHeight * desiredPercentFromBottom;
@@ -297,10 +296,10 @@ public class CameraController : MonoBehaviour {
 		float height = 2f * camera.orthographicSize;
         float width = height * camera.aspect;
         	
-        float relativeTime = player.position.y  /  (percentFromBottomMeterYUpperLimit + percentFromBottomMeterYLowerLimit);
+        float heightFraction = player.position.y  /  (percentFromBottomMeterYUpperLimit + percentFromBottomMeterYLowerLimit);
         float desiredPercentFromBottom = percentFromBottomLowerLimit + 
         	( (percentFromBottomUpperLimit - percentFromBottomLowerLimit)
-        	* relativeTime );
+        	* heightFraction );
         	
 
         // Places the player desiredPercentFromBottom of the way up the view, e.g. 0.4 leaves the
@@ -341,17 +340,17 @@ public class CameraController : MonoBehaviour {
         
         // Larger vertical gaps move damping from dampYMin toward dampYMax; dampYDistanceMax must
         // be nonzero.
-        relativeTime = distY / (dampYDistanceMax);
+        float distanceFraction = distY / (dampYDistanceMax);
         
-        desiredPercentFromBottom = dampYMin + 
+        float dampYForDistance = dampYMin + 
         	( (dampYMax - dampYMin)
-        	* relativeTime );
+        	* distanceFraction );
         
         
         // Kept between the two, whichever of them is smaller.
-        desiredPercentFromBottom = Mathf.Clamp(desiredPercentFromBottom, Mathf.Min(dampYMin, dampYMax), Mathf.Max(dampYMin, dampYMax));
+        dampYForDistance = Mathf.Clamp(dampYForDistance, Mathf.Min(dampYMin, dampYMax), Mathf.Max(dampYMin, dampYMax));
         
-        dampTimeY = desiredPercentFromBottom;
+        dampTimeY = dampYForDistance;
         
        	float orthoDestination = 0;
         
@@ -361,34 +360,34 @@ public class CameraController : MonoBehaviour {
         	// At the floor limit the view stays at the base size.
         	orthoDestination = orthoSizeMin;
         } else {
-	        float curTopDist = getCameraTopSideCoord();
-	        float curBottDist = getCameraBottomSideCoord();
+	        float cameraTopY = getCameraTopSideCoord();
+	        float cameraBottomY = getCameraBottomSideCoord();
 	        
 	        // Inside the top band the size rises linearly from min to max as the player nears the
 	        // band's upper edge.
-	        if(getPlayerCenterY() > (curTopDist + zoomTopLowerLimit)) {
+	        if(getPlayerCenterY() > (cameraTopY + zoomTopLowerLimit)) {
 	        
-	        	float newTime = getPlayerCenterY();
-	        	float minTime = (curTopDist + zoomTopLowerLimit);
-	        	float maxTime = curTopDist + zoomTopUpperLimit;
-	        	newTime = Mathf.Clamp(newTime, minTime, maxTime);
+	        	float playerY = getPlayerCenterY();
+	        	float bandLowY = (cameraTopY + zoomTopLowerLimit);
+	        	float bandHighY = cameraTopY + zoomTopUpperLimit;
+	        	playerY = Mathf.Clamp(playerY, bandLowY, bandHighY);
 	        	// The band must have nonzero width, otherwise t divides by zero.
-	        	float t = (newTime - minTime) / (maxTime - minTime);
-	        	desiredPercentFromBottom = orthoSizeMin + ( (orthoSizeMax - orthoSizeMin) * t);
+	        	float t = (playerY - bandLowY) / (bandHighY - bandLowY);
+	        	float zoomedOrthoSize = orthoSizeMin + ( (orthoSizeMax - orthoSizeMin) * t);
 	        	
-	        	orthoDestination = Mathf.Clamp(desiredPercentFromBottom, orthoSizeMin, orthoSizeMax);
+	        	orthoDestination = Mathf.Clamp(zoomedOrthoSize, orthoSizeMin, orthoSizeMax);
 	        	
-	        } else if(getPlayerCenterY() < (curBottDist + zoomBottomUpperLimit)) {
-	        	float newTime = getPlayerCenterY();
-	        	float minTime = (curBottDist + zoomBottomLowerLimit);
-	        	float maxTime = (curBottDist + zoomBottomUpperLimit);
-	        	newTime = Mathf.Clamp(newTime, minTime, maxTime);
-	        	float t = (newTime - minTime) / (maxTime - minTime);
+	        } else if(getPlayerCenterY() < (cameraBottomY + zoomBottomUpperLimit)) {
+	        	float playerY = getPlayerCenterY();
+	        	float bandLowY = (cameraBottomY + zoomBottomLowerLimit);
+	        	float bandHighY = (cameraBottomY + zoomBottomUpperLimit);
+	        	playerY = Mathf.Clamp(playerY, bandLowY, bandHighY);
+	        	float t = (playerY - bandLowY) / (bandHighY - bandLowY);
 	        	// Reversed so that being deeper toward the bottom edge zooms out more.
 	        	t = 1f - t;
-	        	desiredPercentFromBottom = orthoSizeMin + ( (orthoSizeMax - orthoSizeMin) * t);
+	        	float zoomedOrthoSize = orthoSizeMin + ( (orthoSizeMax - orthoSizeMin) * t);
 	        	
-	        	orthoDestination = Mathf.Clamp(desiredPercentFromBottom, orthoSizeMin, orthoSizeMax);
+	        	orthoDestination = Mathf.Clamp(zoomedOrthoSize, orthoSizeMin, orthoSizeMax);
 	        	
 	        } else {
 	        	orthoDestination = orthoSizeMin;
@@ -433,8 +432,8 @@ public class CameraController : MonoBehaviour {
 		Vector3 destination = transform.position;
 		// Without a player (e.g. destroyed) only the height below is kept.
 		if(player != null) {
-			Vector3 fluffyPoint = camera.WorldToViewportPoint(player.position);
-			Vector3 delta = player.position - camera.ViewportToWorldPoint(new Vector3(0.5f, 0.5f, fluffyPoint.z));
+			Vector3 playerViewportPoint = camera.WorldToViewportPoint(player.position);
+			Vector3 delta = player.position - camera.ViewportToWorldPoint(new Vector3(0.5f, 0.5f, playerViewportPoint.z));
 			destination += delta;
 		}
         // Only height is adjusted; x stays where it is.
@@ -470,13 +469,13 @@ public class CameraController : MonoBehaviour {
 		float currentSize = camera.orthographicSize;
 		float newSize = calculateOrthographicSizeOfMetersX(sizeInMeters);
 		
-		float timeToLerp = 0;
+		float lerpProgress = 0;
 		// Size change runs for 1.7 s and snaps to the exact size at the end.
 		float lerpForSeconds = 1.7f;
-        while (timeToLerp < 1) {
-        	camera.orthographicSize = Mathf.Lerp(currentSize, newSize, timeToLerp );
+        while (lerpProgress < 1) {
+        	camera.orthographicSize = Mathf.Lerp(currentSize, newSize, lerpProgress );
             yield return null;
-            timeToLerp += Time.deltaTime / lerpForSeconds;
+            lerpProgress += Time.deltaTime / lerpForSeconds;
         }
         camera.orthographicSize = newSize;
         

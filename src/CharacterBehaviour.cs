@@ -261,8 +261,8 @@ public class CharacterBehaviour : StateMachineBehaviourEx {
         AcidLayer = LayerMask.NameToLayer("Acid");
         EnemyLayer = LayerMask.NameToLayer("Enemy");
 		CheckpointLayer = LayerMask.NameToLayer("Checkpoint");
-        CharacterLayer = LayerMask.NameToLayer("Character");
-        SprintCharacterLayer = LayerMask.NameToLayer("SprintChar");
+        CharacterLayer = LayerMask.NameToLayer(GlobalStates.CharacterLayerString);
+        SprintCharacterLayer = LayerMask.NameToLayer(GlobalStates.SprintCharacterLayerString);
 
 
         anim = GetComponentInChildren<Animator>();
@@ -1068,15 +1068,15 @@ public class CharacterBehaviour : StateMachineBehaviourEx {
 
         lastVelocitiesX[0] = clampedVelocityX;
         
-        float avg = 0;
+        float sum = 0;
         for (int i = 0; i < lastVelocitiesX.Length; i++)
         {
-            avg += lastVelocitiesX[i];
+            sum += lastVelocitiesX[i];
         }
-        velocityXAverage = avg / lastVelocitiesX.Length;
+        velocityXAverage = sum / lastVelocitiesX.Length;
 
         // The player loses a life when the average of the recent samples falls below
-        // velocityXDeathLimit. With 10 samples taken per FixedUpdate, about ten physics steps of
+        // velocityXDeathLimit. With one sample taken per FixedUpdate, about ten physics steps of
         // near-zero speed are enough to trigger it.
         if (velocityXAverage < velocityXDeathLimit)
         {
@@ -1187,16 +1187,16 @@ public class CharacterBehaviour : StateMachineBehaviourEx {
 
     IEnumerator deactivateJumpTrail()
     {
-        float t = 0;
+        float elapsed = 0;
         float totalTimeToTake = 0.5f;
         float startRate = 15;
 
-        while (t < totalTimeToTake)
+        while (elapsed < totalTimeToTake)
         {
-            t += Time.deltaTime;
+            elapsed += Time.deltaTime;
             // Emission fades linearly from 15 to 0 over 0.5 s. The fade stops early, at full rate,
             // if a new jump begins.
-            jumpEffectPS.emissionRate = Mathf.Clamp((startRate - (t / totalTimeToTake * startRate)), 0, 25);
+            jumpEffectPS.emissionRate = Mathf.Clamp((startRate - (elapsed / totalTimeToTake * startRate)), 0, 25);
             yield return null;
             if (currentState.Equals(PlayerState.Jumping))
             {
@@ -1232,15 +1232,15 @@ public class CharacterBehaviour : StateMachineBehaviourEx {
             // This stops repeated landings in one spot from scoring twice.
             if (gainedComboX < transform.position.x)
             {
-				if ((int)combo > 1)
+				if (combo > 1)
                 {
                     // The total adds combo times the base amount. Example: combo 4 with base 7
                     // gives 28 points.
-                    int pointsToGive = (int)combo * (int)bonusBaseAmount;
+                    int pointsToGive = combo * bonusBaseAmount;
                     ninjaScoreGUI.pointsGained(bonusBaseAmount);
                     ninjaBonusTotal = ninjaBonusTotal + pointsToGive;
 
-                    levelController.addFloatingMessage(GlobalStates.PlusString + pointsToGive + GlobalStates.NinjaBonusString, FloatingMessageManager.FloatingMessageType.Bonus, Mathf.Clamp01((int)combo / 10f));
+                    levelController.addFloatingMessage(GlobalStates.PlusString + pointsToGive + GlobalStates.NinjaBonusString, FloatingMessageManager.FloatingMessageType.Bonus, Mathf.Clamp01(combo / 10f));
                     
                     gainedComboX = transform.position.x;
                 }
@@ -1285,11 +1285,11 @@ public class CharacterBehaviour : StateMachineBehaviourEx {
         lastTimeGotCombo = Time.timeSinceLevelLoad;
 
         combo++;
-        if ((int)combo > 1)
+        if (combo > 1)
         {
             ninjaScoreGUI.comboIncreased();
 
-            levelController.addFloatingMessage(GlobalStates.NinjaComboXString + combo, FloatingMessageManager.FloatingMessageType.Combo, Mathf.Clamp01((int)combo / 10f));
+            levelController.addFloatingMessage(GlobalStates.NinjaComboXString + combo, FloatingMessageManager.FloatingMessageType.Combo, Mathf.Clamp01(combo / 10f));
         }
     }
 

@@ -168,11 +168,11 @@ public class LevelController : MonoBehaviour {
 			return;
 		}
 		
-		Ability a = AbilityData.abilities.FirstOrDefault( x => x.atLevel == MapController.lastLevelAttempted);
-		if (a == null) {
+		Ability abilityForLevel = AbilityData.abilities.FirstOrDefault( x => x.atLevel == MapController.lastLevelAttempted);
+		if (abilityForLevel == null) {
 			return;
 		}
-		abilityLevelBehaviour.ability = a;
+		abilityLevelBehaviour.ability = abilityForLevel;
 		abilityLevelBehaviour.gameObject.SetActive(true);
 	}
 	
@@ -192,19 +192,15 @@ public class LevelController : MonoBehaviour {
 		inputControls.updateAvaliableButtons();
 	}
 	
-	private void _unusedMethod() {}
-	
 	private void initAbilities() {
-		Ability isActive = new Ability();
-		isActive.isActive = true;
-		Ability notActive = new Ability();
-		notActive.isActive = false;
+		Ability activeAbility = new Ability();
+		activeAbility.isActive = true;
 		if (AbilityData.abilities == null) {
 			if (FirstRunningScriptLevelScene.isInSomeTestingMode() && unlockAbilitiesIfTesting) {
 				unlockAllAbilities();
 			} else {
-				characterBehaviour.abilitySingleJumpHold = isActive;
-				characterBehaviour.abilityNinjaBonus = isActive;
+				characterBehaviour.abilitySingleJumpHold = activeAbility;
+				characterBehaviour.abilityNinjaBonus = activeAbility;
 			}
 		} else {
 			for (int i = 0; i < AbilityData.abilities.Length; i++) {
@@ -212,8 +208,8 @@ public class LevelController : MonoBehaviour {
 				// the current level.
 				AbilityData.abilities[i].isActive = (AbilityData.abilities [i].atLevel <= UserData.Instance.levelsCompleted || AbilityData.abilities [i].atLevel == MapBridge.get ().currentLevelNumber);
 			}
-			characterBehaviour.abilitySingleJumpHold = isActive;
-			characterBehaviour.abilityNinjaBonus = isActive;
+			characterBehaviour.abilitySingleJumpHold = activeAbility;
+			characterBehaviour.abilityNinjaBonus = activeAbility;
 			characterBehaviour.abilityGlide = AbilityData.abilities.FirstOrDefault (x => x.type.Equals (Ability.AbilityType.GLIDE));
 			characterBehaviour.abilityAttackBackflipKick = AbilityData.abilities.FirstOrDefault (x => x.type.Equals (Ability.AbilityType.ATTACK_1));
 			characterBehaviour.abilityAttackSword = AbilityData.abilities.FirstOrDefault (x => x.type.Equals (Ability.AbilityType.ATTACK_2));
@@ -683,11 +679,11 @@ public class LevelController : MonoBehaviour {
 		// The allowance is 0.45 s per metre of distanceGoal, counted in tenths of a second.
 		// Example: a 200 m goal gives an allowance of 900 (90 s), and a 60 s run gives 900 - 600 =
 		// 300 points. A run longer than the allowance is clamped to 0.
-		int maxScore = MapBridge.get().currentLevel.distanceGoal;
-		int timeCalc = Mathf.RoundToInt(maxScore * 0.45f * 10);
-		int timeCalcScore = timeCalc - Mathf.RoundToInt(timePassedForBonus * 10);
-		timeCalcScore = Mathf.Clamp(timeCalcScore, 0, timeCalc);
-		return timeCalcScore;
+		int distanceGoal = MapBridge.get().currentLevel.distanceGoal;
+		int timeAllowance = Mathf.RoundToInt(distanceGoal * 0.45f * 10);
+		int timeBonus = timeAllowance - Mathf.RoundToInt(timePassedForBonus * 10);
+		timeBonus = Mathf.Clamp(timeBonus, 0, timeAllowance);
+		return timeBonus;
 		// 0.45 secs per 1 m
 	}
 	
@@ -852,7 +848,7 @@ public class LevelController : MonoBehaviour {
 		}
 		starsEarnedThisLevel = starsEarned;
 		H.trackLevelCollected("Potions", potions);
-		H.trackLevelCollected("DNA", (int) UserData.Instance.dnaStash);
+		H.trackLevelCollected("DNA", UserData.Instance.dnaStash);
 		H.trackLevelCollected("SilverKey", hasSilverKey?1f:0f);
 		H.trackLevelCollected("GoldKey", hasChestKey?1f:0f);
 		H.trackLevelCollected("EnemiesKilled", killedEnemies);
@@ -873,12 +869,12 @@ public class LevelController : MonoBehaviour {
 			setMapFluffies(totalPossibleFluffies - fluffiesLeft);
 			setMapCompleted();
 			UserData.Instance.addOrChangeLevelResult(MapBridge.get().getCurrentLevel().levelNumber, calculatedScore, starsEarned, (totalPossibleFluffies - fluffiesLeft));
-			if (hasSilverKey && !H.oIntListContains(UserData.Instance.silverKeysForLevels, (ObscuredInt)MapBridge.get().getCurrentLevel().levelNumber)) {
+			if (hasSilverKey && !H.oIntListContains(UserData.Instance.silverKeysForLevels, MapBridge.get().getCurrentLevel().levelNumber)) {
 				UserData.Instance.silverKeysForLevels.Add(MapBridge.get().getCurrentLevel().levelNumber);
 				UserData.Instance.silverKeysAmount++;
 				MapController.justGainedSilverKey = true;
 			}
-			if (hasChestKey && !H.oIntListContains(UserData.Instance.goldKeysForLevels, (ObscuredInt)MapBridge.get().getCurrentLevel().levelNumber)) {
+			if (hasChestKey && !H.oIntListContains(UserData.Instance.goldKeysForLevels, MapBridge.get().getCurrentLevel().levelNumber)) {
 				UserData.Instance.goldKeysForLevels.Add(MapBridge.get().getCurrentLevel().levelNumber);
 			}
 			// The save runs alongside the chest and fluffy animation. backgroundSaveComplete is
@@ -1381,13 +1377,13 @@ public class LevelController : MonoBehaviour {
 		}
 		// The first three game overs, counted on the device, offer a free revive. After that the
 		// counter stays at 3.
-		int giveFreeRevive = ObscuredPrefs.GetInt("giveFreeRevive", 0);
-		bool giveFreeReviveBool = (giveFreeRevive < 3);
-		if (giveFreeRevive < 3) {
-			giveFreeRevive++;
-			ObscuredPrefs.SetInt("giveFreeRevive", giveFreeRevive);
+		int freeRevivesGiven = ObscuredPrefs.GetInt("giveFreeRevive", 0);
+		bool offerFreeRevive = (freeRevivesGiven < 3);
+		if (freeRevivesGiven < 3) {
+			freeRevivesGiven++;
+			ObscuredPrefs.SetInt("giveFreeRevive", freeRevivesGiven);
 		}
-		gui.showFillUpLifeWindow(giveFreeReviveBool);
+		gui.showFillUpLifeWindow(offerFreeRevive);
 		yield return null;
 	}
 	

@@ -676,12 +676,12 @@ public class LevelFinishedUI : MonoBehaviour {
 		}
 		
 		//Reset tweens
-		UITweener fluffies = fluffiesNotSavedNumberLabel.transform.parent.GetComponent<UITweener>();
-		fluffies.ResetToBeginning();
-		UITweener potions = potionsCollectedNumberLabel.transform.parent.GetComponent<UITweener>();
-		potions.ResetToBeginning();
-		UITweener enemies = enemiesKilledNumberLabel.transform.parent.GetComponent<UITweener>();
-		enemies.ResetToBeginning();
+		UITweener fluffiesTween = fluffiesNotSavedNumberLabel.transform.parent.GetComponent<UITweener>();
+		fluffiesTween.ResetToBeginning();
+		UITweener potionsTween = potionsCollectedNumberLabel.transform.parent.GetComponent<UITweener>();
+		potionsTween.ResetToBeginning();
+		UITweener enemiesTween = enemiesKilledNumberLabel.transform.parent.GetComponent<UITweener>();
+		enemiesTween.ResetToBeginning();
 		
 		potionsCollectedNumberLabel.text = "0";
 		enemiesKilledNumberLabel.text = "0";

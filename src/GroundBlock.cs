@@ -7,7 +7,7 @@ public class GroundBlock : MonoBehaviour
 	/// <summary>
 	/// Keyed by hole ID. Key 0 holds the original collider, which every reset turns back on.
 	/// </summary>
-	Dictionary<int, List<HoleCollider>> dict;
+	Dictionary<int, List<HoleCollider>> collidersByHoleID;
 
 	#region HoleCollider
 
@@ -17,11 +17,11 @@ public class GroundBlock : MonoBehaviour
 		/// <summary>
 		/// Zero means no hole has claimed this collider.
 		/// </summary>
-		public int isNeededByHole;
-		public HoleCollider(BoxCollider2D boxColl, int isNeededByOtherHole = 0)
+		public int neededByHoleID;
+		public HoleCollider(BoxCollider2D boxColl, int neededByHoleID = 0)
 		{
 			box = boxColl;
-			isNeededByHole = isNeededByOtherHole;
+			this.neededByHoleID = neededByHoleID;
 		}
 	}
 
@@ -44,7 +44,7 @@ public class GroundBlock : MonoBehaviour
 		}
 
 		originalBoxCollider = GetComponent<BoxCollider2D>();
-		dict = new Dictionary<int, List<HoleCollider>>(); //int = holeID
+		collidersByHoleID = new Dictionary<int, List<HoleCollider>>(); //int = holeID
 		addBoxColliderToDictionary(0, GetComponent<BoxCollider2D>()); // 0 = callerID
 
 		hasInited = true;
@@ -65,9 +65,9 @@ public class GroundBlock : MonoBehaviour
 	{
 		List<HoleCollider> hcList;
 		
-		if(dict.ContainsKey(callerID))
+		if(collidersByHoleID.ContainsKey(callerID))
 		{
-			hcList = dict[callerID];
+			hcList = collidersByHoleID[callerID];
 		}
 		else
 		{
@@ -75,12 +75,12 @@ public class GroundBlock : MonoBehaviour
 		}
 		
 		hcList.Add(new HoleCollider(bc2d));
-		dict[callerID] = hcList;
+		collidersByHoleID[callerID] = hcList;
 	}
 
 	private HoleCollider getHoleCollider(BoxCollider2D bc2d)
 	{
-		foreach(KeyValuePair<int, List<HoleCollider>> kvp in dict)
+		foreach(KeyValuePair<int, List<HoleCollider>> kvp in collidersByHoleID)
 		{
 			for(int i = 0; i < kvp.Value.Count; i++)
 			{
@@ -95,11 +95,11 @@ public class GroundBlock : MonoBehaviour
 
 	private HoleCollider getHoleColliderByHoleID(int holeID)
 	{
-		foreach(KeyValuePair<int, List<HoleCollider>> kvp in dict)
+		foreach(KeyValuePair<int, List<HoleCollider>> kvp in collidersByHoleID)
 		{
 			for(int i = 0; i < kvp.Value.Count; i++)
 			{
-				if(kvp.Value[i].isNeededByHole == holeID)
+				if(kvp.Value[i].neededByHoleID == holeID)
 				{
 					return kvp.Value[i];
 				}
@@ -114,7 +114,7 @@ public class GroundBlock : MonoBehaviour
 	{
 		init();
 		HoleCollider hc = getHoleCollider(boxColl);
-		hc.isNeededByHole = holeID;
+		hc.neededByHoleID = holeID;
 	}
 
 	/// <summary>
@@ -146,22 +146,22 @@ public class GroundBlock : MonoBehaviour
 			hc.box.enabled = false;
 		}
 
-		if(!dict.ContainsKey(holeID))
+		if(!collidersByHoleID.ContainsKey(holeID))
 		{
 			return;
 		}
 
-		List<HoleCollider> hcList = dict[0];
+		List<HoleCollider> originalColliders = collidersByHoleID[0];
 
-		for(int i = 0; i < hcList.Count; i++)
+		for(int i = 0; i < originalColliders.Count; i++)
 		{
-			hcList[i].box.enabled = false;
+			originalColliders[i].box.enabled = false;
 		}
 
-		List<HoleCollider> hcList2 = dict[holeID];
-		for(int i = 0; i < hcList2.Count; i++)
+		List<HoleCollider> holeColliders = collidersByHoleID[holeID];
+		for(int i = 0; i < holeColliders.Count; i++)
 		{
-			hcList2[i].box.enabled = true;
+			holeColliders[i].box.enabled = true;
 		}
 	}
 
@@ -171,17 +171,17 @@ public class GroundBlock : MonoBehaviour
 	{
 		// All colliders go off before key 0 comes back. Reversing the order would leave every
 		// collider disabled.
-		foreach(KeyValuePair<int, List<HoleCollider>> kvp in dict)
+		foreach(KeyValuePair<int, List<HoleCollider>> kvp in collidersByHoleID)
 		{
 			for(int i = 0; i < kvp.Value.Count; i++)
 			{
 				kvp.Value[i].box.enabled = false;
 			}
 		}
-		List<HoleCollider> hcList2 = dict[0];
-		for(int i = 0; i < hcList2.Count; i++)
+		List<HoleCollider> originalColliders = collidersByHoleID[0];
+		for(int i = 0; i < originalColliders.Count; i++)
 		{
-			hcList2[i].box.enabled = true;
+			originalColliders[i].box.enabled = true;
 		}
 	}
 

@@ -24,7 +24,7 @@ public class GroundCheck : MonoBehaviour
 
 	public bool isTouchingGround(LayerMask lm)
 	{
-		return (bool)Physics2D.Linecast(transform.position, lineEnding.position, lm);
+		return Physics2D.Linecast(transform.position, lineEnding.position, lm);
 	}
 
 	public GameObject getWhatIAmTouching(LayerMask lm)

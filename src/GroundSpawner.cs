@@ -34,13 +34,13 @@ public class GroundSpawner : MonoBehaviour {
 	{
 	}
 
-	Vector2[] SpriteLocalToWorld(Sprite sp, GameObject ho)
+	Vector2[] SpriteLocalToWorld(Sprite sprite, GameObject owner)
 	{
-		Vector3 offset = ho.transform.position;
-		Vector2[] vec = new Vector2[2];
-		vec[0] = offset+sp.bounds.min;
-		vec[1] = offset+sp.bounds.max;
-		return vec;
+		Vector3 offset = owner.transform.position;
+		Vector2[] corners = new Vector2[2];
+		corners[0] = offset+sprite.bounds.min;
+		corners[1] = offset+sprite.bounds.max;
+		return corners;
 	}
 	
 	public void spawnGroundBeneathPosition(Vector3 spawnPosition)
@@ -50,9 +50,9 @@ public class GroundSpawner : MonoBehaviour {
 			// Eleven tiles from i = -5 to 5, spaced 0.36 apart, so they span 3.6 units centred on
 			// spawnPosition.x and sit 10 units below the camera.
 			Vector3 spawnAt = new Vector3(spawnPosition.x,Camera.main.transform.localPosition.y-10,20);
-			spawnAt.x += 0.36f*(float)i;
-			GameObject SpawnedObject =  Instantiate(Resources.Load<GameObject>("MidlleSquareTest2"), spawnAt, Quaternion.identity) as GameObject;
-			SpawnedObject.transform.localScale = new Vector3(0.3623308f,0.3598543f,1);
+			spawnAt.x += 0.36f*i;
+			GameObject groundTile =  Instantiate(Resources.Load<GameObject>("MidlleSquareTest2"), spawnAt, Quaternion.identity) as GameObject;
+			groundTile.transform.localScale = new Vector3(0.3623308f,0.3598543f,1);
 		}
 	}
 }

@@ -22,24 +22,24 @@ public class HoleBehaviour : MonoBehaviour {
 
 		public BoxCoords(Transform boxTransform,BoxCollider2D myBox,bool withRespectToScale=false)
 		{
-			// The name notwithstanding, this holds the box centre in world space.
-			Vector2 bottomLeftRelativeToRotationCenter = new Vector2(boxTransform.position.x+myBox.center.x,boxTransform.position.y+myBox.center.y);
+			// The box centre in world space.
+			Vector2 boxCenter = new Vector2(boxTransform.position.x+myBox.center.x,boxTransform.position.y+myBox.center.y);
 			Vector2 offsetForCoordinates;
 
 			if(withRespectToScale)
 			{
 				// Example: size 2 with localScale.x 0.5 gives a width of 1; the centre offset is scaled too.
-				bottomLeftRelativeToRotationCenter = new Vector2(boxTransform.position.x+myBox.center.x*boxTransform.localScale.x,boxTransform.position.y+myBox.center.y*boxTransform.localScale.y);
+				boxCenter = new Vector2(boxTransform.position.x+myBox.center.x*boxTransform.localScale.x,boxTransform.position.y+myBox.center.y*boxTransform.localScale.y);
 				offsetForCoordinates = new Vector2(myBox.size.x*boxTransform.localScale.x,myBox.size.y*boxTransform.localScale.y);
 			}
 			else
 			{
 				offsetForCoordinates = myBox.size;
 			}
-			this.leftTop = new Vector2(bottomLeftRelativeToRotationCenter.x -offsetForCoordinates.x/2,bottomLeftRelativeToRotationCenter.y + offsetForCoordinates.y/2);
-			this.rightBottom = new Vector2(bottomLeftRelativeToRotationCenter.x + offsetForCoordinates.x/2,bottomLeftRelativeToRotationCenter.y - offsetForCoordinates.y/2);
-			this.leftBottom = new Vector2(bottomLeftRelativeToRotationCenter.x -offsetForCoordinates.x/2,bottomLeftRelativeToRotationCenter.y - offsetForCoordinates.y/2);
-			this.rightTop = new Vector2(bottomLeftRelativeToRotationCenter.x + offsetForCoordinates.x/2,bottomLeftRelativeToRotationCenter.y + offsetForCoordinates.y/2);
+			this.leftTop = new Vector2(boxCenter.x -offsetForCoordinates.x/2,boxCenter.y + offsetForCoordinates.y/2);
+			this.rightBottom = new Vector2(boxCenter.x + offsetForCoordinates.x/2,boxCenter.y - offsetForCoordinates.y/2);
+			this.leftBottom = new Vector2(boxCenter.x -offsetForCoordinates.x/2,boxCenter.y - offsetForCoordinates.y/2);
+			this.rightTop = new Vector2(boxCenter.x + offsetForCoordinates.x/2,boxCenter.y + offsetForCoordinates.y/2);
 		}
 
 		//copy contructor
@@ -109,76 +109,76 @@ public class HoleBehaviour : MonoBehaviour {
 		if(GetComponent<BoxCollider2D>() == null)
 			return;
 
-		BoxCoords thisCoordsLocal = new BoxCoords(transform,GetComponent<BoxCollider2D>(),true);
+		BoxCoords holeCoords = new BoxCoords(transform,GetComponent<BoxCollider2D>(),true);
 		BoxCollider2DParams boxParams;
-		Collider2D[] intersects = Physics2D.OverlapAreaAll(thisCoordsLocal.leftTop, thisCoordsLocal.rightBottom, superGroundLayerMask);
+		Collider2D[] intersects = Physics2D.OverlapAreaAll(holeCoords.leftTop, holeCoords.rightBottom, superGroundLayerMask);
 		for (int i = 0; i < intersects.Length; i++) {
 			//if animated triggers coz of spriterenderer
 			if(intersects[i].gameObject.GetComponent<SpriteRenderer>() != null || !intersects[i].enabled)
 				continue;
-			BoxCollider2D colBox2 = null;
-			// The cast throws for non-box colliders; the empty catch leaves colBox2 null so they
+			BoxCollider2D groundBox = null;
+			// The cast throws for non-box colliders; the empty catch leaves groundBox null so they
 			// are skipped.
 			try	{
-				colBox2 = (BoxCollider2D)intersects[i];
+				groundBox = (BoxCollider2D)intersects[i];
 			} catch {
 				
 			}
-			if(colBox2 == null)
+			if(groundBox == null)
 				continue;
 			
-			BoxCoords someCoordsLocal = new BoxCoords(colBox2.transform,colBox2,true);
-			drawDiagonal(thisCoordsLocal,Color.yellow);drawDiagonal(someCoordsLocal,Color.blue);
+			BoxCoords groundCoords = new BoxCoords(groundBox.transform,groundBox,true);
+			drawDiagonal(holeCoords,Color.yellow);drawDiagonal(groundCoords,Color.blue);
 			// The hole lies inside the ground box, so the ground is split into a left piece and a
 			// right piece.
-			if(thisCoordsLocal.leftTop.x > someCoordsLocal.leftTop.x && thisCoordsLocal.rightTop.x < someCoordsLocal.rightTop.x)
+			if(holeCoords.leftTop.x > groundCoords.leftTop.x && holeCoords.rightTop.x < groundCoords.rightTop.x)
 			{
-				BoxCoords sandwichLocalCoords = new BoxCoords(someCoordsLocal);
-				someCoordsLocal.rightTop.x = thisCoordsLocal.leftTop.x;
-				someCoordsLocal.rightBottom.x = thisCoordsLocal.leftBottom.x;
-				boxParams = someCoordsLocal.getBoxParamsForTransform(colBox2.transform);
-				addBoxColliderToGroundBlock(colBox2.transform,boxParams);
-				sandwichLocalCoords.leftTop.x = thisCoordsLocal.rightTop.x;
-				sandwichLocalCoords.leftBottom.x = thisCoordsLocal.rightBottom.x;
-				boxParams = sandwichLocalCoords.getBoxParamsForTransform(colBox2.transform);
-				addBoxColliderToGroundBlock(colBox2.transform,boxParams);
-				markThisAsUsed(colBox2);
+				BoxCoords rightPieceCoords = new BoxCoords(groundCoords);
+				groundCoords.rightTop.x = holeCoords.leftTop.x;
+				groundCoords.rightBottom.x = holeCoords.leftBottom.x;
+				boxParams = groundCoords.getBoxParamsForTransform(groundBox.transform);
+				addBoxColliderToGroundBlock(groundBox.transform,boxParams);
+				rightPieceCoords.leftTop.x = holeCoords.rightTop.x;
+				rightPieceCoords.leftBottom.x = holeCoords.rightBottom.x;
+				boxParams = rightPieceCoords.getBoxParamsForTransform(groundBox.transform);
+				addBoxColliderToGroundBlock(groundBox.transform,boxParams);
+				markThisAsUsed(groundBox);
 				
 			}
-			else if(thisCoordsLocal.leftTop.x < someCoordsLocal.leftTop.x && thisCoordsLocal.rightTop.x > someCoordsLocal.rightTop.x)
+			else if(holeCoords.leftTop.x < groundCoords.leftTop.x && holeCoords.rightTop.x > groundCoords.rightTop.x)
 			{
-				drawDiagonal(someCoordsLocal,Color.yellow);
-				colBox2.enabled = false;
-				markThisAsUsed(colBox2);
+				drawDiagonal(groundCoords,Color.yellow);
+				groundBox.enabled = false;
+				markThisAsUsed(groundBox);
 			}
-			else if(thisCoordsLocal.leftTop.x < someCoordsLocal.leftTop.x)
+			else if(holeCoords.leftTop.x < groundCoords.leftTop.x)
 			{
-				drawDiagonal(someCoordsLocal,Color.yellow);
-				someCoordsLocal.leftTop.x = thisCoordsLocal.rightTop.x;
-				someCoordsLocal.leftBottom.x = thisCoordsLocal.rightBottom.x;
-				drawDiagonal(someCoordsLocal,Color.blue);
-				boxParams = someCoordsLocal.getBoxParamsForTransform(colBox2.transform);
-				addBoxColliderToGroundBlock(colBox2.transform,boxParams);
-				markThisAsUsed(colBox2);
+				drawDiagonal(groundCoords,Color.yellow);
+				groundCoords.leftTop.x = holeCoords.rightTop.x;
+				groundCoords.leftBottom.x = holeCoords.rightBottom.x;
+				drawDiagonal(groundCoords,Color.blue);
+				boxParams = groundCoords.getBoxParamsForTransform(groundBox.transform);
+				addBoxColliderToGroundBlock(groundBox.transform,boxParams);
+				markThisAsUsed(groundBox);
 				//cut left hard
 			}
-			else if(thisCoordsLocal.rightTop.x > someCoordsLocal.rightTop.x)
+			else if(holeCoords.rightTop.x > groundCoords.rightTop.x)
 			{
-				drawDiagonal(someCoordsLocal,Color.yellow);
-				someCoordsLocal.rightTop.x = thisCoordsLocal.leftTop.x;
-				someCoordsLocal.rightBottom.x = thisCoordsLocal.leftBottom.x;
-				drawDiagonal(someCoordsLocal,Color.blue);
-				boxParams = someCoordsLocal.getBoxParamsForTransform(colBox2.transform);
-				addBoxColliderToGroundBlock(colBox2.transform,boxParams);
-				markThisAsUsed(colBox2);
+				drawDiagonal(groundCoords,Color.yellow);
+				groundCoords.rightTop.x = holeCoords.leftTop.x;
+				groundCoords.rightBottom.x = holeCoords.leftBottom.x;
+				drawDiagonal(groundCoords,Color.blue);
+				boxParams = groundCoords.getBoxParamsForTransform(groundBox.transform);
+				addBoxColliderToGroundBlock(groundBox.transform,boxParams);
+				markThisAsUsed(groundBox);
 				//cut right hard
 			}
 		}
 	}
 	
-	private void markThisAsUsed(BoxCollider2D bc2)
+	private void markThisAsUsed(BoxCollider2D groundBox)
 	{
-		groundBlock.markThisAsUsed (GetInstanceID (), bc2);
+		groundBlock.markThisAsUsed (GetInstanceID (), groundBox);
 	}
 	
 	public void addBoxColliderToGroundBlock(Transform groundBlockTransform,HoleBehaviour.BoxCollider2DParams boxParams)

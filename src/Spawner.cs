@@ -197,12 +197,10 @@ public class Spawner : MonoBehaviour {
 		
 		// currentPosX is the anchor for the parts. Only parts with a distanceAfter of zero or more
 		// move it forward.
-		float previousPartWidthAndMargin = currentPosX;
 		while (manualLevelParts.Count > 0){
 			GameObject goToSpawn = null;
 
-			LevelPart currentLevelPart = new LevelPart();
-			currentLevelPart = manualLevelParts.Dequeue();
+			LevelPart currentLevelPart = manualLevelParts.Dequeue();
 
             string levelPartPath = "LevelParts/jumpBlocks_" + currentLevelPart.prefabEnding;
             goToSpawn = Resources.Load<GameObject>(levelPartPath);
@@ -220,33 +218,33 @@ public class Spawner : MonoBehaviour {
                 if (prefabInstance.collider != null){
                     widthOfPart = prefabInstance.collider.bounds.size.x;
 				}
-				bool movingFromEnemyStartPos = true;
+				bool advancesPosition = true;
 				
 				int distanceToNext = currentLevelPart.distanceAfter;
 				
-				float previousPartWidthAndMargin2 = 0;
-				float widthPieces = 0;
+				float gapOrOffset = 0;
+				float widthWithGap = 0;
 				
 				// A distanceAfter of 0 falls back to the level's minimum gap. A positive value is
 				// reduced by 1 and a negative one is moved 1 toward zero, so 3 gives a gap of 2
 				// and -4 gives an offset of 3.
 				if (distanceToNext == 0){
 					distanceToNext = currentDRANERIXLevel.minDistanceBetweenObstacles;
-					previousPartWidthAndMargin2 = distanceToNext;
+					gapOrOffset = distanceToNext;
 					
-					widthPieces = widthOfPart + distanceToNext;
+					widthWithGap = widthOfPart + distanceToNext;
 				}
 				else if (distanceToNext > 0){
-					movingFromEnemyStartPos = true;
+					advancesPosition = true;
 					distanceToNext--;
-					previousPartWidthAndMargin2 = distanceToNext;
-					widthPieces = widthOfPart + distanceToNext;
+					gapOrOffset = distanceToNext;
+					widthWithGap = widthOfPart + distanceToNext;
 				}
 				else{
-					movingFromEnemyStartPos = false;
+					advancesPosition = false;
 					distanceToNext++;
-					previousPartWidthAndMargin2 = Mathf.Abs(distanceToNext);
-					widthPieces = previousPartWidthAndMargin2;
+					gapOrOffset = Mathf.Abs(distanceToNext);
+					widthWithGap = gapOrOffset;
 				}
 				
 				float xpos = 0;
@@ -254,14 +252,14 @@ public class Spawner : MonoBehaviour {
 				// A part is placed one step behind its own width: it sits where the previous
 				// positive part's width and gap end. For example, with a start of 0, a part 20
 				// wide with distanceAfter 3 goes at 0, and the next positive part goes at 22.
-				if (movingFromEnemyStartPos){
+				if (advancesPosition){
 					currentPosX += lastPositivePartWidthAndMargin;
-					lastPositivePartWidthAndMargin = widthPieces;
+					lastPositivePartWidthAndMargin = widthWithGap;
 					
 					xpos = currentPosX;
 				}
 				else{
-					xpos = currentPosX + previousPartWidthAndMargin2;
+					xpos = currentPosX + gapOrOffset;
 				}
 
 				prefabInstance.transform.localPosition = Vector3.zero;
@@ -376,15 +374,15 @@ public class Spawner : MonoBehaviour {
 	}
 	
 	public void setCollectablesFromPlaceholders(GameObject prefabInstance, LevelPart levelPart){
-		PlaceholderCollectable[] placeholderC = prefabInstance.GetComponentsInChildren<PlaceholderCollectable>(true);
-		if (placeholderC == null){
+		PlaceholderCollectable[] placeholders = prefabInstance.GetComponentsInChildren<PlaceholderCollectable>(true);
+		if (placeholders == null){
 			return;
 		}
 		// Placeholders are matched to levelPart.collectables by order from left to right. Any
 		// placeholder past the end of that array stays in the scene as it is.
-		placeholderC = placeholderC.OrderBy(x => x.transform.position.x).ToArray();
-		for (int i = 0; i < placeholderC.Length; i++){
-			PlaceholderCollectable placeholder = placeholderC[i];
+		placeholders = placeholders.OrderBy(x => x.transform.position.x).ToArray();
+		for (int i = 0; i < placeholders.Length; i++){
+			PlaceholderCollectable placeholder = placeholders[i];
 			if (levelPart.collectables != null && levelPart.collectables.Length > i){
 				LevelPart.CollectableType colType = levelPart.collectables[i];
 				Vector3 pos = placeholder.transform.position;
@@ -392,70 +390,70 @@ public class Spawner : MonoBehaviour {
 				// The placeholder is destroyed even when its type is Empty or the key is withheld,
 				// so that slot then stays empty.
 				Destroy(placeholder.gameObject);
-				GameObject collectableInstance = null;
+				GameObject collectablePrefab = null;
 				if (colType.Equals(LevelPart.CollectableType.Empty)){
-					collectableInstance = null;
+					collectablePrefab = null;
 				}
 				else if (colType.Equals(LevelPart.CollectableType.NinjaCoin)){
-					collectableInstance = ninjaCoinPrefab;
+					collectablePrefab = ninjaCoinPrefab;
 				}
 				else if (colType.Equals(LevelPart.CollectableType.PotionFloating)){
-					collectableInstance = potionFloatingPrefab;
+					collectablePrefab = potionFloatingPrefab;
 				}
 				else if (colType.Equals(LevelPart.CollectableType.PotionSolid)){
-					collectableInstance = potionSolidPrefab;
+					collectablePrefab = potionSolidPrefab;
 				}
 				else if (colType.Equals(LevelPart.CollectableType.DNAFloating)){
-					collectableInstance = dnaFloatingPrefab;
+					collectablePrefab = dnaFloatingPrefab;
 				}
 				else if (colType.Equals(LevelPart.CollectableType.DNASolid)){
-					collectableInstance = dnaSolidPrefab;
+					collectablePrefab = dnaSolidPrefab;
 				}
 				else if (colType.Equals(LevelPart.CollectableType.SilverKey)){
 					// A key appears only if the player has not collected this level's key yet, or
 					// in testing mode. If the key list is null, the key is withheld.
 					if ((UserData.Instance.silverKeysForLevels != null && !H.oIntListContains(UserData.Instance.silverKeysForLevels, currentDRANERIXLevel.levelNumber)) || FirstRunningScriptLevelScene.isInSomeTestingMode() ){
-						collectableInstance = silverKeyPrefab;
+						collectablePrefab = silverKeyPrefab;
 					}
 				}
 				else if (colType.Equals(LevelPart.CollectableType.GoldKey)){
 					if ((UserData.Instance.goldKeysForLevels != null && !H.oIntListContains(UserData.Instance.goldKeysForLevels, currentDRANERIXLevel.levelNumber)) || FirstRunningScriptLevelScene.isInSomeTestingMode() ){
-						collectableInstance = goldKeyPrefab;
+						collectablePrefab = goldKeyPrefab;
 					}
 				}
 				else if (colType.Equals(LevelPart.CollectableType.AcidShield)){
-					collectableInstance = AcidShieldPrefab;
+					collectablePrefab = AcidShieldPrefab;
 				}
 				else if (colType.Equals(LevelPart.CollectableType.DamageShield)){
-					collectableInstance = DamageShieldPrefab;
+					collectablePrefab = DamageShieldPrefab;
 				}
 				else if (colType.Equals(LevelPart.CollectableType.ExtraHeart)){
-					collectableInstance = ExtraHeartPrefab;
+					collectablePrefab = ExtraHeartPrefab;
 				}
 				else if (colType.Equals(LevelPart.CollectableType.FastRun)){
-					collectableInstance = FastRunPrefab;
+					collectablePrefab = FastRunPrefab;
 				}
 				else if (colType.Equals(LevelPart.CollectableType.FireShield)){
-					collectableInstance = FireShieldPrefab;
+					collectablePrefab = FireShieldPrefab;
 				}
 				else if (colType.Equals(LevelPart.CollectableType.InfJumps)){
-					collectableInstance = InfJumpsPrefab;
+					collectablePrefab = InfJumpsPrefab;
 				}
 				else if (colType.Equals(LevelPart.CollectableType.ItemMagnet)){
-					collectableInstance = ItemMagnetPrefab;
+					collectablePrefab = ItemMagnetPrefab;
 				}
 				else if (colType.Equals(LevelPart.CollectableType.LighnShield)){
-					collectableInstance = LighnShieldPrefab;
+					collectablePrefab = LighnShieldPrefab;
 				}
 				else if (colType.Equals(LevelPart.CollectableType.ThrowingStars)){
-					collectableInstance = ThrowingStarsPrefab;
+					collectablePrefab = ThrowingStarsPrefab;
 				}
 				else if (colType.Equals(LevelPart.CollectableType.SlowTime)){
-					collectableInstance = SlowTimePrefab;
+					collectablePrefab = SlowTimePrefab;
 				}
 
-				if (collectableInstance != null){
-					GameObject newCollectableInstance = (GameObject)Instantiate(collectableInstance, pos, collectableInstance.transform.rotation);
+				if (collectablePrefab != null){
+					GameObject newCollectableInstance = (GameObject)Instantiate(collectablePrefab, pos, collectablePrefab.transform.rotation);
 					newCollectableInstance.transform.parent = parent;
 				}
 			}
@@ -472,25 +470,25 @@ public class Spawner : MonoBehaviour {
 		}
 		// A part is switched on once the spawner's x reaches the part's left position.
 		if (this.transform.position.x >= levelPartsInScene.Peek().gameObjectToSpawn.transform.position.x){
-			LevelPartAndGameObject tempLPGO = levelPartsInScene.Dequeue();
-			GameObject tgo = tempLPGO.gameObjectToSpawn;
+			LevelPartAndGameObject partToActivate = levelPartsInScene.Dequeue();
+			GameObject partObject = partToActivate.gameObjectToSpawn;
 
 			// Parts whose first child is the GlobalStates container, and which have content, are
 			// filled in over several frames instead of all at once.
-			if ((tgo.transform.childCount > 0) && tgo.transform.GetChild(0).name.Equals(GlobalStates.GameObjectString)){
-				if (tgo.transform.GetChild(0).childCount > 0){
-					H.SetActiveLevelPart(tgo, false);
-					tgo.SetActive(true);
-					StartCoroutine(activeGameobjectSlowly(tgo));
+			if ((partObject.transform.childCount > 0) && partObject.transform.GetChild(0).name.Equals(GlobalStates.GameObjectString)){
+				if (partObject.transform.GetChild(0).childCount > 0){
+					H.SetActiveLevelPart(partObject, false);
+					partObject.SetActive(true);
+					StartCoroutine(activeGameobjectSlowly(partObject));
 				}
 				else{
-					tgo.SetActive(true);
+					partObject.SetActive(true);
 				}
 			}
 			else{
-                tgo.SetActive(true);
+                partObject.SetActive(true);
             }
-			levelPartsSpawned.Add(tempLPGO);
+			levelPartsSpawned.Add(partToActivate);
 		}
 	}
 
@@ -505,9 +503,9 @@ public class Spawner : MonoBehaviour {
         Camera.main.backgroundColor = new Color(0.9296875f, 0.9296875f, 0.9296875f, 1f) * toColor;
 	}
 
-	void deactivateObjectToSpawn(GameObject gameObject){
-		gameObject.SetActive(false);
-		GameObject child = gameObject.transform.GetChild(0).gameObject;
+	void deactivateObjectToSpawn(GameObject part){
+		part.SetActive(false);
+		GameObject child = part.transform.GetChild(0).gameObject;
 		child.SetActive(false);
 		foreach(Transform childTrans in child.transform){
 			childTrans.gameObject.SetActive(false);
@@ -518,9 +516,9 @@ public class Spawner : MonoBehaviour {
 	/// Switches on the container and then its children one per frame, from left to right. It gives
 	/// up as soon as SPAWN_ITEMS is turned off.
 	/// </summary>
-	IEnumerator activeGameobjectSlowly(GameObject gameObject){
+	IEnumerator activeGameobjectSlowly(GameObject part){
 		yield return null;
-		GameObject firstChild = gameObject.transform.GetChild(0).gameObject;
+		GameObject firstChild = part.transform.GetChild(0).gameObject;
 		firstChild.SetActive(true);
 		yield return null;
 		
@@ -585,23 +583,23 @@ public class Spawner : MonoBehaviour {
 	}
 	
 	public void disableLevelPartsBehindPlayer(float howMuchBehind = 0){
-		float dear = levelController.characterBehaviour.transform.position.x - howMuchBehind;
+		float deactivateLeftOfX = levelController.characterBehaviour.transform.position.x - howMuchBehind;
 		
 		
-		GameObject spawnedObjectgo = levelController.spawnedObjects;
-		for (int i = 0; i < spawnedObjectgo.transform.childCount; i++){
-			Transform child = spawnedObjectgo.transform.GetChild(i);
+		GameObject spawnedObjects = levelController.spawnedObjects;
+		for (int i = 0; i < spawnedObjects.transform.childCount; i++){
+			Transform child = spawnedObjects.transform.GetChild(i);
 
-			float widthPow = 0;
+			float childWidth = 0;
 			if (child.collider != null){
-				widthPow = child.collider.bounds.size.x;
+				childWidth = child.collider.bounds.size.x;
 			}
 
 			// A child counts as behind the player only when its right edge, worked out from its
 			// collider width, lies behind the player's x minus howMuchBehind.
-			float xPosDeactivate = child.position.x + widthPow;
+			float xPosDeactivate = child.position.x + childWidth;
 			
-			if (xPosDeactivate < dear && child.gameObject != null){
+			if (xPosDeactivate < deactivateLeftOfX && child.gameObject != null){
 				child.gameObject.SetActive(false);
 			}
 		}
@@ -614,9 +612,9 @@ public class Spawner : MonoBehaviour {
 	}
 	
 	public void disableLevelParts(){
-		GameObject spawnedObjectgo = levelController.spawnedObjects;
-		for (int i = 0; i < spawnedObjectgo.transform.childCount; i++){
-			Transform child = spawnedObjectgo.transform.GetChild(i);
+		GameObject spawnedObjects = levelController.spawnedObjects;
+		for (int i = 0; i < spawnedObjects.transform.childCount; i++){
+			Transform child = spawnedObjects.transform.GetChild(i);
 			
 			if (child.gameObject != null){
 				child.gameObject.SetActive(false);
@@ -675,13 +673,13 @@ public class Spawner : MonoBehaviour {
 	public Transform getFirstInSequence(GameObject lastKiller){
 		// This reads index 0 before the checkpoint check, so levelPartsSpawned must not be empty,
 		// even when a checkpoint is set.
-		LevelPartAndGameObject lpago = levelPartsSpawned[0];
+		LevelPartAndGameObject firstSpawnedPart = levelPartsSpawned[0];
 
 		if (lastCheckpoint != null){
 			return lastCheckpoint.transform;
 		}
 
-		return lpago.gameObjectToSpawn.transform;
+		return firstSpawnedPart.gameObjectToSpawn.transform;
 	}
 
 	/// <summary>

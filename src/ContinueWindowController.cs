@@ -132,7 +132,7 @@ public class ContinueWindowController : MonoBehaviour {
 
 	public void resetAdsLeftToWatch() {
 		// Must be called at the start of each run; showFillUpLifeWindow only reads this counter.
-		adsLeftThisRun = (int) RemoteSettings.videoAdsPerRun;
+		adsLeftThisRun = RemoteSettings.videoAdsPerRun;
 	}
 
 	public void showFillUpLifeWindow(bool freeToContinue = false) {

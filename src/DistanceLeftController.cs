@@ -27,14 +27,13 @@ public class DistanceLeftController : MonoBehaviour {
 		if (hasStarted) {
 			if (Settings.@get().SPAWN_ITEMS) {
 				if (!isAnimating) {
-					// Despite its name this holds metersLeft minus distanceOffset, clamped at
-					// zero. A banner shows when it is a nonzero multiple of metersInterval, e.g.
+					// Clamped at zero. A banner shows when it is a nonzero multiple of metersInterval, e.g.
 					// 215 left, offset 15, interval 100 gives 200, and not within
 					// secondsBetweenMin of the last one.
-					int metersSinceStart = levelController.metersLeft - distanceOffset;
-					metersSinceStart = Mathf.Clamp(metersSinceStart, 0, 99999999);
+					int metersLeftPastOffset = levelController.metersLeft - distanceOffset;
+					metersLeftPastOffset = Mathf.Clamp(metersLeftPastOffset, 0, 99999999);
 					// metersInterval must be nonzero or the modulo throws.
-					if (metersSinceStart != 0 && (metersSinceStart % metersInterval == 0)) {
+					if (metersLeftPastOffset != 0 && (metersLeftPastOffset % metersInterval == 0)) {
 						if (Time.timeSinceLevelLoad - lastTimeShown > secondsBetweenMin) {
 							lastTimeShown = Time.timeSinceLevelLoad;
 							// lastTimeShown also stops the same meter value from firing again on

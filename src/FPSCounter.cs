@@ -88,7 +88,7 @@ public class FPSCounter : MonoBehaviour
 			if(changeToDynamicFPS){
 				targetFPS = 30;
 				pauseLimit = targetFPS/2;
-				H.setTargetFPS(30);
+				H.setTargetFPS(targetFPS);
 			}
 		}
 	}

@@ -59,7 +59,7 @@ public class FluffyBehaviour : MonoBehaviour
 		{
 			// Random.Range(0,10) returns 0 to 9, so jumpChance 2 gives a 2 in 10 chance of jumping
 			// this round.
-			jumpWhileHappy = Random.Range(0,10) < jumpChance ? true : false;
+			jumpWhileHappy = Random.Range(0,10) < jumpChance;
 			animator.SetBool(GlobalStates.fluffyHappyJumpAnimationString,jumpWhileHappy);
 			invokeMaybeJump(Random.Range(2f,4f));
 		}
@@ -248,19 +248,16 @@ public class FluffyBehaviour : MonoBehaviour
 
 	IEnumerator spawnPotionsLeft(float yOffset=0)
 	{
-		// spawnAt is computed but never used; the label is placed by local position below.
-		Vector3 spawnAt = transform.position + positionForPotionsLeft;
-		spawnAt.y += yOffset;
 		potionsLeftGameObject = Instantiate(Resources.Load<GameObject>("FluffyPotionsLeft")) as GameObject;
 		potionsLeftGameObject.transform.parent = transform;
 		yield return null;
 		
 		// Example: yOffset -1.4 puts the label at local y -0.679 - 1.4 = -2.079.
-		Vector3 tmpPos = positionForPotionsLeft;
-		tmpPos.y += yOffset;
+		Vector3 labelLocalPosition = positionForPotionsLeft;
+		labelLocalPosition.y += yOffset;
 		potionsLeftGameObject.transform.localScale = Vector3.one;
 		potionsLeftGameObject.transform.localRotation = Quaternion.identity;
-		potionsLeftGameObject.transform.localPosition = tmpPos;
+		potionsLeftGameObject.transform.localPosition = labelLocalPosition;
 		
 		potionsReqLeftTextMesh = potionsLeftGameObject.transform.GetComponentInChildren<TextMesh>();
 		updatePotionsReqLeftLabel();
@@ -300,16 +297,16 @@ public class FluffyBehaviour : MonoBehaviour
 		
 		SetLayerRecursively(gameObject,LayerMask.NameToLayer("UI"));
 	}
-	private void SetLayerRecursively(GameObject obj, int newLayer)
+	private void SetLayerRecursively(GameObject root, int newLayer)
 	{
-		if (null == obj)
+		if (null == root)
 		{
 			return;
 		}
 		
-		obj.layer = newLayer;
+		root.layer = newLayer;
 		
-		foreach (Transform child in obj.transform)
+		foreach (Transform child in root.transform)
 		{
 			if (null == child)
 			{

@@ -5,7 +5,7 @@ using UnityEngine;
 /// </summary>
 public class Life : MonoBehaviour {
 
-	private UISprite activeSprite;
+	private UISprite sprite;
 
 	public string emptySpriteName;
 	public string activeSpriteName;
@@ -14,7 +14,7 @@ public class Life : MonoBehaviour {
 	private bool isAlive = false;
 	// The sprite is looked up in Awake, as LifeManager may call setAlive before this Start runs.
 	void Awake () {
-		activeSprite = GetComponent<UISprite>();
+		sprite = GetComponent<UISprite>();
 	}
 
 	void Start () {
@@ -24,9 +24,9 @@ public class Life : MonoBehaviour {
 	public void setAlive(bool alive) {
 		isAlive = alive;
 		if (alive) {
-			activeSprite.spriteName = activeSpriteName;
+			sprite.spriteName = activeSpriteName;
 		} else {
-			activeSprite.spriteName = emptySpriteName;
+			sprite.spriteName = emptySpriteName;
 		}
 	}
 

@@ -65,13 +65,13 @@ public class MovingPlatform : MonoBehaviour {
 					}
 				}
 				
-				Vector3 speed = new Vector3(directionSpeedX * Time.deltaTime,
-				                            directionSpeedY * Time.deltaTime,
-				                            0f);
+				Vector3 step = new Vector3(directionSpeedX * Time.deltaTime,
+				                           directionSpeedY * Time.deltaTime,
+				                           0f);
 				
-				transform.Translate(speed);
-				movedX += speed.x;
-				movedY += speed.y;
+				transform.Translate(step);
+				movedX += step.x;
+				movedY += step.y;
 			}
 		}
 	}

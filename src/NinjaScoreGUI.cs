@@ -46,8 +46,7 @@ public class NinjaScoreGUI : MonoBehaviour {
 	
 	public void comboIncreased()
 	{
-		// The combo value is truncated to int for display.
-		lastUpdatedComboNumber = (int)levelController.characterBehaviour.combo;
+		lastUpdatedComboNumber = levelController.characterBehaviour.combo;
 		comboLabel.text = lastUpdatedComboNumber.ToString() + GlobalStates.MultiplierString;
 		
 		comboAlphaTween.ResetToBeginning();
@@ -90,7 +89,7 @@ public class NinjaScoreGUI : MonoBehaviour {
 		levelController.characterBehaviour.combo = 0;
 		levelController.characterBehaviour.gainedComboX=0;
 		
-		lastUpdatedComboNumber = (int)levelController.characterBehaviour.combo;
+		lastUpdatedComboNumber = levelController.characterBehaviour.combo;
 		comboLabel.text = string.Empty;
 		
 		comboAlphaTween.ResetToBeginning();
@@ -105,7 +104,7 @@ public class NinjaScoreGUI : MonoBehaviour {
 	
 	void updateTotalScore()
 	{
-		totalScoreTarget = (int)levelController.characterBehaviour.ninjaBonusTotal;
+		totalScoreTarget = levelController.characterBehaviour.ninjaBonusTotal;
 		
 		// Nothing to animate once the shown value has reached the target.
 		if(totalScoreTarget == lastUpdatedTotalScore)

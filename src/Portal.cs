@@ -19,7 +19,7 @@ public class Portal : MonoBehaviour {
 	public float camMoveTime = 1.0f;
 
 	CharacterBehaviour characterBehaviour;
-	bool forceVelocityOnLateUpdate = false;
+	bool pinPlayerInFixedUpdate = false;
 	Vector3 forceThisPosition;
 
 	void Start() {
@@ -37,16 +37,16 @@ public class Portal : MonoBehaviour {
 		}
 		if ( (whatLayersToCollideWith.value & (1 << other.gameObject.layer)) != 0 && !characterBehaviour.isDeadOrLostLife()) {
 			
-			GameObject retGo = other.gameObject;
+			GameObject objectToTeleport = other.gameObject;
 
 			if (other.gameObject.layer == LayerMask.NameToLayer(GlobalStates.CharacterLayerString)) {
 				// Player colliders sit on body parts, so the owning character is resolved through
 				// Bodypart.
-				retGo = other.gameObject.GetComponent<Bodypart>().cb.gameObject;
+				objectToTeleport = other.gameObject.GetComponent<Bodypart>().cb.gameObject;
 				StartCoroutine(teleportPlayerWithDelay());
 			}
 			else {
-				StartCoroutine(teleportObjectWithDelay(retGo));
+				StartCoroutine(teleportObjectWithDelay(objectToTeleport));
 			}
 
 		}
@@ -81,7 +81,7 @@ public class Portal : MonoBehaviour {
 	/// </summary>
 	void FixedUpdate()
 	{
-		if (forceVelocityOnLateUpdate)
+		if (pinPlayerInFixedUpdate)
 		{
 			characterBehaviour.rigidbody2D.velocity = Vector2.zero;
 			characterBehaviour.transform.position = forceThisPosition;
@@ -134,12 +134,12 @@ public class Portal : MonoBehaviour {
 			characterBehaviour.chargingGlideChanged(false);
 			characterBehaviour.levelController.noInputButStillShowControls = true;
 
-			Vector2 vel;
+			Vector2 velocityAfterTeleport;
 			if (setExitVelocity) {
-				vel = exitVelocity;
+				velocityAfterTeleport = exitVelocity;
 			}
 			else {
-				vel = characterBehaviour.rigidbody2D.velocity;
+				velocityAfterTeleport = characterBehaviour.rigidbody2D.velocity;
 			}
 
 			// The velocity is saved first so it can be given back when the player leaves the
@@ -162,13 +162,13 @@ public class Portal : MonoBehaviour {
 			float timePassed = 0.0f;
 
 			while (timePassed < teleportDelaySeconds) {
-				forceVelocityOnLateUpdate = true;
+				pinPlayerInFixedUpdate = true;
 				characterBehaviour.rigidbody2D.velocity = Vector2.zero;
 				yield return 0;
 				timePassed += Time.deltaTime;
 			}
 
-			forceVelocityOnLateUpdate = false;
+			pinPlayerInFixedUpdate = false;
 
 			// The position and z are set again over the next few frames so the player ends up at
 			// positionAfter on z = 0.
@@ -187,7 +187,7 @@ public class Portal : MonoBehaviour {
 			}
 			
 			go.rigidbody2D.isKinematic = false;
-			go.rigidbody2D.velocity = vel;
+			go.rigidbody2D.velocity = velocityAfterTeleport;
 			characterBehaviour.enabled = true;
 			characterBehaviour.setBodypartsActive(true);
 

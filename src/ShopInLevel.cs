@@ -90,11 +90,11 @@ public class ShopInLevel : InArea {
 				Destroy(powerupLoaders[i].powerupPrefabInstance);
 			}
 			// Loaders beyond the length of powerups get null data.
-			PowerupStoreData testPowerupStoreData = null;
+			PowerupStoreData storeData = null;
 			if (powerups != null && powerups.Length > i) {
-				testPowerupStoreData = powerups[i];
+				storeData = powerups[i];
 			}
-			powerupLoaders[i].loadPowerup(testPowerupStoreData);
+			powerupLoaders[i].loadPowerup(storeData);
 		}
 	}
 
@@ -129,7 +129,7 @@ public class ShopInLevel : InArea {
 	}
 
 	IEnumerator atCrabbyRoutine() {
-		PlaySoundResult psr = MasterAudio.PlaySound(GlobalStates.sound_talkingcrabbymonkey);
+		PlaySoundResult talkingSoundResult = MasterAudio.PlaySound(GlobalStates.sound_talkingcrabbymonkey);
 		// The free gift is given only once per shopID, because the ID is recorded in shopsVisited
 		// before anything is spawned.
 		if (giveDNAHereFirstTime && !UserData.Instance.hasVisitedShopForID(shopID)) {
@@ -191,8 +191,8 @@ public class ShopInLevel : InArea {
 		while (!gui.clickedSkipForShopInLevel && !hasPurchasedPowerup) {
 			yield return null;
 		}
-		if (psr != null) {
-			psr.ActingVariation.FadeOutNow(2);
+		if (talkingSoundResult != null) {
+			talkingSoundResult.ActingVariation.FadeOutNow(2);
 		}
 		leaveCrabby();
 	}

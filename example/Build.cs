@@ -21,9 +21,9 @@ namespace Example
 
 		public static UILabel Label(string name, Transform parent, string text = "", bool active = true)
 		{
-			var l = Add<UILabel>(name, parent, active);
-			l.text = text;
-			return l;
+			var label = Add<UILabel>(name, parent, active);
+			label.text = text;
+			return label;
 		}
 
 		/// <summary>A button whose click calls the named method on the target, as an NGUI onClick entry does.</summary>
@@ -31,9 +31,9 @@ namespace Example
 		{
 			var go = Obj(name, parent, active);
 			go.AddComponent<BoxCollider>();
-			var b = go.AddComponent<UIButton>();
-			if (target != null) b.onClick.Add(new EventDelegate(target, method));
-			return b;
+			var button = go.AddComponent<UIButton>();
+			if (target != null) button.onClick.Add(new EventDelegate(target, method));
+			return button;
 		}
 	
 
@@ -87,9 +87,9 @@ namespace Example
 		/// <summary>Calls the target's method when the object is clicked (an NGUI onClick entry set in the editor).</summary>
 		public static void OnClick(GameObject go, MonoBehaviour target, string method)
 		{
-			var b = go.GetComponent<UIButton>() ?? go.AddComponent<UIButton>();
+			var button = go.GetComponent<UIButton>() ?? go.AddComponent<UIButton>();
 			if (go.GetComponent<Collider>() == null) go.AddComponent<BoxCollider>();
-			b.onClick.Add(new EventDelegate(target, method));
+			button.onClick.Add(new EventDelegate(target, method));
 		}
 
 		public static T With<T>(this GameObject go, Action<T> set = null) where T : Component

@@ -7,7 +7,7 @@ using static Example.Build;
 namespace Example
 {
 	/// <summary>
-	/// The designer's part: the debugging switches of the inspector (GAME_DEBUG), the memory overlay on the Tools
+	/// The designer's tools: the debugging switches of the inspector (GAME_DEBUG), the memory overlay on the Tools
 	/// object, the FPS counter of the level scene, and the LevelPartTools scene with the level tools' buttons.
 	/// </summary>
 	static class DesignerScenes

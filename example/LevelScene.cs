@@ -11,7 +11,6 @@ namespace Example
 	/// </summary>
 	static class LevelScene
 	{
-		static int L(string name) => LayerMask.NameToLayer(name);
 		static int Mask(params string[] names) => LayerMask.GetMask(names);
 
 		public static void Build()
@@ -204,56 +203,56 @@ namespace Example
 		/// <summary>The results window: level, stars, the counted rows and the high-score lists.</summary>
 		static LevelFinishedUI Results(Transform root, LevelController controller)
 		{
-			var fin = Add<LevelFinishedUI>("LevelFinishedUI", root);
-			fin.controller = controller;
-			var window = fin.window = Obj("ResultsWindow", fin.transform);
-			fin.animateWindowTweenScale = Tween<TweenScale>(window.transform);
-			fin.animateWindowTweenScale.onFinished.Add(new EventDelegate(fin, "windowAnimationComplete"));
+			var results = Add<LevelFinishedUI>("LevelFinishedUI", root);
+			results.controller = controller;
+			var window = results.window = Obj("ResultsWindow", results.transform);
+			results.animateWindowTweenScale = Tween<TweenScale>(window.transform);
+			results.animateWindowTweenScale.onFinished.Add(new EventDelegate(results, "windowAnimationComplete"));
 			var number = Label("ResultsLevelNumber", window.transform);
 			var castle = Label("ResultsCastleName", window.transform);
-			fin.levelNumberLabels = new[] { number };
-			fin.specialLevelNames = new[] { castle };
-			fin.normalLevelElements = new[] { number.gameObject };
-			fin.specialLevelElements = new[] { castle.gameObject };
-			fin.levelScoreLabels = new[] { Label("ResultsScore", window.transform) };
-			fin.levelStars = Enumerable.Range(1, 3).Select(i => { var star = Add<UISprite>("ResultsStar" + i, window.transform); star.spriteName = "star"; Tween<TweenScale>(star); return star; }).ToArray();
+			results.levelNumberLabels = new[] { number };
+			results.specialLevelNames = new[] { castle };
+			results.normalLevelElements = new[] { number.gameObject };
+			results.specialLevelElements = new[] { castle.gameObject };
+			results.levelScoreLabels = new[] { Label("ResultsScore", window.transform) };
+			results.levelStars = Enumerable.Range(1, 3).Select(i => { var star = Add<UISprite>("ResultsStar" + i, window.transform); star.spriteName = "star"; Tween<TweenScale>(star); return star; }).ToArray();
 			UILabel Row(string name, out GameObject row) { row = Obj(name + "Row", window.transform); Tween<TweenScale>(row.transform); return Label(name, row.transform); }
-			fin.potionsCollectedNumberLabel = Row("PotionsCollected", out fin.potionsCollectedGameObject);
-			fin.enemiesKilledNumberLabel = Row("EnemiesKilled", out fin.enemiesKilledGameObject);
-			fin.fluffiesNotSavedNumberLabel = Row("FluffiesNotSaved", out fin.fluffiesNotSavedGameObject);
-			fin.ninjaBonusLabel = Label("NinjaBonus", window.transform);
-			Tween<TweenScale>(fin.ninjaBonusLabel);
-			fin.timeBonusLabel = Label("TimeBonus", window.transform);
-			Tween<TweenScale>(fin.timeBonusLabel);
-			fin.continueButton = Button("ContinueButton", window.transform, fin, "continueButtonClicked");
-			fin.restartButtonLabel = Label("RestartButtonLabel", Button("RestartButton", window.transform, fin, "restartButtonClicked").transform);
-			var scores = fin.highscoresWindow = Obj("ResultsHighScores", window.transform);
-			Leaderboards.Lists(fin, scores, "Results");
-			Wire(fin);
-			foreach (var t in fin.transform.Cast<Transform>().Where(t => t != window.transform)) t.SetParent(scores.transform, false);
+			results.potionsCollectedNumberLabel = Row("PotionsCollected", out results.potionsCollectedGameObject);
+			results.enemiesKilledNumberLabel = Row("EnemiesKilled", out results.enemiesKilledGameObject);
+			results.fluffiesNotSavedNumberLabel = Row("FluffiesNotSaved", out results.fluffiesNotSavedGameObject);
+			results.ninjaBonusLabel = Label("NinjaBonus", window.transform);
+			Tween<TweenScale>(results.ninjaBonusLabel);
+			results.timeBonusLabel = Label("TimeBonus", window.transform);
+			Tween<TweenScale>(results.timeBonusLabel);
+			results.continueButton = Button("ContinueButton", window.transform, results, "continueButtonClicked");
+			results.restartButtonLabel = Label("RestartButtonLabel", Button("RestartButton", window.transform, results, "restartButtonClicked").transform);
+			var scores = results.highscoresWindow = Obj("ResultsHighScores", window.transform);
+			Leaderboards.Lists(results, scores, "Results");
+			Wire(results);
+			foreach (var t in results.transform.Cast<Transform>().Where(t => t != window.transform)) t.SetParent(scores.transform, false);
 			window.SetActive(false);
-			return fin;
+			return results;
 		}
 
 		/// <summary>The continue window that game over opens.</summary>
 		static ContinueWindowController Continue(Transform root, LevelSceneGUI gui)
 		{
-			var cont = Add<ContinueWindowController>("ContinueWindow", root);
-			cont.mainGUI = gui;
-			var window = cont.window = Obj("ContinueDialog", cont.transform);
-			cont.windowTween = Tween<TweenScale>(window.transform);
-			cont.dnaCost = Label("ContinueCost", window.transform);
-			cont.adsLeftLabel = Label("AdsLeft", window.transform);
-			cont.yesButton = Button("ContinueYes", window.transform, cont, "yesButtonClicked");
-			cont.noButton = Button("ContinueNo", window.transform, cont, "noButtonClicked");
-			cont.buyWithDNAGameObject = Obj("BuyWithDNA", window.transform, false);
-			cont.buyWithDNAButton = Button("BuyLifeWithDNA", cont.buyWithDNAGameObject.transform, cont, "refillWithDNAClicked");
-			cont.buyWithDNAButtonTween = Tween<TweenScale>(cont.buyWithDNAGameObject.transform);
-			cont.watchAdButton = Button("WatchAdForLife", window.transform, cont, "refillWithAdClicked", false);
-			cont.watchAdButtonTween = Tween<TweenScale>(cont.watchAdButton);
-			cont.shopRibbon = Obj("ShopRibbon", window.transform, false);
+			var continueWindow = Add<ContinueWindowController>("ContinueWindow", root);
+			continueWindow.mainGUI = gui;
+			var window = continueWindow.window = Obj("ContinueDialog", continueWindow.transform);
+			continueWindow.windowTween = Tween<TweenScale>(window.transform);
+			continueWindow.dnaCost = Label("ContinueCost", window.transform);
+			continueWindow.adsLeftLabel = Label("AdsLeft", window.transform);
+			continueWindow.yesButton = Button("ContinueYes", window.transform, continueWindow, "yesButtonClicked");
+			continueWindow.noButton = Button("ContinueNo", window.transform, continueWindow, "noButtonClicked");
+			continueWindow.buyWithDNAGameObject = Obj("BuyWithDNA", window.transform, false);
+			continueWindow.buyWithDNAButton = Button("BuyLifeWithDNA", continueWindow.buyWithDNAGameObject.transform, continueWindow, "refillWithDNAClicked");
+			continueWindow.buyWithDNAButtonTween = Tween<TweenScale>(continueWindow.buyWithDNAGameObject.transform);
+			continueWindow.watchAdButton = Button("WatchAdForLife", window.transform, continueWindow, "refillWithAdClicked", false);
+			continueWindow.watchAdButtonTween = Tween<TweenScale>(continueWindow.watchAdButton);
+			continueWindow.shopRibbon = Obj("ShopRibbon", window.transform, false);
 			window.SetActive(false);
-			return cont;
+			return continueWindow;
 		}
 
 		/// <summary>The pause, tutorial, power-ups, store-skip and developer windows with their buttons.</summary>
@@ -300,11 +299,11 @@ namespace Example
 		/// <summary>A control that reacts to being pressed and released, as the on-screen controls' event triggers do.</summary>
 		static UIButton Pressable(string name, Transform parent, MonoBehaviour target, string prefix)
 		{
-			var b = Button(name, parent, null, null);
-			var trigger = b.gameObject.AddComponent<UIEventTrigger>();
+			var button = Button(name, parent, null, null);
+			var trigger = button.gameObject.AddComponent<UIEventTrigger>();
 			trigger.onPress.Add(new EventDelegate(target, prefix + "_onPress"));
 			trigger.onRelease.Add(new EventDelegate(target, prefix + "_onRelease"));
-			return b;
+			return button;
 		}
 
 		// ---- prefabs
@@ -351,57 +350,57 @@ namespace Example
 
 		static void Placeholder(Transform parent, float x, float y) => Obj("Placeholder", parent).At(x, y).AddComponent<PlaceholderCollectable>();
 
-		static void PlainPart(GameObject c)
+		static void PlainPart(GameObject content)
 		{
-			Placeholder(c.transform, 6, 2);
-			Placeholder(c.transform, 14, 2);
+			Placeholder(content.transform, 6, 2);
+			Placeholder(content.transform, 14, 2);
 		}
 
-		static void EnemyPart(GameObject c)
+		static void EnemyPart(GameObject content)
 		{
-			var enemy = Obj(GlobalStates.EnemyString, c.transform).Layer("Enemy").At(10, 1);
+			var enemy = Obj(GlobalStates.EnemyString, content.transform).Layer("Enemy").At(10, 1);
 			enemy.Box(1.5f, 2f);
 			enemy.AddComponent<EnemyBehaviour>();
 			Obj("Animator", enemy.transform).AddComponent<Animator>();
-			Placeholder(c.transform, 4, 2);
-			Placeholder(c.transform, 16, 4);
+			Placeholder(content.transform, 4, 2);
+			Placeholder(content.transform, 16, 4);
 		}
 
-		static void CheckpointPart(GameObject c)
+		static void CheckpointPart(GameObject content)
 		{
-			var cp = Obj(GlobalStates.CheckpointString, c.transform).Layer("Checkpoint").At(10, 5);
+			var cp = Obj(GlobalStates.CheckpointString, content.transform).Layer("Checkpoint").At(10, 5);
 			cp.Box(1f, 12f, true);
 			cp.AddComponent<CheckpointBehaviour>();
-			Placeholder(c.transform, 5, 2);
-			Placeholder(c.transform, 15, 2);
+			Placeholder(content.transform, 5, 2);
+			Placeholder(content.transform, 15, 2);
 		}
 
-		static void HolePart(GameObject c)
+		static void HolePart(GameObject content)
 		{
-			var hole = Obj("Hole", c.transform).Layer("SuperGround").At(10, -1);
+			var hole = Obj("Hole", content.transform).Layer("SuperGround").At(10, -1);
 			hole.Box(4f, 2f, true);
 			hole.AddComponent<HoleBehaviour>();
-			var acid = Obj("HoleBottom", c.transform).Layer("Acid").At(10, -6);
+			var acid = Obj("HoleBottom", content.transform).Layer("Acid").At(10, -6);
 			acid.Box(4f, 1f, true);
 			// The pit under the hole: its walls and floor hold a ninja who fell into the acid.
 			foreach (var (name, x, y, w, h) in new[] { ("PitWallLeft", 7.5f, -5f, 1f, 6f), ("PitWallRight", 12.5f, -5f, 1f, 6f), ("PitFloor", 10f, -7.5f, 6f, 1f) })
-				Obj(name, c.transform).Layer("SuperUnderGround").At(x, y).Box(w, h);
+				Obj(name, content.transform).Layer("SuperUnderGround").At(x, y).Box(w, h);
 		}
 
 		static void Fluffy(GameObject go, int id)
 		{
 			go.Box(1f, 1f, true);
 			go.AddComponent<Animator>();
-			var f = go.AddComponent<FluffyBehaviour>();
-			f.fluffyName = "Fluffy" + id;
+			var fluffy = go.AddComponent<FluffyBehaviour>();
+			fluffy.fluffyName = "Fluffy" + id;
 			var look = Obj("Look", go.transform);
 			var eyes = Obj("Eyes", look.transform);
 			Obj("HappyEyes", eyes.transform).AddComponent<Animator>();
 			Obj("SadEyes", eyes.transform).AddComponent<Animator>();
-			f.happyObjects = new[] { Obj("Happy", go.transform) };
-			f.sadObjects = new[] { Obj("Sad", go.transform) };
-			f.shadowObjects = new[] { Obj("Shadow", go.transform) };
-			f.shadowSprites = new SpriteRenderer[0];
+			fluffy.happyObjects = new[] { Obj("Happy", go.transform) };
+			fluffy.sadObjects = new[] { Obj("Sad", go.transform) };
+			fluffy.shadowObjects = new[] { Obj("Shadow", go.transform) };
+			fluffy.shadowSprites = new SpriteRenderer[0];
 		}
 	}
 }

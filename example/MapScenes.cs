@@ -71,7 +71,7 @@ namespace Example
 
 			controller.dialogController = gui.dialogController = Dialog("Dialog", ui);
 			gui.creditsController = Dialog("CreditsDialog", ui);
-			MapWindows.Build(gui, controller); // the backyard, the nick dialog, the tutorials, credits, reset and redeem; the shop comes with its own job
+			MapWindows.Build(gui, controller); // the backyard, the nick dialog, the tutorials, credits, reset and redeem; the shop is built by PowerupsAndParts.Map
 			Wire(gui);
 			UnderWindow(gui.inputDialogController, gui.inputDialogController.window);
 			foreach (var hidden in new[] { gui.backyardTutorial.window, gui.shopController.window, gui.fluffySpeech.speechBubbleStandard })
@@ -104,7 +104,7 @@ namespace Example
 			pan.bottomEdge = Obj("BottomEdge").At(0, -8).transform;
 		}
 
-		/// <summary>The level start window; its high-score lists' objects are there, their job comes with the leaderboards.</summary>
+		/// <summary>The level start window; Leaderboards.Lists lays out its high-score lists.</summary>
 		static LevelStartUI LevelStart(Transform ui, MapController controller, Camera uiCamera)
 		{
 			var start = Add<LevelStartUI>("LevelStartUI", ui);

@@ -41,10 +41,10 @@ namespace Example
 				fluffy.name = "Fluffy" + id;
 				fluffy.transform.SetParent(yard.fluffiesParent.transform, false);
 				fluffy.transform.localPosition = new Vector3(2 * id, 0, 0);
-				var f = fluffy.GetComponent<FluffyBehaviour>();
-				Label(fluffy.name + "Happy", f.happyObjects[0].transform, "happy");
-				Label(fluffy.name + "Sad", f.sadObjects[0].transform, "sad");
-				Label(fluffy.name + "Shadow", f.shadowObjects[0].transform, "shadow");
+				var fluffyBehaviour = fluffy.GetComponent<FluffyBehaviour>();
+				Label(fluffy.name + "Happy", fluffyBehaviour.happyObjects[0].transform, "happy");
+				Label(fluffy.name + "Sad", fluffyBehaviour.sadObjects[0].transform, "sad");
+				Label(fluffy.name + "Shadow", fluffyBehaviour.shadowObjects[0].transform, "shadow");
 			}
 			yard.questionMarkPrefab = EngineHost.Prefab("Backyard/QuestionMark", go => go.AddComponent<TextMesh>().text = "?");
 			yard.fluffyTextPrefab = EngineHost.Prefab("Backyard/FluffyText", go => { go.AddComponent<TextMesh>(); go.AddComponent<MeshRenderer>(); });

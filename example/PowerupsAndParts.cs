@@ -31,8 +31,8 @@ namespace Example
 			EngineHost.Prefab("ThrowingStar", go => { go.AddComponent<Rigidbody2D>(); go.With<CircleCollider2D>(c => { c.radius = 0.3f; c.isTrigger = true; }); });
 			Part("L2_1", 50, CartRide);
 			Part("L2_2", 30, Platform);
-			Part("L2_3", 30, c => Area<SpeedArea>(c, "SpeedArea").speedInArea = 8f);
-			Part("L2_4", 30, c => Area<NoInputArea>(c, "NoInputArea"));
+			Part("L2_3", 30, content => Area<SpeedArea>(content, "SpeedArea").speedInArea = 8f);
+			Part("L2_4", 30, content => Area<NoInputArea>(content, "NoInputArea"));
 			Part("L2_5", 40, Shop);
 			Part("L2_6", 30, PowerupRow);
 			Part("L2_7", 30, Reactions);
@@ -59,9 +59,9 @@ namespace Example
 			build(Obj(GlobalStates.GameObjectString, go.transform));
 		});
 
-		static T Area<T>(GameObject c, string name, float x = 10, float width = 12) where T : InArea
+		static T Area<T>(GameObject content, string name, float x = 10, float width = 12) where T : InArea
 		{
-			var go = Obj(name, c.transform).At(x, 0);
+			var go = Obj(name, content.transform).At(x, 0);
 			go.Box(width, 6f, true, 0, 3f);
 			var area = go.AddComponent<T>();
 			area.whatLayersToCollideWith = Mask("Character");
@@ -69,9 +69,9 @@ namespace Example
 		}
 
 		/// <summary>A cart that the ninja runs into and rides against its front, and a portal pair that ends the ride.</summary>
-		static void CartRide(GameObject c)
+		static void CartRide(GameObject content)
 		{
-			var cartGo = Obj("Cart", c.transform).At(4, 0.2f);
+			var cartGo = Obj("Cart", content.transform).At(4, 0.2f);
 			var body = cartGo.AddComponent<Rigidbody2D>();
 			body.fixedAngle = true;
 			body.drag = 0.5f;
@@ -86,11 +86,11 @@ namespace Example
 			cart.forceToAdd = new Vector2(50f, 0f);
 			cart.minAngle = -10f;
 			cart.maxAngle = 10f;
-			cart.speedAsCart = Obj("CartLantern", c.transform).At(4, 4).AddComponent<SameSpeedAsCart>();
+			cart.speedAsCart = Obj("CartLantern", content.transform).At(4, 4).AddComponent<SameSpeedAsCart>();
 			cart.speedAsCart.cart = body;
-			var exit = Obj("PortalOut", c.transform).At(46, 0);
+			var exit = Obj("PortalOut", content.transform).At(46, 0);
 			Obj("PortalOutEffect", exit.transform).AddComponent<ParticleSystem>();
-			var portalIn = Obj("PortalIn", c.transform).At(34, 0);
+			var portalIn = Obj("PortalIn", content.transform).At(34, 0);
 			portalIn.Box(1f, 6f, true, 0, 3f);
 			Obj("PortalInEffect", portalIn.transform).AddComponent<ParticleSystem>();
 			var portal = portalIn.AddComponent<Portal>();
@@ -99,13 +99,13 @@ namespace Example
 			portal.exitOffset = new Vector2(2f, 1.2f);
 			portal.setExitVelocity = true;
 			portal.exitVelocity = new Vector2(6f, 2f);
-			Obj("Placeholder", c.transform).At(34, 5).AddComponent<PlaceholderCollectable>();
+			Obj("Placeholder", content.transform).At(34, 5).AddComponent<PlaceholderCollectable>();
 		}
 
 		/// <summary>A platform above the run that moves to and fro.</summary>
-		static void Platform(GameObject c)
+		static void Platform(GameObject content)
 		{
-			var go = Obj("MovingPlatform", c.transform).Layer("Ground").At(10, 4);
+			var go = Obj("MovingPlatform", content.transform).Layer("Ground").At(10, 4);
 			go.Box(4f, 0.5f);
 			var platform = go.AddComponent<MovingPlatform>();
 			platform.directionSpeedX = 4f;
@@ -115,9 +115,9 @@ namespace Example
 		}
 
 		/// <summary>The shop keeper (a fluffy) with two power-ups for DNA on a stand before it; the first visit gives some DNA.</summary>
-		static void Shop(GameObject c)
+		static void Shop(GameObject content)
 		{
-			var shopGo = Obj("Shop", c.transform);
+			var shopGo = Obj("Shop", content.transform);
 			shopGo.Box(30f, 8f, true, 15f, 4f);
 			// The spawner switches the shop on only once the camera's right edge is 5 units past its left end, ahead of its stand.
 			shopGo.AddComponent<SpawnMetersFromCamera>().unityUnitsFromCamera = 5f;
@@ -129,7 +129,7 @@ namespace Example
 			shop.whatToSay = "Power-ups for DNA!";
 			shop.textMeshWhatToSay = Obj("ShopKeeperSays", shopGo.transform).At(16, 5).AddComponent<TextMesh>();
 			shop.stopHereAnchor = Obj("StopHere", shopGo.transform).At(12, 0).transform;
-			var keeper = (GameObject)UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Fluffies/Fluffy1"));
+			var keeper = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Fluffies/Fluffy1"));
 			keeper.name = "ShopKeeper";
 			keeper.transform.SetParent(shopGo.transform, false);
 			keeper.transform.localPosition = new Vector3(18, 0.5f, 0);
@@ -155,9 +155,9 @@ namespace Example
 		}
 
 		/// <summary>Three spots for power-ups, filled from the level data.</summary>
-		static void PowerupRow(GameObject c)
+		static void PowerupRow(GameObject content)
 		{
-			foreach (var x in new[] { 6, 15, 24 }) Obj("Placeholder", c.transform).At(x, 1).AddComponent<PlaceholderCollectable>();
+			foreach (var x in new[] { 6, 15, 24 }) Obj("Placeholder", content.transform).At(x, 1).AddComponent<PlaceholderCollectable>();
 		}
 
 		/// <summary>
@@ -165,17 +165,17 @@ namespace Example
 		/// windmill's animator, a swing's joint and a rock trap's animation, which throws the rock (the clip's event);
 		/// the rock's dust follows the rock.
 		/// </summary>
-		static void Reactions(GameObject c)
+		static void Reactions(GameObject content)
 		{
-			var sw = Obj("BridgeSwitch", c.transform).At(3, 0);
-			sw.Box(1f, 8f, true, 0, 4f);
-			var activate = sw.AddComponent<ActivateGameObject>();
+			var bridgeSwitch = Obj("BridgeSwitch", content.transform).At(3, 0);
+			bridgeSwitch.Box(1f, 8f, true, 0, 4f);
+			var activate = bridgeSwitch.AddComponent<ActivateGameObject>();
 			activate.action = ActivateGameObject.Actions.Activate;
 			activate.layersToReactWith = Mask("Character");
-			activate.target = Obj("Bridge", sw.transform, false).Layer("Ground").At(20, 5);
+			activate.target = Obj("Bridge", bridgeSwitch.transform, false).Layer("Ground").At(20, 5);
 			activate.target.Box(6f, 0.5f);
 
-			var trap = Obj("TrapTrigger", c.transform).At(8, 0);
+			var trap = Obj("TrapTrigger", content.transform).At(8, 0);
 			trap.Box(1f, 8f, true, 0, 4f);
 			var trigger = trap.AddComponent<TriggerAnimationOrJoint>();
 			trigger.whatLayersToCollideWith = Mask("Character");

@@ -40,17 +40,17 @@ namespace Example
 	{
 		public const string Help = "frames N | wait SECONDS | click NAME | tap X Y | hold X Y SECONDS | hold NAME SECONDS | drag X Y DX DY | pinch MAGNITUDE | key NAME | type TEXT | screen | open SCENE | quit";
 
-		static float F(string s) => float.Parse(s, CultureInfo.InvariantCulture);
+		static float ParseFloat(string s) => float.Parse(s, CultureInfo.InvariantCulture);
 
 		public static void Run(string line)
 		{
-			var p = line.Split(' ', 2);
-			string arg = p.Length > 1 ? p[1] : "";
-			var a = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-			switch (p[0])
+			var verbAndArg = line.Split(' ', 2);
+			string arg = verbAndArg.Length > 1 ? verbAndArg[1] : "";
+			var words = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+			switch (verbAndArg[0])
 			{
 				case "frames": EngineHost.Frames(int.Parse(arg)); break;
-				case "wait": EngineHost.Seconds(F(arg)); break;
+				case "wait": EngineHost.Seconds(ParseFloat(arg)); break;
 				case "click":
 					var button = EngineHost.SceneObjects.Where(g => g.name == arg && g.activeInHierarchy).Select(g => g.GetComponent<UIButton>()).FirstOrDefault(b => b != null);
 					if (button == null) { Console.WriteLine("! no button " + arg + " on screen"); break; }
@@ -63,21 +63,21 @@ namespace Example
 					EngineHost.Step();
 					break;
 				case "tap":
-					var pos = new Vector2(F(a[0]), F(a[1]));
+					var pos = new Vector2(ParseFloat(words[0]), ParseFloat(words[1]));
 					Gesture.HostTouchDown(pos); EngineHost.Step(); Gesture.HostTouchUp(pos); EngineHost.Step();
 					break;
 				case "hold":
-					if (a.Length == 2) { Hold(a[0], F(a[1])); break; }
-					var hp = new Vector2(F(a[0]), F(a[1]));
-					Gesture.HostTouchDown(hp);
-					Gesture.HostChargeStart(new ChargedInfo { pos = hp });
-					for (float t = 0; t < F(a[2]); t += EngineHost.frameTime) { Gesture.HostTouch(hp); Gesture.HostCharging(new ChargedInfo { pos = hp, percent = Mathf.Clamp01(t / F(a[2])) }); EngineHost.Step(); }
-					Gesture.HostTouchUp(hp); Gesture.HostChargeEnd(new ChargedInfo { pos = hp, percent = 1f }); EngineHost.Step();
+					if (words.Length == 2) { Hold(words[0], ParseFloat(words[1])); break; }
+					var holdAt = new Vector2(ParseFloat(words[0]), ParseFloat(words[1]));
+					Gesture.HostTouchDown(holdAt);
+					Gesture.HostChargeStart(new ChargedInfo { pos = holdAt });
+					for (float t = 0; t < ParseFloat(words[2]); t += EngineHost.frameTime) { Gesture.HostTouch(holdAt); Gesture.HostCharging(new ChargedInfo { pos = holdAt, percent = Mathf.Clamp01(t / ParseFloat(words[2])) }); EngineHost.Step(); }
+					Gesture.HostTouchUp(holdAt); Gesture.HostChargeEnd(new ChargedInfo { pos = holdAt, percent = 1f }); EngineHost.Step();
 					break;
 				case "drag":
-					Gesture.HostDragging(new DragInfo(new Vector2(F(a[0]), F(a[1])), new Vector2(F(a[2]), F(a[3])))); EngineHost.Step();
+					Gesture.HostDragging(new DragInfo(new Vector2(ParseFloat(words[0]), ParseFloat(words[1])), new Vector2(ParseFloat(words[2]), ParseFloat(words[3])))); EngineHost.Step();
 					break;
-				case "pinch": Gesture.HostPinch(new PinchInfo(F(arg), new Vector2(UnityEngine.Screen.width / 2f, UnityEngine.Screen.height / 2f))); EngineHost.Step(); break;
+				case "pinch": Gesture.HostPinch(new PinchInfo(ParseFloat(arg), new Vector2(UnityEngine.Screen.width / 2f, UnityEngine.Screen.height / 2f))); EngineHost.Step(); break;
 				case "key": Input.HostPress((KeyCode)Enum.Parse(typeof(KeyCode), arg, true)); EngineHost.Step(); break;
 				case "type": if (!UIInput.HostType(arg)) Console.WriteLine("! no input field is active"); EngineHost.Step(); break;
 				case "screen": Console.Write(Screen()); break;

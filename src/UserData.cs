@@ -665,6 +665,13 @@ public class UserData {
 
         #region Parse connectors
         /// <summary>
+        /// A new user's password: a random secret, so no one can log in with the username alone.
+        /// </summary>
+        private static string newRandomPassword() {
+            return Convert.ToBase64String(System.Security.Cryptography.RandomNumberGenerator.GetBytes(24));
+        }
+
+        /// <summary>
         /// Creates the new user and signs it up on the server.
         /// Generates name user automatically 
         /// </summary>
@@ -674,7 +681,7 @@ public class UserData {
         //Create username and password fields (required fields in parse backend)
         String generatedUsername = H.GetCurrentMillis().ToString() + UnityEngine.Random.Range(0, 1000);
         pu.Username = generatedUsername;
-        pu.Password = Convert.ToBase64String(System.Security.Cryptography.RandomNumberGenerator.GetBytes(24));
+        pu.Password = newRandomPassword();
 
         //now any custom fields 
         pu["hideAds"] = false;
@@ -1130,7 +1137,7 @@ public class UserData {
                 //Create username and password fields (required fields in parse backend)
                 String generatedUsername = H.GetCurrentMillis().ToString() + UnityEngine.Random.Range(0, 1000);
                 pu.Username = generatedUsername;
-                pu.Password = Convert.ToBase64String(System.Security.Cryptography.RandomNumberGenerator.GetBytes(24));
+                pu.Password = newRandomPassword();
 
                 //now any custom fields 
                 pu["silverKeysAmount"] = (int)silverKeysAmount;

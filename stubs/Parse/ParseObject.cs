@@ -55,7 +55,6 @@ namespace Parse {
 
 		public static ParseQuery<ParseObject> GetQuery(string className) => new ParseQuery<ParseObject>(className);
 
-
 		public Task SaveAsync(CancellationToken cancellationToken) {
 			try {
 				Save();
